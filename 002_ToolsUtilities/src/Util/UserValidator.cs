@@ -1,0 +1,40 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Tools.Utilities.Util
+{ 
+    public static class UserValidator
+    {
+        const int LOGON32_PROVIDER_DEFAULT = 0;
+        const int LOGON32_LOGON_NETWORK = 3;
+
+        [DllImport("advapi32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
+        static extern bool LogonUser(string lpszUsername, string lpszDomain, string lpszPassword, int dwLogonType, int dwLogonProvider, ref IntPtr phToken);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        extern static int CloseHandle(IntPtr hObject);
+
+        public static bool Validate(string user, string password)
+        {
+            if (string.IsNullOrWhiteSpace(user)) return false;
+            try
+            {
+                string[] parts = user.Split('\\');
+                IntPtr p = IntPtr.Zero;
+
+                // A network logon checks the credentials without starting an interactive session;
+                // the token handle is closed right away.
+                if (LogonUser(parts[1], parts[0], password, LOGON32_LOGON_NETWORK, LOGON32_PROVIDER_DEFAULT, ref p))
+                {
+                    CloseHandle(p);
+                    return true;
+                }
+            }
+            catch
+            { }
+
+            return false;
+        }
+
+    }
+}

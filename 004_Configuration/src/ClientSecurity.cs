@@ -1,0 +1,23 @@
+using System.Xml.Serialization;
+using Configuration.Security;
+
+namespace Configuration
+{
+    [XmlRoot("configuration")]
+    public class ClientSecurity
+    {
+        public Security.Security Security { get; set; }
+
+        /// <summary>
+        /// Security is cloned when present, otherwise it stays null.
+        /// </summary>
+        public ClientSecurity Clone()
+        {
+            var c = new ClientSecurity
+            {
+                Security = Security?.Clone()
+            };
+            return c;
+        }
+    }
+}

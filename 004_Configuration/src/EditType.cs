@@ -1,0 +1,9 @@
+namespace Configuration {
+    public enum EditType {
+        Ignore,
+        TryAdd,
+        Replace,
+        Append,
+        Delete
+    }
+}

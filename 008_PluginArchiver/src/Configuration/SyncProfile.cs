@@ -1,0 +1,51 @@
+#region
+
+using Archive.Data;
+using Configuration;
+using PluginArchiver.Configuration.res;
+
+#endregion
+
+namespace PluginArchiver.Configuration
+{
+    public class SyncProfile : OfficeProfile
+    {
+        /// <summary>
+        ///     The GUID of the property which defines the archived DxObject title
+        /// </summary>
+        public string TitlePropertyId { get; set; }
+
+        /// <summary>
+        ///     The GUID of the property which defines the archived DxObject subject
+        /// </summary>
+        public string SubjectPropertyId { get; set; }
+
+        // ==================================================================
+
+        public static string GetExtension(ArchivingOptions archivingOptions) => 
+          (archivingOptions & ArchivingOptions.ExportTypes) switch
+          {
+            ArchivingOptions.PDF => exportPdfCommandLineFileExtension.Value,
+            ArchivingOptions.XPS => exportXpsCommandLineFileExtension.Value,
+            _                    => null
+          };
+
+        /// <summary>
+        /// Copies the two property ids after the base clone, which does not know about them.
+        /// </summary>
+        new public T Clone<T>() where T : SyncProfile, new()
+        {
+            var o = base.Clone<T>();
+
+            o.TitlePropertyId   = this.TitlePropertyId;
+            o.SubjectPropertyId = this.SubjectPropertyId;
+
+            return o;
+        }
+
+        new public SyncProfile Clone()
+        {
+            return this.Clone<SyncProfile>();
+        }
+    }
+}

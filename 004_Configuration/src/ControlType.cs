@@ -52,6 +52,16 @@ namespace Configuration {
         /// </summary>
         Hidden = 11,
 
-        File = 12
+        File = 12,
+        /// <summary>
+        /// link to other objects
+        /// </summary>
+        LINK = 13,
+
+        FILEUPLOAD = File,
+        TRUEORFALSE = Checkbox,
+        DROPDOWNLIST = SingleSelect,
+        DISTRIBUTION = DistStatus,
+        DISTRIBUTIONRECIPIENTS = DistDestination
     }
 }

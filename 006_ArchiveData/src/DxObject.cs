@@ -9,7 +9,6 @@ using System.Xml.Serialization;
 using System.Xml.XPath;
 using Tools.Utilities.Util;
 using System.Collections;
-using Tools.Reflection;
 using Archive.Data.PropertyStore;
 
 namespace Archive.Data

@@ -9,7 +9,7 @@ namespace Archive.Data
     using System.Text;
     using Tools.Utilities;
     using Tools.Utilities.BinaryStore;
-    using static Tools.Utilities.Util;
+    using Tools.Utilities.Util;
     using Ionic.Zip;
 
     public static class Util

@@ -3,9 +3,7 @@ using System.IO;
 using System.Resources;
 using System.Threading;
 using log4net;
-using Tools.Utilities.Exceptions;
 using Tools.Utilities.FileHandling;
-using Tools.Utilities.Types.Filter;
 using Tools.Utilities.Util;
 
 namespace Extraction.Data

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Tools.Utilities.Types.Container;
 using System.IO;
 
 namespace Extraction.Data

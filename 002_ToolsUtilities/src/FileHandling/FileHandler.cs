@@ -230,6 +230,7 @@ namespace Tools.Utilities.FileHandling
                     return null;
 
                 case AddType.Replace:
+                case AddType.Copy:
                     return System.IO.File.Open(destinationPath, FileMode.Create, FileAccess.Write, FileShare.None);
 
                 // Suffix retries only the "file exists" race, where another process takes the free
@@ -326,6 +327,7 @@ namespace Tools.Utilities.FileHandling
         /// </summary>
         public bool TryAdd(string destinationPath, AddType type = AddType.Error, bool copy = false, bool delete = false, int tryCount = 3, int interval = 99)
         {
+            copy |= type == AddType.Copy;
             if (copy || !Path.Equals(destinationPath, StringComparison.OrdinalIgnoreCase))
             {
                 if (System.IO.File.Exists(Path))

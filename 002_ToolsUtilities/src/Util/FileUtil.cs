@@ -79,12 +79,12 @@ namespace Tools.Utilities.Util
       return TryOpen(new FileInfo(path), readOnly);
     }
 
-    public static FileStream TryOpenRead(FileInfo file)
+    public static FileStream TryOpenRead(this FileInfo file)
     {
       return TryOpen(file, true);
     }
 
-    public static FileStream TryOpenRead(string path)
+    public static FileStream TryOpenRead(this string path)
     {
       return TryOpenRead(new FileInfo(path));
     }
@@ -158,7 +158,7 @@ namespace Tools.Utilities.Util
       return TryReadAllText(new FileInfo(path));
     }
 
-    public static XDocument TryLoadXDoc(FileInfo file)
+    public static XDocument TryLoadXDoc(this FileInfo file)
     {
       using (var fs = TryOpenRead(file))
       {
@@ -166,7 +166,7 @@ namespace Tools.Utilities.Util
       }
     }
 
-    public static XDocument TryLoadXDoc(string path)
+    public static XDocument TryLoadXDoc(this string path)
     {
       return TryLoadXDoc(new FileInfo(path));
     }
@@ -175,7 +175,7 @@ namespace Tools.Utilities.Util
     /// FileMode.Create truncates an existing file. Every IOException is retried here, including a
     /// missing directory.
     /// </summary>
-    public static FileStream TryCreate(FileInfo file, int tryCount = 3, int interval = 99)
+    public static FileStream TryCreate(this FileInfo file, int tryCount = 3, int interval = 99)
     {
       while (true)
       {
@@ -196,7 +196,7 @@ namespace Tools.Utilities.Util
       }
     }
 
-    public static FileStream TryCreate(string path)
+    public static FileStream TryCreate(this string path)
     {
       return TryCreate(new FileInfo(path));
     }
@@ -241,28 +241,28 @@ namespace Tools.Utilities.Util
       TryWriteAllBytes(new FileInfo(path), bytes);
     }
 
-    public static void TryWriteAllText(FileInfo file, string text, Encoding encoding)
+    public static void TryWriteAllText(this FileInfo file, string text, Encoding encoding)
     {
       using (var sw = new StreamWriter(TryCreate(file), encoding))
         sw.Write(text);
     }
 
-    public static void TryWriteAllText(string path, string text, Encoding encoding)
+    public static void TryWriteAllText(this string path, string text, Encoding encoding)
     {
       TryWriteAllText(new FileInfo(path), text, encoding);
     }
 
-    public static void TryWriteAllText(FileInfo file, string text)
+    public static void TryWriteAllText(this FileInfo file, string text)
     {
       TryWriteAllText(file, text, Encoding.UTF8);
     }
 
-    public static void TryWriteAllText(string path, string text)
+    public static void TryWriteAllText(this string path, string text)
     {
       TryWriteAllText(new FileInfo(path), text);
     }
 
-    public static void TryWriteAllText(FileInfo file, XmlDocument doc, Encoding encoding)
+    public static void TryWriteAllText(this FileInfo file, XmlDocument doc, Encoding encoding)
     {
       // The writer owns the stream from TryCreate, so disposing the writer also closes the file.
       using (var tr = new XmlTextWriter(TryCreate(file), encoding)
@@ -274,17 +274,17 @@ namespace Tools.Utilities.Util
       }
     }
 
-    public static void TryWriteAllText(string path, XmlDocument doc, Encoding encoding)
+    public static void TryWriteAllText(this string path, XmlDocument doc, Encoding encoding)
     {
       TryWriteAllText(new FileInfo(path), doc, encoding);
     }
 
-    public static void TryWriteAllText(FileInfo file, XmlDocument doc)
+    public static void TryWriteAllText(this FileInfo file, XmlDocument doc)
     {
       TryWriteAllText(file, doc, Encoding.UTF8);
     }
 
-    public static void TryWriteAllText(string path, XmlDocument doc)
+    public static void TryWriteAllText(this string path, XmlDocument doc)
     {
       TryWriteAllText(new FileInfo(path), doc);
     }
@@ -525,7 +525,7 @@ namespace Tools.Utilities.Util
         Delete(fsInfo);
     }
 
-    public static void Delete(DirectoryInfo directory, bool recursive = false)
+    public static void Delete(this DirectoryInfo directory, bool recursive = false)
     {
       if (recursive)
       {
@@ -547,12 +547,12 @@ namespace Tools.Utilities.Util
       }
     }
 
-    public static void Delete(FileInfo file)
+    public static void Delete(this FileInfo file)
     {
       Delete((FileSystemInfo)file);
     }
 
-    public static void Delete(string path, bool isDirectory = false, bool recursive = false)
+    public static void Delete(this string path, bool isDirectory = false, bool recursive = false)
     {
       if (isDirectory)
       {
@@ -619,7 +619,7 @@ namespace Tools.Utilities.Util
         Touch((DirectoryInfo)fsInfo);
     }
 
-    public static void Touch(IEnumerable<FileSystemInfo> fsInfos, string rootPath = null, Func<FileSystemInfo, bool> callback = null)
+    public static void Touch(this IEnumerable<FileSystemInfo> fsInfos, string rootPath = null, Func<FileSystemInfo, bool> callback = null)
     {
       log.Debug(string.Format("rootPath: {0}", rootPath));
 

@@ -1,13 +1,11 @@
 using System.Text;
 using System.Runtime.InteropServices;
 
-using Tools.Utilities.Converters;
 using System.Linq.Expressions;
 
 using Tools.Utilities;
 
 using System.Collections.Concurrent;
-using Tools.Utilities.Extensions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 

@@ -43,7 +43,7 @@ namespace Tools.Utilities.Util
         /// <param name="type">The type to get key-value pairs for.</param>
         /// <param name="obj">The object to get key-value pairs from.</param>
         /// <returns>An enumerable containing key-value pairs.</returns>
-        public static IEnumerable<KeyValuePair<string, object>> GetKeyVals(Type type, object obj = null)
+        public static IEnumerable<KeyValuePair<string, object>> GetKeyVals(this Type type, object obj = null)
         {
             // Type.Namespace is null for types in the global namespace, so StartsWith would throw
             // there. With no object, GetValue only works on static properties.
@@ -76,7 +76,7 @@ namespace Tools.Utilities.Util
         /// </summary>
         /// <param name="objects">Array of objects to get key-value pairs from.</param>
         /// <returns>An enumerable containing key-value pairs.</returns>
-        public static IEnumerable<KeyValuePair<string, object>> GetKeyVals(params object[] objects)
+        public static IEnumerable<KeyValuePair<string, object>> GetKeyVals(this object[] objects)
         {
             // Null entries are skipped. Dictionaries keep their own keys; other objects get keys
             // prefixed with their type name, as in Order.Number.

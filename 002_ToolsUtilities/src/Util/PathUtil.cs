@@ -15,7 +15,7 @@ namespace Tools.Utilities.Util
         private static readonly Char[] illegalStartCharacters = new Char[] { ' ' }.Concat(illegalCharacters).ToArray();
         private static readonly Char[] illegalEndCharacters = new Char[] { ' ', '.' }.Concat(illegalCharacters).ToArray();
 
-        public static String ReplaceIllegalCharacters(String path)
+        public static String ReplaceIllegalCharacters(this String path)
         {
             // Leading spaces and trailing spaces or dots are trimmed first. Each remaining invalid
             // character then becomes '-'.
@@ -129,7 +129,7 @@ namespace Tools.Utilities.Util
             return String.IsNullOrWhiteSpace(path) ? rootPath : !Path.IsPathRooted(path) ? rootPath.GetChildPath(path) : path;
         }
 
-        public static String GetRelativePath(String path, String directory)
+        public static String GetRelativePath(this String path, String directory)
         {
             if (String.IsNullOrWhiteSpace(directory))
                 return path;
@@ -149,17 +149,17 @@ namespace Tools.Utilities.Util
                    path.Equals(directory, StringComparison.OrdinalIgnoreCase) ? "" : null;
         }
 
-        public static String GetRelativePath(FileSystemInfo fsInfo, String directory)
+        public static String GetRelativePath(this FileSystemInfo fsInfo, String directory)
         {
             return GetRelativePath(fsInfo.FullName, directory);
         }
 
-        public static String GetRelativePath(FileSystemInfo fsInfo, DirectoryInfo directory)
+        public static String GetRelativePath(this FileSystemInfo fsInfo, DirectoryInfo directory)
         {
             return GetRelativePath(fsInfo, directory.FullName);
         }
 
-        public static Boolean IsChildPath(String path, String directory)
+        public static Boolean IsChildPath(this String path, String directory)
         {
             return GetRelativePath(path, directory) != null;
         }
@@ -176,7 +176,7 @@ namespace Tools.Utilities.Util
             return keys.Length > 1 ? path.GetChildPath(keys[1]) : path;
         }
 
-        public static IEnumerable<String> ResolveAbsoluteSpecialPaths(IEnumerable<String> paths, String rootPath = null)
+        public static IEnumerable<String> ResolveAbsoluteSpecialPaths(this IEnumerable<String> paths, String rootPath = null)
         {
             foreach (String path in paths)
             {
@@ -237,7 +237,7 @@ namespace Tools.Utilities.Util
         /// An empty type matches everything. A file with no extension never matches, even when the
         /// list is negated.
         /// </summary>
-        public static Boolean ContainsType(String path, String type, Func<String, String, Boolean> subFilter = null)
+        public static Boolean ContainsType(this String path, String type, Func<String, String, Boolean> subFilter = null)
         {
             if (String.IsNullOrWhiteSpace(type))
                 return true;
@@ -273,12 +273,12 @@ namespace Tools.Utilities.Util
             return invert;
         }
 
-        public static Boolean IsExtension(String path, String extension)
+        public static Boolean IsExtension(this String path, String extension)
         {
             return Path.GetExtension(path).Equals(extension, StringComparison.OrdinalIgnoreCase);
         }
 
-        public static Boolean IsExtension(FileSystemInfo fsInfo, String extension)
+        public static Boolean IsExtension(this FileSystemInfo fsInfo, String extension)
         {
             return fsInfo.Extension.Equals(extension, StringComparison.OrdinalIgnoreCase);
         }
@@ -293,12 +293,12 @@ namespace Tools.Utilities.Util
             return IsExtension(file, ".CONFIG");
         }
 
-        public static Boolean IsXps(String path)
+        public static Boolean IsXps(this String path)
         {
             return IsExtension(path, ".XPS");
         }
 
-        public static Boolean IsXps(FileInfo file)
+        public static Boolean IsXps(this FileInfo file)
         {
             return IsExtension(file, ".XPS");
         }
@@ -353,12 +353,12 @@ namespace Tools.Utilities.Util
             return IsExtension(file, ".TIF") || IsExtension(file, ".TIFF");
         }
 
-        public static Boolean IsArchivable(String path)
+        public static Boolean IsArchivable(this String path)
         {
             return IsXps(path) || IsPdf(path) || IsPdfRef(path);
         }
 
-        public static Boolean IsArchivable(FileInfo file)
+        public static Boolean IsArchivable(this FileInfo file)
         {
             return IsXps(file) || IsPdf(file) || IsPdfRef(file);
         }

@@ -1,10 +1,10 @@
 using System;
-using Tools.Utilities.Converters;
 
 namespace Tools.Utilities.Util
 {
     /// <summary>
-    /// Kinds of values a property can hold. Null means no value.
+    /// Kinds of values a property can hold. Null means no value. The other parts' spellings are
+    /// members of the same value, so that a stored name means the same type in every part.
     /// </summary>
     public enum PropertyType
     {
@@ -14,6 +14,15 @@ namespace Tools.Utilities.Util
         Integer,
         Float,
         Bool,
-        Date
+        Date,
+        none = Null,
+        Unknown = Null,
+        Value = String,
+        STRING = String,
+        LONG = Integer,
+        INTEGER = Integer,
+        DOUBLE = Float,
+        BOOLEAN = Bool,
+        DATE = Date
     }
 }

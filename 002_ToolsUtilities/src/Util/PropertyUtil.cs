@@ -189,7 +189,7 @@ namespace Tools.Utilities.Util
             return PropertyUtil.GetTypeId(type, id);
         }
 
-        public static string GetValueKey(string key)
+        public static string GetValueKey(this string key)
         {
             return new string((from c in key
                         where char.IsLetterOrDigit(c)

@@ -97,7 +97,7 @@ namespace Tools.Utilities.Util
             }
         }
 
-        public static void Serialize(FileInfo file, object obj, Type type)
+        public static void Serialize(this FileInfo file, object obj, Type type)
         {
             if (IsXObject(type))
             {
@@ -119,7 +119,7 @@ namespace Tools.Utilities.Util
             }
         }
 
-        public static void Serialize<T>(FileInfo file, T obj)
+        public static void Serialize<T>(this FileInfo file, T obj)
         {
             Serialize(file, obj, typeof(T));
         }
@@ -129,7 +129,7 @@ namespace Tools.Utilities.Util
             Serialize(new FileInfo(path), obj);
         }
 
-        public static T Deserialize<T>(FileInfo file)
+        public static T Deserialize<T>(this FileInfo file)
         {
             using (var str = FileUtil.TryOpenRead(file))
             {

@@ -1,5 +1,4 @@
 using Polenter.Serialization;
-using Polenter.Serialization.Advanced.Serializing;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

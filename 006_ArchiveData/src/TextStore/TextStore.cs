@@ -1,4 +1,4 @@
-using static Tools.Utilities.Util;
+using Tools.Utilities.Util;
 using Tools.Utilities.BinaryStore;
 using System;
 using System.Collections.Generic;
@@ -17,7 +17,7 @@ namespace Archive.Data.TextStore
         public TextStore(Stream str) : base(str)
         {
             var bFile = new BinaryStore(str);
-            this.catalog = new BinaryCatalog(bFile.CreateRoot(null), 0);
+            this.catalog = new BinaryCatalog(bFile.CreateRoot(), 0);
         }
         public int Pages
         {

@@ -188,7 +188,8 @@ namespace Tools.Utilities.ObjectDictionary
 								if (offset < fs.Length - size)
 								{
 									T prev = Get((int)(fs.Length / size) - 1);
-									this.Set(prev, i);
+									fs.Seek(offset, SeekOrigin.Begin);
+									this.Set(prev, out byte[] bytes);
 									offset = fs.Length - size;
 								}
 								fs.SetLength(offset);

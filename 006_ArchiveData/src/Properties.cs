@@ -74,7 +74,7 @@ namespace Archive.Data
         public static readonly string recipientsCc = "_at_recipientsCc";
         public static readonly string sentDate = "_at_sentDate";
         public static readonly string receivedDate = "_at_receivedDate";
-        public static readonly string subject = "_at_subject";
+        public const string subject = "_at_subject";
         public static readonly string conversationTopic = "_at_conversationTopic";
         public static readonly string receivedStore = "_at_receivedStore";
         public static readonly string envelope = "_at_envelope";
@@ -88,6 +88,15 @@ namespace Archive.Data
         public static readonly string firstVersion = "_at_firstVersion";
         public static readonly string version = "_at_version";
         public static readonly string isLastVersion = "_at_isLastVersion";
+
+        // Archiving properties
+        public const string archived = "-at-archived";
+        public const string title = "-at-title";
+        public const string description = "-at-description";
+        public static readonly string archivingSource = "_at_archivingSource";
+        public static readonly string archivingDate = "_at_archivingDate";
+        public static readonly string archivingCategory = "_at_archivingCategory";
+        public static readonly string ArchivedFile = "_at_archivedFile";
 
         // AUDIT PROPERTIES
 

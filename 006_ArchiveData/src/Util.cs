@@ -18,6 +18,13 @@ namespace Archive.Data
         public static readonly string propertiesUri = "/_fennozo/object.px_";
         public static readonly string textUri = "/_fennozo/object.tx_";
         public static readonly string originalUri = "/_fennozo/original.bin";
+        public static readonly string fileUri = "convertable/";
+        public static readonly string originalFileUri = "original/";
+        public static readonly string zipFileUriExtension = ".zi_";
+        public static readonly string propertiesUriExtension = ".dx_";
+        public static readonly string comma = ",";
+        public static readonly string slash = "/";
+        public static readonly string nullSlash = "";
 
         public static readonly string pageSeparator = "\r\n\f\r\n";
         

@@ -4,7 +4,9 @@ using System.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using log4net;
-using Tools.AsyncProcessing;
+// A using of the namespace Tools.AsyncProcessing does not make its child namespace
+// AsyncProcessing nameable as "AsyncProcessing."; an alias does.
+using AsyncProcessing = Tools.AsyncProcessing.AsyncProcessing;
 using Tools.Utilities.Async;
 
 namespace PluginArchiver
@@ -18,6 +20,23 @@ namespace PluginArchiver
     private BlockingCollection<IZipStoreCreator> toExports;
     private AsyncProcessing.IAsyncProcessor<IZipStoreCreator> exportProcessor;
     private bool disposedValue;
+
+    /// <summary>
+    /// Up to count stores export at once. An export error goes to callback; when it answers true
+    /// the controller is cancelled, so queued stores are left and Enqueue refuses new ones.
+    /// </summary>
+    public ExportController(int count, Func<Exception, bool> callback, CancellationToken cancellationToken) : base(cancellationToken) {
+      toExports = new BlockingCollection<IZipStoreCreator>();
+      exportProcessor = new AsyncProcessing.AsyncProcessor<IZipStoreCreator>(count, Export, cts.Token);
+      // Cancelled rather than Stop(): the handler runs inside the processor's task, which Stop
+      // waits for.
+      exportProcessor.Error += (sender, e) => {
+        if (callback(e.Exception)) {
+          cts.Cancel();
+        }
+      };
+      tasks.Add(System.Threading.Tasks.Task.Factory.StartNew(Clearer, System.Threading.Tasks.TaskCreationOptions.LongRunning));
+    }
 
     /// <summary>
     /// Synchronous path: export, then delete the working directory.

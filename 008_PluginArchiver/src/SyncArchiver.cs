@@ -21,7 +21,8 @@ namespace PluginArchiver
     public SyncArchiver(Func<Exception, bool> callback) {
       // A setting of zero or less leaves exportController null, so every object is exported
       // synchronously on the calling thread.
-      var ms = Int32.Parse(AppSettings[nameof(ms)]);
+      // The key was written as nameof(ms) inside ms's own declaration, which does not compile.
+      var ms = Int32.Parse(AppSettings["ms"]);
       log.DebugFormat("AppSettings: ms = {0}", ms);
       if (ms > 0) {
         exportController = new ExportController(ms, callback, CancellationToken.None);

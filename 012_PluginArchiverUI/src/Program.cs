@@ -36,7 +36,7 @@ namespace PluginArchiverUI
     /// Shows the error box on a thread-pool thread through delegate BeginInvoke, so the caller
     /// returns at once and is not blocked by the modal box.
     /// </summary>
-    public static void AsyncDisplayError(System.Exception ex, System.Windows.Forms.MessageBoxButtons buttons = System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon icon = System.Windows.Forms.MessageBoxIcon.Hand)
+    public static void AsyncDisplayError(this System.Exception ex, System.Windows.Forms.MessageBoxButtons buttons = System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon icon = System.Windows.Forms.MessageBoxIcon.Hand)
     {
       Util.AsyncDisplayErrorDelegate asyncDisplayErrorDelegate = (Util.AsyncDisplayErrorDelegate) (() => Util.DisplayError(ex, buttons, icon));
       System.AsyncCallback callback = new System.AsyncCallback(Util.AsyncDisplayErrorCallback);

@@ -117,14 +117,14 @@ namespace Tools.Utilities.FileHandling
 
             parentPath = ConvertDirectory(parentPath);
 
-            // Leaves room in the total of 259 for the separator, a "_n" suffix and the added
+            // Leaves room in the total of 259 for the separator, a "_n" suffix and the
             // extension. For example, a 200-character folder leaves 49 characters for the name.
             int length2 = 259 - parentPath.Length - 5 - 5;
 
             if (length2 > length1)
                 length2 = length1;
 
-            return PathUtil.GetChildPath(parentPath, ConvertFile(PathUtil.GetFile(path), length2) + Path.GetExtension(path));
+            return PathUtil.GetChildPath(parentPath, ConvertFile(PathUtil.GetFile(path), length2));
         }
 
         #endregion Convert

@@ -93,6 +93,11 @@ namespace Tools.Utilities.Util
             };
 
             private Dictionary<string, object> sysInfo = null;
+
+            // In its own method, so that a runtime without the directory assembly (Mono) fails
+            // inside the caller's try.
+            private static object CurrentUserPrincipal() => UserPrincipal.Current;
+
             private Dictionary<string, object> SysInfo
             {
                 get
@@ -112,7 +117,7 @@ namespace Tools.Utilities.Util
                         // UserPrincipal.Current can throw COMException on machines not joined to a
                         // domain or when the directory is unreachable; one known error code is
                         // logged at debug only, everything else as an error.
-                        keyVals.AddRange(new object[] { UserPrincipal.Current }.GetKeyVals());
+                        keyVals.AddRange(new object[] { CurrentUserPrincipal() }.GetKeyVals());
                     }
                     catch (COMException e)
                     {

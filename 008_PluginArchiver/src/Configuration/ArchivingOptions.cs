@@ -15,6 +15,14 @@ namespace PluginArchiver.Configuration
 		/// Masks the three format bits; options &amp; ExportTypes drops Editable (0b1000).
 		/// </summary>
 		ExportTypes = 0b111,
-		Editable = 0b1000
+		Editable = 0b1000,
+		// Other spellings used by 015, 001 and this part share the values of the same choices.
+		None = 0,
+		MSG = Original,
+		Copy = Original,
+		Both = Original | PDF,
+		// Choices that exist nowhere else get their own bits.
+		RE_ARCHIVE = 0b10000,
+		Move = 0b100000
 	}
 }

@@ -378,7 +378,11 @@ namespace PluginArchiver.Configuration
 
             destinationPath = AppSettings["destinationPath"];
 
-            InitConfigurationPath(AppSettings["configPath"], args);
+            // Read under the same names as 011 (it had "configPath", and no add-in but 011 set the
+            // user settings path, so the others never saved user settings).
+            InitConfigurationPath(AppSettings["configurationPath"], args);
+
+            userSettingsPath = PathUtil.ResolveSpecialPath(string.Format(AppSettings["userSettingsPath"], args));
         }
     }
 }

@@ -7,6 +7,15 @@ namespace PluginArchiver.Configuration
 	{
 		Ignore,
 		Archive,
-		Ask
+		Ask,
+		// Other spellings of the same choices used by 013, 015 and 001 share the values, so a stored
+		// ReArchiveType string means the same in every add-in.
+		NO = Ignore,
+		Create = Ignore,
+		YES = Archive,
+		EachTime = Archive,
+		Replace = Archive,
+		ASK = Ask,
+		Option = Ask
 	}
 }

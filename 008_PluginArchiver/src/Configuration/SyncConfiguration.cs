@@ -98,6 +98,23 @@ namespace PluginArchiver.Configuration
             return false;
         }
 
+        // Defaults of Create and the relative path of a file's folder in a non-recursive sync
+        // folder (callers pass the folder of the document, so it is the folder itself).
+        private const string syncFolderFileEnding = "";
+        private const string defaultOfficeProfileId = "Default";
+        private const string hiddenOfficeProfileId = "Hidden";
+        private const string hiddenOfficeProfileSubfolder = @"\Hidden";
+        private const string hiddenOfficeProfileArchivingCategory = "Hidden";
+        private const string fsArchivingSource = "File system";
+        private const string autoArchivingDate = "Auto";
+        private const string hotFolderProfile1Id = "HotFolder1";
+        private const string hotFolderProfile2Id = "HotFolder2";
+        private const string hotFolderProfile3Id = "HotFolder3";
+        private const string sync1Folder = @"C:\Sync1";
+        private const string sync2Folder = @"C:\Sync2";
+        private const string sync3Folder = @"C:\Sync3";
+        private const string logLevel = "DEBUG";
+
         /// <summary>
         /// Built-in defaults used when no stored configuration exists; passed as the factory to
         /// GetCurrent.
@@ -106,6 +123,7 @@ namespace PluginArchiver.Configuration
         {
             var config = new SyncConfiguration();
 
+            // ArchivingOptions is an int property: the enum values below are cast to int.
             config.Profiles = new List<SyncProfile>
             {
                 new SyncProfile
@@ -117,7 +135,7 @@ namespace PluginArchiver.Configuration
                     ArchiveOriginal  = true,
                     ReArchiveType    = ReArchiveType.Ask.ToString(),
                     SetArchived      = true,
-                    ArchivingOptions = ArchivingOptions.MSG,
+                    ArchivingOptions = (int)ArchivingOptions.MSG,
                     Default          = true,
                     Enabled          = true,
 
@@ -137,7 +155,7 @@ namespace PluginArchiver.Configuration
                     ArchiveOriginal  = true,
                     ReArchiveType    = ReArchiveType.Ask.ToString(),
                     SetArchived      = true,
-                    ArchivingOptions = ArchivingOptions.MSG,
+                    ArchivingOptions = (int)ArchivingOptions.MSG,
                     Default          = false,
                     Enabled          = true,
 
@@ -159,7 +177,7 @@ namespace PluginArchiver.Configuration
                     ReArchiveType   = ReArchiveType.Archive.ToString(),
                     SetArchived     = true,
 
-                    ArchivingOptions = ArchivingOptions.MSG,
+                    ArchivingOptions = (int)ArchivingOptions.MSG,
                     Default          = false,
                     Enabled          = true,
 
@@ -184,7 +202,7 @@ namespace PluginArchiver.Configuration
                     ReArchiveType   = ReArchiveType.Archive.ToString(),
                     SetArchived     = true,
 
-                    ArchivingOptions = ArchivingOptions.PDF,
+                    ArchivingOptions = (int)ArchivingOptions.PDF,
                     Default          = false,
                     Enabled          = true,
 
@@ -209,7 +227,7 @@ namespace PluginArchiver.Configuration
                     ReArchiveType   = ReArchiveType.Archive.ToString(),
                     SetArchived     = true,
 
-                    ArchivingOptions = ArchivingOptions.PDF,
+                    ArchivingOptions = (int)ArchivingOptions.PDF,
                     Default          = false,
                     Enabled          = true,
 

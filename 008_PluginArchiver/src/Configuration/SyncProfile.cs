@@ -23,10 +23,11 @@ namespace PluginArchiver.Configuration
         // ==================================================================
 
         public static string GetExtension(ArchivingOptions archivingOptions) => 
-          (archivingOptions & ArchivingOptions.ExportTypes) switch
+          // Qualified: here ArchivingOptions alone binds to the int property, not the enum.
+          (archivingOptions & PluginArchiver.Configuration.ArchivingOptions.ExportTypes) switch
           {
-            ArchivingOptions.PDF => exportPdfCommandLineFileExtension.Value,
-            ArchivingOptions.XPS => exportXpsCommandLineFileExtension.Value,
+            PluginArchiver.Configuration.ArchivingOptions.PDF => exportPdfCommandLineFileExtension.Value,
+            PluginArchiver.Configuration.ArchivingOptions.XPS => exportXpsCommandLineFileExtension.Value,
             _                    => null
           };
 

@@ -48,6 +48,14 @@ namespace PluginArchiver.Configuration_V2
       Properties?.ForEach(p => p.ValueString = string.Format(p.ValueString, args));
       return args;
     }
+    /// <summary>
+    /// A copy whose Properties list and properties are its own, so changing the copy leaves this
+    /// profile as it is.
+    /// </summary>
+    public T Clone<T>() where T : Profile, new() {
+      return new T { Id = Id, ClientId = ClientId, CreatedBy = CreatedBy, CreatedDate = CreatedDate, Caption = Caption, Enabled = Enabled, Archive = Archive,
+        HotFolder = HotFolder, DescriptionPropertyId = DescriptionPropertyId, Properties = Properties?.Select(p => p.Clone()).ToList() };
+    }
     public override string ToString() {
       return $"{nameof(Profile)} {{ Id = {Id}, ClientId = {ClientId}, CreatedBy = {CreatedBy}, CreatedDate = {CreatedDate}, Caption = {Caption}, Enabled = {Enabled}, " +
         $"{nameof(Profile)} = {this.Archive}, HotFolder = {this.HotFolder}, " +

@@ -72,7 +72,9 @@ namespace Tools.Utilities.Util
     /// With a string, the id is stable: SHA-1 of its UTF-16 bytes, cut to 16 bytes. Without one, a
     /// new random id is made from a Guid.
     /// </summary>
-    public static string GetId(string str = null)
+    public static string GetId() => GetId(null);
+
+    public static string GetId(this string str)
     {
       if (str != null)
       {

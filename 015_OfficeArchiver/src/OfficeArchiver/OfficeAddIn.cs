@@ -272,7 +272,7 @@ namespace OfficeArchiver
             if (archiver == null) return;
             try
             {
-                var profile = SyncConfiguration.GetCurrent(throwEx: true).GetEnabledProfiles().Where(p => p.Default).FirstOrDefault();
+                var profile = SyncConfiguration.GetCurrent(true, true).GetEnabledProfiles().Where(p => p.Default).FirstOrDefault();
                 log.DebugFormat("profile: {0}", profile);
                 if (profile != null)
                 {
@@ -293,7 +293,7 @@ namespace OfficeArchiver
                                 {
                                     if (profile.GetReArchiveType() == ReArchiveType.Option)
                                     {
-                                        using (var dlg = new PluginArchiverUI.UI.ReArchiveDialog(ao: false))
+                                        using (var dlg = new PluginArchiverUI.UI.ReArchiveDialog(isApplyToAllCheckBoxVisible: false))
                                         {
                                             if (dlg.ShowDialog() == DialogResult.Yes)
                                             {
@@ -344,7 +344,7 @@ namespace OfficeArchiver
         {
             try
             {
-                var configEditor = SyncConfiguration.GetCurrent(throwEx: true).ConfigEditor;
+                var configEditor = SyncConfiguration.GetCurrent(true, true).ConfigEditor;
                 log.DebugFormat("configEditor: {0}", configEditor);
                 if (string.IsNullOrWhiteSpace(configEditor))
                 {

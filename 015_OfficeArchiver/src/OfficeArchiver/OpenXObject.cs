@@ -87,11 +87,11 @@ namespace OfficeArchiver
         {
             if (properties != null)
             {
-                Marshal.ReleaseComObject(properties);
+                if (Marshal.IsComObject(properties)) Marshal.ReleaseComObject(properties);
             }
             if (builtinProperties != null)
             {
-                Marshal.ReleaseComObject(builtinProperties);
+                if (Marshal.IsComObject(builtinProperties)) Marshal.ReleaseComObject(builtinProperties);
             }
         }
 

@@ -39,7 +39,7 @@ namespace OfficeArchiver
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(p);
+                    if (Marshal.IsComObject(p)) Marshal.ReleaseComObject(p);
                 }
                 return null;
             }).Where(p => p != null).ToList();
@@ -76,7 +76,7 @@ namespace OfficeArchiver
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(p);
+                    if (Marshal.IsComObject(p)) Marshal.ReleaseComObject(p);
                 }
             }
             return null;
@@ -134,7 +134,7 @@ namespace OfficeArchiver
             finally
             {
                 if (p != null)
-                    Marshal.ReleaseComObject(p);
+                    if (Marshal.IsComObject(p)) Marshal.ReleaseComObject(p);
             }
         }
         #endregion Properties

@@ -12,7 +12,15 @@ namespace PluginArchiverUI
 
     public static stdole.IPictureDisp ImageToPictureDisp(System.Drawing.Image image)
     {
-      return (stdole.IPictureDisp) System.Windows.Forms.AxHost.GetIPictureDispFromPicture(image);
+      try
+      {
+        return (stdole.IPictureDisp) System.Windows.Forms.AxHost.GetIPictureDispFromPicture(image);
+      }
+      catch (System.NotImplementedException)
+      {
+        // A runtime without COM pictures (Mono) shows the control without its image.
+        return null;
+      }
     }
 
     public static stdole.IPictureDisp IconToPictureDisp(System.Drawing.Icon icon)

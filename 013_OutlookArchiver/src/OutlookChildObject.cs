@@ -18,7 +18,7 @@ namespace OutlookArchiver
 
         public bool IsMsg => Uri.IsExtension(".MSG");
 
-        public bool IsZip => Util.IsZip(Path.GetExtension(Uri));
+        public bool IsZip => Extraction.Zip.Util.IsZip(Path.GetExtension(Uri));
 
         private Microsoft.Office.Interop.Outlook.Attachment attachment;
 
@@ -67,7 +67,8 @@ namespace OutlookArchiver
             if (attachment != null)
             {
                 // Only the COM attachment is released. A path-backed item holds nothing to free.
-                Marshal.ReleaseComObject(attachment);
+                if (Marshal.IsComObject(attachment))
+                    Marshal.ReleaseComObject(attachment);
             }
         }
     }

@@ -106,7 +106,8 @@ namespace OutlookArchiver
 				{
 					// The parent folder is released on every path, including when reading
 					// FolderPath throws.
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(parentFolder);
+					if (System.Runtime.InteropServices.Marshal.IsComObject(parentFolder))
+						System.Runtime.InteropServices.Marshal.ReleaseComObject(parentFolder);
 				}
 			}
 		}
@@ -158,7 +159,7 @@ namespace OutlookArchiver
 				}
 				finally
 				{
-					if (recipients != null)
+					if (recipients != null && System.Runtime.InteropServices.Marshal.IsComObject(recipients))
 						System.Runtime.InteropServices.Marshal.ReleaseComObject(recipients);
 				}
 			}
@@ -177,7 +178,7 @@ namespace OutlookArchiver
 				}
 				finally
 				{
-					if (recipients != null)
+					if (recipients != null && System.Runtime.InteropServices.Marshal.IsComObject(recipients))
 						System.Runtime.InteropServices.Marshal.ReleaseComObject(recipients);
 				}
 			}
@@ -393,7 +394,8 @@ namespace OutlookArchiver
 			log.DebugFormat("entryId: {0}", entryId);
 			if (item != null)
 			{
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+				if (System.Runtime.InteropServices.Marshal.IsComObject(item))
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
 				item = null;
 			}
 			// If no entry ID is known, item stays null after a refresh, and every type-switched
@@ -426,7 +428,8 @@ namespace OutlookArchiver
 			}
 			finally
 			{
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(itemProperties);
+				if (System.Runtime.InteropServices.Marshal.IsComObject(itemProperties))
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(itemProperties);
 			}
 		}
 
@@ -443,7 +446,8 @@ namespace OutlookArchiver
 			if (itemProperty != null)
 			{
 				object value = itemProperty.Value;
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(itemProperty);
+				if (System.Runtime.InteropServices.Marshal.IsComObject(itemProperty))
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(itemProperty);
 				return value;
 			}
 			return null;
@@ -459,7 +463,8 @@ namespace OutlookArchiver
 				// which the UnauthorizedAccessException handler does not catch.
 				ItemProperty itemProperty = GetItemProperty(property, userPropertyType, true);
 				itemProperty.Value = value;
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(itemProperty);
+				if (System.Runtime.InteropServices.Marshal.IsComObject(itemProperty))
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(itemProperty);
 			}
 			catch (UnauthorizedAccessException e)
 			{
@@ -494,21 +499,21 @@ namespace OutlookArchiver
 			}
 		}
 
-		public List<Configuration.Property> GetProperties()
+		public List<global::Configuration.Property> GetProperties()
 		{
 			// Each getter here hits COM. RecipientsTo and RecipientsCc each fetch and release the
 			// recipients collection separately.
-			return new List<Configuration.Property>()
+			return new List<global::Configuration.Property>()
 			{
-				new Configuration.Property(Archive.Data.Properties.sender, Sender),
-				new Configuration.Property(Archive.Data.Properties.recipientsTo, RecipientsTo),
-				new Configuration.Property(Archive.Data.Properties.recipientsCc, RecipientsCc),
-				new Configuration.Property(Archive.Data.Properties.sentDate, SentDate),
-				new Configuration.Property(Archive.Data.Properties.receivedDate, ReceivedDate),
-				new Configuration.Property(Archive.Data.Properties.createdDate, CreatedDate),
-				new Configuration.Property(Archive.Data.Properties.subject, Subject),
-				new Configuration.Property(Archive.Data.Properties.conversationTopic, ConversationTopic),
-				new Configuration.Property(Archive.Data.Properties.receivedStore, ReceivedStore)
+				new global::Configuration.Property(Archive.Data.Properties.sender, Sender),
+				new global::Configuration.Property(Archive.Data.Properties.recipientsTo, RecipientsTo),
+				new global::Configuration.Property(Archive.Data.Properties.recipientsCc, RecipientsCc),
+				new global::Configuration.Property(Archive.Data.Properties.sentDate, SentDate),
+				new global::Configuration.Property(Archive.Data.Properties.receivedDate, ReceivedDate),
+				new global::Configuration.Property(Archive.Data.Properties.createdDate, CreatedDate),
+				new global::Configuration.Property(Archive.Data.Properties.subject, Subject),
+				new global::Configuration.Property(Archive.Data.Properties.conversationTopic, ConversationTopic),
+				new global::Configuration.Property(Archive.Data.Properties.receivedStore, ReceivedStore)
 			};
 		}
 
@@ -619,7 +624,7 @@ namespace OutlookArchiver
 							// Any attachment not handed to an OutlookChildObject is released here,
 							// including every skipped one. Once handed over, ownership passes to
 							// the child object.
-							if (outlookChildObject == null)
+							if (outlookChildObject == null && System.Runtime.InteropServices.Marshal.IsComObject(attachment))
 								System.Runtime.InteropServices.Marshal.ReleaseComObject(attachment);
 						}
 						// The yield sits outside the try/finally so a created child is not
@@ -631,7 +636,8 @@ namespace OutlookArchiver
 				}
 				finally
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(attachments);
+					if (System.Runtime.InteropServices.Marshal.IsComObject(attachments))
+						System.Runtime.InteropServices.Marshal.ReleaseComObject(attachments);
 				}
 			}
 		}
@@ -716,7 +722,7 @@ namespace OutlookArchiver
 		{
 			// The item is released without being set to null, so the object must not be used after
 			// Dispose.
-			if (item != null)
+			if (item != null && System.Runtime.InteropServices.Marshal.IsComObject(item))
 				System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
 		}
 	}

@@ -15,6 +15,7 @@ using log4net;
 using log4net.Appender;
 using Microsoft.VisualStudio.Tools.Applications.Runtime;
 using OutlookArchiver.Configuration;
+using ArchivingOptions = OutlookArchiver.Configuration.ArchivingOptions;
 using OutlookArchiver.UI;
 using OutlookArchiver.Util;
 using PluginArchiver;
@@ -98,6 +99,7 @@ namespace OutlookArchiver
                 return currentProfile = "";
             }
         }
+        private string currentProfile;
 
         private IHashLog ErrorLog
         {
@@ -127,6 +129,8 @@ namespace OutlookArchiver
         }
         private IHashLog errorLog;
 
+        private static string profileId;
+        private static int? archivingOptions;
         private static string GetSentId(Microsoft.Office.Interop.Outlook.MailItem item)
         {
             var archiveOnSendIdType = (ArchiveIdType)OutlookConfiguration.GetCurrent(true, true).ArchiveOnSendIdType;
@@ -301,6 +305,98 @@ namespace OutlookArchiver
             }
         }
 
+        /// <summary>
+        /// Sent mail waiting for its copy in Sent Items (by sent id), then for the timer's re-stamps
+        /// (by EntryID). What Quit kept in sentProfileFile is read back on first use.
+        /// </summary>
+        private ConcurrentDictionary<string, OutlookProfile> SentProfiles
+        {
+            get
+            {
+                if(sentProfiles != null)
+                    return sentProfiles;
+                try
+                {
+                    if(sentProfileFile.Exists)
+                        return sentProfiles = new ConcurrentDictionary<string, OutlookProfile>(sentProfileFile.Deserialize<Dictionary<string, OutlookProfile>>());
+                }
+                catch(Exception ex)
+                {
+                    log.Error(ex);
+                }
+                return sentProfiles = new ConcurrentDictionary<string, OutlookProfile>();
+            }
+        }
+        private ConcurrentDictionary<string, OutlookProfile> sentProfiles;
+        private FileInfo sentProfileFile;
+
+        private void ThisAddIn_Startup(object sender, System.EventArgs e)
+        {
+            log.Info($"{nameof(ThisAddIn_Startup)}");
+            try
+            {
+                InitConfiguration(CurrentProfile);
+                sentProfileFile = new FileInfo(PathUtil.GetChildPath(PluginArchiver.Configuration.Configuration.rootPath, new string[] { "outlook-sent-profiles.xml" }));
+                log.DebugFormat("SentProfiles.Count: {0}", SentProfiles.Count);
+                Application.ItemSend += Application_ItemSend;
+                Application.NewMailEx += Application_NewMailEx;
+                Application.Quit += ThisAddIn_Quit;
+                Application.Session.GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderSentMail).Items.ItemAdd += SentItems_ItemAdd;
+                // Without a ribbon, the context menus get the archive buttons when they open.
+                if(!isRibbon)
+                {
+                    Application.ItemContextMenuDisplay += Application_ItemContextMenuDisplay;
+                    Application.FolderContextMenuDisplay += Application_FolderContextMenuDisplay;
+                }
+                // Buttons with the same Tag share their Click, so these handlers also serve the
+                // context menus' buttons.
+                var commandBar = ActiveExplorer.CommandBars.Add(PluginArchiver.Configuration.Configuration.AppSettings[applicationSupplierKey], Microsoft.Office.Core.MsoBarPosition.msoBarTop, false, true);
+                Microsoft.Office.Core.CommandBarButton AddButton(string tag, string resourceKey, Microsoft.Office.Core.CommandBarButtonClickEventHandler click)
+                {
+                    var commandBarButton = (Microsoft.Office.Core.CommandBarButton)commandBar.Controls.Add(Microsoft.Office.Core.MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true);
+                    commandBarButton.Tag = tag;
+                    commandBarButton.Caption = Resources.Get(resourceKey);
+                    commandBarButton.Style = Microsoft.Office.Core.MsoButtonStyle.msoButtonCaption;
+                    commandBarButton.Click += click;
+                    return commandBarButton;
+                }
+                foreach(var button in archiveButtons)
+                {
+                    var commandBarButton = AddButton(button.Tag, button.ResourceKey, (Microsoft.Office.Core.CommandBarButton Ctrl, ref bool CancelDefault) =>
+                    {
+                        if(button.ContextType == ContextType.ITEM)
+                            ArchiveButton_Click(Ctrl, ref CancelDefault, button.ArchivingOptions);
+                        else
+                            ArchiveFolderButton_Click(Ctrl, ref CancelDefault, button.ArchivingOptions);
+                    });
+                    commandBarButton.Style = Microsoft.Office.Core.MsoButtonStyle.msoButtonIconAndCaption;
+                    commandBarButton.Picture = Resources.GetPicture(button.Picture);
+                }
+                archiverOptionsEditorButton = AddButton("OA_OPTIONS_BUTTON_2015", "ARCHIVING_OPTIONS", OptionsButton_Click);
+                AddButton("OA_USER_SETTINGS_BUTTON_2015", "USER_SETTINGS_TITLE", UserSettingsButton_Click);
+                AddButton("OA_CLEAR_ERROR_LOG_BUTTON_2015", "CLEAR_ERROR_LOG", ClearErrorLogButton_Click);
+                AddButton("OA_REPORT_ISSUE_BUTTON_2015", "REPORT_ISSUE", ReportIssueButton_Click);
+                AddButton("OA_SHOW_LOG_FILE_BUTTON_2015", "SHOW_LOG_FILE", ExploreToLogPathButton_Click);
+                AddButton("OA_SHOW_ROOT_FOLDER_BUTTON_2015", "SHOW_ROOT_FOLDER", ExploreToRootPathButton_Click);
+                UpdateUI();
+                // As in SyncArchiver: with "ms" at 0 or less, stores are exported on the calling
+                // thread.
+                var ms = Int32.Parse(PluginArchiver.Configuration.Configuration.AppSettings["ms"]);
+                log.DebugFormat("AppSettings: ms = {0}", ms);
+                if(ms > 0)
+                    exportController = new ExportController(ms, PluginArchiverUI.Util.DisplayExportError, System.Threading.CancellationToken.None);
+                timer = new System.Timers.Timer(1000);
+                timer.Elapsed += timer_Elapsed;
+                timer.Start();
+            }
+            catch(Exception ex)
+            {
+                log.Error(ex);
+                OutlookUtil.DisplayReportError(ex);
+            }
+        }
+
+        private bool quit;
         private void ThisAddIn_Quit()
         {
             // Both Quit and Shutdown can arrive, and the flag makes the second call a no-op.
@@ -327,6 +423,7 @@ namespace OutlookArchiver
             log.Info($"{nameof(ThisAddIn_Shutdown)}");
             ThisAddIn_Quit();
         }
+        private bool isRibbon;
         #region Ribbon Extensibility
         protected override Microsoft.Office.Core.IRibbonExtensibility CreateRibbonExtensibilityObject()
         {
@@ -345,6 +442,12 @@ namespace OutlookArchiver
         enum ContextType { ITEM, FOLDER };
         partial class Button
         {
+            public string Tag { get; }
+            public string ResourceKey { get; }
+            public ContextType ContextType { get; }
+            public string ContextResourceKey { get; }
+            public string Picture { get; }
+            public ArchivingOptions ArchivingOptions { get; }
             public Button(string tag, string resourceKey, ContextType contextType, string contextResourceKey, string picture, ArchivingOptions archivingOptions)
             {
                 Tag = tag;
@@ -371,6 +474,7 @@ namespace OutlookArchiver
                 return Application.ActiveExplorer();
             }
         }
+        private Microsoft.Office.Core.CommandBarButton archiverOptionsEditorButton;
         private void UpdateUI()
         {
             var archiverOptionsEditorEnabled = PluginArchiver.Configuration.Configuration.ArchiverOptionsEditorEnabled;
@@ -517,7 +621,7 @@ namespace OutlookArchiver
                     extractorStore.Extracted += (_, e) => extracted(e);
                     try
                     {
-                        extractorStore.Traverse(path);
+                        extractorStore.Traverse(path, System.Threading.CancellationToken.None);
                     }
                     finally
                     {
@@ -633,6 +737,7 @@ namespace OutlookArchiver
                 processedCount += ProcessChildObjects(outlookObject, profile, zipStoreCreator, properties);
             return processedCount;
         }
+        private IExportController exportController;
         private int ExportOutlookObject(OutlookObject outlookObject, OutlookProfile profile, string path)
         {
             string id = null;
@@ -1339,6 +1444,8 @@ namespace OutlookArchiver
             return (uint)date.Subtract(offset).TotalSeconds;
         }
 
+        private System.Timers.Timer timer;
+        private DateTime archived;
         private void timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             // The timer is stopped while the handler runs, so ticks never overlap. The finally
@@ -1429,7 +1536,7 @@ namespace OutlookArchiver
                                                 outlookObject.Dispose();
                                             }
                                     }
-                                    else
+                                    else if(System.Runtime.InteropServices.Marshal.IsComObject(obj))
                                         System.Runtime.InteropServices.Marshal.ReleaseComObject(obj);
                                 }
                                 catch(Exception ex)
@@ -1448,7 +1555,13 @@ namespace OutlookArchiver
             }
         }
         #region VSTO generated code
+        internal Microsoft.Office.Interop.Outlook.Application Application;
         private Microsoft.Office.Tools.CustomTaskPaneCollection CustomTaskPanes;
+        private void InternalStartup()
+        {
+            this.Startup += new System.EventHandler(ThisAddIn_Startup);
+            this.Shutdown += new System.EventHandler(ThisAddIn_Shutdown);
+        }
         [global::System.Diagnostics.DebuggerNonUserCode()]
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
         public ThisAddIn(Microsoft.Office.Tools.Outlook.Factory factory, System.IServiceProvider serviceProvider) : 

@@ -3,7 +3,12 @@
 // writes each object with its type name, so that Deserialize(stream) gives back the same type.
 using System.IO;
 using System.Text;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Serialization;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 
 namespace Polenter.Serialization
 {
@@ -26,6 +31,8 @@ namespace Polenter.Serialization
                 TypeNameHandling = TypeNameHandling.All,
                 TypeNameAssemblyFormatHandling = full ? TypeNameAssemblyFormatHandling.Full : TypeNameAssemblyFormatHandling.Simple,
                 Formatting = Formatting.Indented,
+                NullValueHandling = NullValueHandling.Ignore,
+                ContractResolver = new Resolver(),
             });
         }
 
@@ -45,5 +52,11 @@ namespace Polenter.Serialization
                 return serializer.Deserialize(json);
             }
         }
+    }
+
+    class Resolver : DefaultContractResolver
+    {
+        protected override IList<JsonProperty> CreateProperties(Type type, MemberSerialization memberSerialization)
+            => base.CreateProperties(type, MemberSerialization.OptOut).Where(p => p.Writable && p.Readable && !p.AttributeProvider.GetAttributes(typeof(XmlIgnoreAttribute), true).Any()).ToList();
     }
 }

@@ -69,7 +69,7 @@ namespace PluginArchiverUI.UI
       this.profileComboBox.ValueMember = "Value";
       // Each profile shows its caption, or its Id when the caption is blank, and the Profile
       // object itself is the selected value.
-      this.profileComboBox.DataSource = (object) new BindingSource((object) profiles.Select<Profile, KeyValuePair<string, object>>((Func<Profile, KeyValuePair<string, object>>) (p => new KeyValuePair<string, object>(string.IsNullOrWhiteSpace(p.Caption) ? p.Id : p.Caption, (object) p))), (string) null);
+      this.profileComboBox.DataSource = (object) new BindingSource((object) profiles.Select<Profile, KeyValuePair<string, object>>((Func<Profile, KeyValuePair<string, object>>) (p => new KeyValuePair<string, object>(string.IsNullOrWhiteSpace(p.Caption) ? p.Id : p.Caption, (object) p))).ToList(), (string) null);
       ComboBox archivingOptionsComboBox = this.archivingOptionsComboBox;
       // The first entry carries an empty string value, which the ArchivingOptions getter reads as
       // null, meaning the profile's own setting.
@@ -83,7 +83,7 @@ namespace PluginArchiverUI.UI
       // when no text is found.
       Func<KeyValuePair<string, object>, bool> func2 = (Func<KeyValuePair<string, object>, bool>) (o => !o.Key.StartsWith("ARCHIVING_OPTIONS_"));
       {
-        archivingOptionsComboBox.DataSource = (object) new BindingSource((object) keyValuePairArray1.Concat<KeyValuePair<string, object>>(names.Select<string, KeyValuePair<string, object>>(func1).Where<KeyValuePair<string, object>>(func2)), (string) null);
+        archivingOptionsComboBox.DataSource = (object) new BindingSource((object) keyValuePairArray1.Concat<KeyValuePair<string, object>>(names.Select<string, KeyValuePair<string, object>>(func1).Where<KeyValuePair<string, object>>(func2)).ToList(), (string) null);
         this.archivingOptionsComboBox.DisplayMember = "Key";
         this.archivingOptionsComboBox.ValueMember = "Value";
         // Selection is applied only after both data sources are bound, since assigning

@@ -167,7 +167,7 @@ namespace OutlookArchiver.UI
         {
             // The summary is suppressed for silent runs and after a user cancel.
             if (!nodialog && !canceled)
-                Util.DisplayInfo(Resources.Get("OBJECT_S_ARCHIVED_MESSAGE", processedCount, count));
+                PluginArchiverUI.Util.DisplayInfo(Resources.Get("OBJECT_S_ARCHIVED_MESSAGE", processedCount, count));
 
             this.Close();
         }

@@ -80,7 +80,8 @@ namespace OutlookArchiver.Util
                                             }
                                             finally
                                             {
-                                                Marshal.ReleaseComObject(exchangeUser);
+                                                if (Marshal.IsComObject(exchangeUser))
+                                                    Marshal.ReleaseComObject(exchangeUser);
                                             }
                                         }
                                         break;
@@ -93,7 +94,8 @@ namespace OutlookArchiver.Util
                                             }
                                             finally
                                             {
-                                                Marshal.ReleaseComObject(exchangeDistributionList);
+                                                if (Marshal.IsComObject(exchangeDistributionList))
+                                                    Marshal.ReleaseComObject(exchangeDistributionList);
                                             }
                                         }
                                         break;
@@ -106,7 +108,8 @@ namespace OutlookArchiver.Util
                                             }
                                             finally
                                             {
-                                                Marshal.ReleaseComObject(exchangeUser);
+                                                if (Marshal.IsComObject(exchangeUser))
+                                                    Marshal.ReleaseComObject(exchangeUser);
                                             }
                                         }
                                         break;
@@ -122,7 +125,8 @@ namespace OutlookArchiver.Util
                                             }
                                             finally
                                             {
-                                                Marshal.ReleaseComObject(propertyAccessor);
+                                                if (Marshal.IsComObject(propertyAccessor))
+                                                    Marshal.ReleaseComObject(propertyAccessor);
                                             }
                                         }
                                         break;
@@ -151,7 +155,7 @@ namespace OutlookArchiver.Util
             }
             finally
             {
-                if (addressEntry != null)
+                if (addressEntry != null && Marshal.IsComObject(addressEntry))
                     Marshal.ReleaseComObject(addressEntry);
             }
         }
@@ -176,7 +180,8 @@ namespace OutlookArchiver.Util
             }
             finally
             {
-                Marshal.ReleaseComObject(propertyAccessor);
+                if (Marshal.IsComObject(propertyAccessor))
+                    Marshal.ReleaseComObject(propertyAccessor);
             }
             return null;
         }
@@ -202,7 +207,8 @@ namespace OutlookArchiver.Util
                     }
                     finally
                     {
-                        Marshal.ReleaseComObject(recipient);
+                        if (Marshal.IsComObject(recipient))
+                            Marshal.ReleaseComObject(recipient);
                     }
                 if (sr.Length > 0)
                     return sr.ToString(1, sr.Length - 1);

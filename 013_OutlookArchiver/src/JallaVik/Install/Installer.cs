@@ -1,7 +1,6 @@
 using System.Configuration.Install;
 using System.Reflection;
 using System.Windows.Forms;
-using Tools.Installation.Event;
 
 namespace JallaVik.Install
 {

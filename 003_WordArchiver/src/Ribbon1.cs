@@ -29,8 +29,8 @@ namespace WordArchiver
 
             try
             {
-                rgFennoZo.Label = rgFennoZo2.Label = Configuration.AppSettings[applicationSupplierKey];
-                rbArchive.Label = Resources.Get("SEND_TO_FORMAT", Configuration.AppSettings[applicationProductKey]);
+                rgFennoZo.Label = rgFennoZo2.Label = PluginArchiver.Configuration.Configuration.AppSettings[applicationSupplierKey];
+                rbArchive.Label = Resources.Get("SEND_TO_FORMAT", PluginArchiver.Configuration.Configuration.AppSettings[applicationProductKey]);
                 rbOptions.Label = Resources.Get("ARCHIVING_OPTIONS");
 
                 SyncConfiguration config = SyncConfiguration.GetCurrent(true, false);
@@ -50,8 +50,8 @@ namespace WordArchiver
                 ToggleSendToButton(SyncConfiguration.GetCurrent(true, true));
 
                 fsWatcher = new FileSystemWatcher(
-                    PathUtil.GetParentPath(Configuration.configurationPath, 1),
-                    PathUtil.GetFile(Configuration.configurationPath, "\t"));
+                    PathUtil.GetParentPath(PluginArchiver.Configuration.Configuration.configurationPath, 1),
+                    PathUtil.GetFile(PluginArchiver.Configuration.Configuration.configurationPath, "\t"));
                 // Events stay off while the watcher is configured and are turned on only after the
                 // Changed handler is attached, so no change is lost or raised half set up.
                 fsWatcher.EnableRaisingEvents = false;
@@ -83,7 +83,7 @@ namespace WordArchiver
             {
                 // Runs on a watcher thread, and one save can raise several Changed events, so the
                 // reload may run more than once.
-                ToggleSendToButton(SyncConfiguration.GetCurrent(false, true));
+                ToggleSendToButton(SyncConfiguration.GetCurrent(true, true));
             }
             catch (Exception ex)
             {

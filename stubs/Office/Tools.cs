@@ -2,8 +2,8 @@
 // Microsoft.Office.Tools.Outlook, Microsoft.Office.Tools.Ribbon,
 // Microsoft.VisualStudio.Tools.Applications.Runtime): the add-in base classes, factories and
 // collections that the add-ins' generated code calls, and IStartup, through which the host
-// stand-in loads an add-in as Office does. Word and Excel add-in bases derive from AddInBase the
-// same way as OutlookAddInBase.
+// stand-in loads an add-in as Office does. Word and Excel add-ins derive from AddInBase itself;
+// their factories and the ribbon designer's types are in Ribbon.cs.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -68,7 +68,10 @@ namespace Microsoft.Office.Tools
         protected virtual void Initialize() { }
         protected virtual void InitializeDataBindings() { }
         protected virtual void FinishInitialization() => OnStartup();
-        protected virtual IRibbonExtensibility CreateRibbonExtensibilityObject() => null;
+        /// <summary>The designer ribbons (CreateRibbonObjects) behind one ribbon manager; none gives null.</summary>
+        protected virtual IRibbonExtensibility CreateRibbonExtensibilityObject() => CreateRibbonObjects() is var ribbons && ribbons.Length > 0 ? new Ribbon.RibbonManager(ribbons) : null;
+        /// <summary>A new instance of each designer ribbon (RibbonBase) of the add-in's assembly.</summary>
+        protected virtual Ribbon.IRibbonExtension[] CreateRibbonObjects() => Array.ConvertAll(Array.FindAll(GetType().Assembly.GetTypes(), t => typeof(Ribbon.RibbonBase).IsAssignableFrom(t) && !t.IsAbstract), t => (Ribbon.IRibbonExtension)Activator.CreateInstance(t));
         protected virtual void OnStartup() => Startup?.Invoke(this, EventArgs.Empty);
         protected virtual void OnShutdown() => Shutdown?.Invoke(this, EventArgs.Empty);
         public void BeginInit() { }
@@ -121,9 +124,9 @@ namespace Microsoft.Office.Tools.Outlook
 
 namespace Microsoft.Office.Tools.Ribbon
 {
-    public class RibbonFactory { }
+    public partial class RibbonFactory { }
 
-    public class RibbonCollectionBase
+    public partial class RibbonCollectionBase
     {
         protected RibbonCollectionBase(RibbonFactory factory) => Factory = factory;
         protected RibbonFactory Factory { get; }

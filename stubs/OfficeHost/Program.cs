@@ -1,4 +1,5 @@
-// Stand-in for the Office application as an add-in's host (Outlook here): loads the add-in as
+// Stand-in for the Office application as an add-in's host (Outlook, Word or Excel, after the
+// add-in's factory; Word and Excel open --document after the ribbon's load): loads the add-in as
 // Office does (ThisAddIn created through the runtime's factory, initialisation, the ribbon, the
 // startup, the ribbon's callbacks named in its XML), reports what the add-in built, does one user
 // action, lets the add-in run for a while and shuts it down (Quit, then Shutdown). An exception
@@ -16,6 +17,9 @@ using System.Xml.Linq;
 using Microsoft.Office.Core;
 using Microsoft.VisualStudio.Tools.Applications.Runtime;
 using Outlook = Microsoft.Office.Interop.Outlook;
+using Word = Microsoft.Office.Interop.Word;
+using Excel = Microsoft.Office.Interop.Excel;
+using IDocumentHost = Microsoft.Office.Interop.IDocumentHost;
 
 namespace OfficeHost
 {
@@ -24,18 +28,24 @@ namespace OfficeHost
         const string usage = @"Usage: OfficeHost.exe <add-in.dll> [--option value]...
   --mailbox <dir>          Outlook: the mailbox folder, <dir>\<store>\<folder>\...\<EntryID>.msg
   --profile <name>         Outlook: the MAPI profile in use (default: the default profile)
+  --document <file>        Word, Excel: the document opened after the start, a plain file (a new document
+                           saved to that file when missing); its properties are kept in .<file name>.properties
   --folder <folder path>   the explorer's current folder: \\store\Inbox\Sub, or Inbox\Sub in the first store
   --select <item>[,...]    the explorer's selection: EntryIDs or item files of the mailbox
   --action <action>        the one user action, after the start:
       click:<tag>          the command bar button(s) with that Tag
       menu:<control id>    the ribbon control's onAction (the context menus' buttons)
+      ribbon:<control id>  the same (Word, Excel: a ribbon button, by its Name)
+      save                 Word, Excel: save the active document, as the user does
       itemmenu:<tag>       the item context menu (add-ins without ribbon), then its button with that Tag
       foldermenu:<tag>     the same for the folder context menu
       send:<item>          send a mail: an EntryID or an item file
       newmail:<file>       deliver the item file into the Inbox
+  --times <n>              do the action n times in turn; default 1
   --wait <seconds>         how long the add-in runs (its timers) before quitting; default 0
   --answer <button>[,...]  the answers to the modal dialogs, in turn (Yes, No, OK, Cancel or a button's
-                           text); later dialogs get Cancel, No or OK";
+                           text; <check box text>+<button> clicks the check box first); later dialogs
+                           get Cancel, No or OK";
 
         static int errors;
         static readonly object answerLock = new object();
@@ -90,6 +100,9 @@ namespace OfficeHost
             }
             var options = Enumerable.Range(0, args.Length / 2).ToDictionary(i => args[2 * i + 1].Substring(2), i => args[2 * i + 2]);
             string Option(string name, string value = null) => options.TryGetValue(name, out var v) ? v : value;
+            // Mono's inotify file watcher takes a backslash path as it is and never fires; its
+            // managed watcher goes through MONO_IOMAP, as the add-ins' configuration watchers need.
+            Environment.SetEnvironmentVariable("MONO_MANAGED_WATCHER", "1");
 
             var addInPath = Path.GetFullPath(args[0]);
             AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
@@ -108,6 +121,17 @@ namespace OfficeHost
                 services[typeof(Outlook.Application)] = outlook = new Outlook.Application(Option("mailbox") ?? throw new ArgumentException("--mailbox is missing"), Option("profile"));
                 outlook.Displayed += item => Log($"displayed: {Describe(item)}");
                 ribbonId = "Microsoft.Outlook.Explorer";
+            }
+            IDocumentHost documents = null;
+            if(factory is Microsoft.Office.Tools.Word.ApplicationFactory)
+            {
+                services[typeof(Word.Application)] = documents = new Word.Application();
+                ribbonId = "Microsoft.Word.Document";
+            }
+            if(factory is Microsoft.Office.Tools.Excel.ApplicationFactory)
+            {
+                services[typeof(Excel.Application)] = documents = new Excel.Application();
+                ribbonId = "Microsoft.Excel.Workbook";
             }
             var explorer = outlook?.ActiveExplorer();
 
@@ -162,6 +186,9 @@ namespace OfficeHost
                 foreach(var field in type.GetFields(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(System.Timers.Timer)))
                     Log(field.GetValue(field.IsStatic ? null : addIn) is System.Timers.Timer timer ? $"timer {field.Name}: {(timer.Enabled ? "running" : "stopped")}, every {timer.Interval} ms" : $"timer {field.Name}: none");
 
+                if(Option("document") is string document)
+                    Try($"open {document}", () => documents.Open(document));
+
                 // The user's action.
                 if(Option("folder") is string folder)
                     explorer.CurrentFolder = FindFolder(outlook, folder);
@@ -171,6 +198,8 @@ namespace OfficeHost
                 var kind = action.Split(':')[0];
                 var argument = action.Substring(Math.Min(action.Length, kind.Length + 1));
                 Log($"action: {(action == "" ? "none" : action)}");
+                // --times repeats the action in the same session (a second send of the same document).
+                for(var time = int.Parse(Option("times", "1")); time > 0; time--)
                 switch(kind)
                 {
                     case "":
@@ -179,7 +208,11 @@ namespace OfficeHost
                         Try(action, () => explorer.CommandBars.Buttons.First(b => b.Tag == argument).Execute());
                         break;
                     case "menu":
+                    case "ribbon":
                         Callback(controls[argument].OnAction, controls[argument]);
+                        break;
+                    case "save":
+                        Try(action, documents.Save);
                         break;
                     case "itemmenu":
                     case "foldermenu":
@@ -246,11 +279,14 @@ namespace OfficeHost
                 {
                     var buttons = Controls(form).OfType<Button>().ToList();
                     var answer = answers.Count > 0 ? answers.Dequeue() : null;
+                    var boxes = Controls(form).OfType<CheckBox>().Where(c => c.Visible && answer != null && answer.Split('+').Reverse().Skip(1).Contains(c.Text.Replace("&", ""))).ToList();
+                    answer = answer?.Split('+').Last();
                     var button = (answer == null ? new[] { "Cancel", "No", "OK" } : new[] { answer }).SelectMany(a => buttons.Where(b => b.Text.Replace("&", "") == a || b.DialogResult.ToString() == a)).FirstOrDefault();
                     var text = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(form) ?? string.Join(" | ", Controls(form).Where(c => c is Label || c is TextBox).Select(c => c.Text).Where(t => !string.IsNullOrWhiteSpace(t)));
-                    Log($"dialog \"{form.Text}\": {text} -> {button?.Text ?? "closed"}");
+                    Log($"dialog \"{form.Text}\": {text} -> {string.Concat(boxes.Select(b => $"{b.Text}+"))}{button?.Text ?? "closed"}");
                     form.BeginInvoke((Action)(() =>
                     {
+                        boxes.ForEach(b => b.Checked = !b.Checked);
                         if(button != null)
                             button.PerformClick();
                         else

@@ -8,6 +8,8 @@ namespace ExcelArchiver
 {
 	internal class ExcelObject : OpenXObject<Workbook>
 	{
+		private static readonly ILog log;
+
 		static ExcelObject() { log = LogManager.GetLogger(typeof(ExcelObject)); }
 
 		/// <summary>

@@ -29,9 +29,9 @@ namespace ExcelArchiver
             OfficeArchiver.OfficeAddIn<Microsoft.Office.Interop.Excel.Workbook>.InitConfiguration();
             try
             {
-                rgFennoZo.Label = Configuration.AppSettings[applicationSupplierKey];
-                rgFennoZo2.Label = Configuration.AppSettings[applicationSupplierKey];
-                rbArchive.Label = Resources.Get("SEND_TO_FORMAT", Configuration.AppSettings[applicationProductKey]);
+                rgFennoZo.Label = PluginArchiver.Configuration.Configuration.AppSettings[applicationSupplierKey];
+                rgFennoZo2.Label = PluginArchiver.Configuration.Configuration.AppSettings[applicationSupplierKey];
+                rbArchive.Label = Resources.Get("SEND_TO_FORMAT", PluginArchiver.Configuration.Configuration.AppSettings[applicationProductKey]);
                 rbOptions.Label = Resources.Get("ARCHIVING_OPTIONS");
 
                 // A null configuration means the plugin is disabled, so both buttons are hidden
@@ -50,7 +50,7 @@ namespace ExcelArchiver
                 ToggleSendToButton(SyncConfiguration.GetCurrent(true, true));
 
                 // The watcher covers only the configuration file itself, not its whole folder.
-                fsWatcher = new FileSystemWatcher(Tools.Utilities.Util.PathUtil.GetParentPath(Configuration.configurationPath), Tools.Utilities.Util.PathUtil.GetFile(Configuration.configurationPath));
+                fsWatcher = new FileSystemWatcher(Tools.Utilities.Util.PathUtil.GetParentPath(PluginArchiver.Configuration.Configuration.configurationPath), Tools.Utilities.Util.PathUtil.GetFile(PluginArchiver.Configuration.Configuration.configurationPath));
                 // Events stay off until the filter and handler are set, so no change is missed or
                 // handled half-configured.
                 fsWatcher.EnableRaisingEvents = false;
@@ -84,7 +84,7 @@ namespace ExcelArchiver
         {
             try
             {
-                ToggleSendToButton(SyncConfiguration.GetCurrent(false, true));
+                ToggleSendToButton(SyncConfiguration.GetCurrent(true, true));
             }
             catch (Exception ex)
             {

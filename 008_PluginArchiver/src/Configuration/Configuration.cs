@@ -211,7 +211,7 @@ namespace PluginArchiver.Configuration
             set { _ConfigEditor = value; }
         }
 
-        public static readonly string defaultConfigEditor = "notepad";
+        public static readonly string defaultConfigEditor = "ConfigurationEditor.exe";
 
         public string LogFile
         {

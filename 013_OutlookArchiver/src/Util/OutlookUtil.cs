@@ -321,7 +321,7 @@ namespace OutlookArchiver.Util
                             log.Error("Error attaching SysInfo", ex);
                             exceptions.Add(ex);
                         }
-                        if (!string.IsNullOrWhiteSpace(PluginArchiver.Configuration.Configuration.userSettingsPath))
+                        if (System.IO.File.Exists(PluginArchiver.Configuration.Configuration.userSettingsPath))
                         {
                             try
                             {

@@ -19,7 +19,7 @@ namespace OfficeArchiver
 
         bool Save(TDoc doc);
         void Export(TDoc doc, object path, string extension = null);
-        void ProcessObject(object obj, string path, ArchivingOptions archivingOptions = ArchivingOptions.None);
+        void ProcessObject(object obj, string path = null, ArchivingOptions archivingOptions = ArchivingOptions.None);
         /// <summary>
         /// Setting Cancel to true in an implementation stops the host's save.
         /// </summary>

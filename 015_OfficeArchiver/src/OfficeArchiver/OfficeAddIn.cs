@@ -104,8 +104,9 @@ namespace OfficeArchiver
         #region Functions
 
         /// <summary>
-        /// Only ever called with ArchivingOptions.None, so the plugin object is opened read-only
-        /// and only the title, subject, description and archived-date properties are written.
+        /// Only ever called with ArchivingOptions.None. The plugin object is opened writable, so that
+        /// the id, path, version and first version are kept in the document with the title,
+        /// subject and description.
         /// </summary>
         private void SyncObject(TDoc doc)
         {
@@ -117,7 +118,7 @@ namespace OfficeArchiver
                 SyncProfile profile = folder.GetProfile();
                 if (profile != null)
                 {
-                    using (var pluginObject = GetPluginObject(doc, !ao.HasFlag(ArchivingOptions.RE_ARCHIVE)))
+                    using (var pluginObject = GetPluginObject(doc, false))
                     {
                         var firstVersionId = (string)pluginObject.GetPropertyValue(Properties.id);
                         var version = Convert.ToInt32(pluginObject.GetPropertyValue(Properties.version));
@@ -267,7 +268,7 @@ namespace OfficeArchiver
         /// Archives on demand using the first enabled default profile. An unsaved document is saved
         /// first, and nothing happens if that save fails.
         /// </summary>
-        public void ProcessObject(object obj, string path, ArchivingOptions archivingOptions = ArchivingOptions.None)
+        public void ProcessObject(object obj, string path = null, ArchivingOptions archivingOptions = ArchivingOptions.None)
         {
             if (archiver == null) return;
             try

@@ -7,7 +7,7 @@ namespace Microsoft.Office.Core
     /// <summary>
     /// The properties for the document or template. Read/write.
     /// </summary>
-    [ComImport, Guid("2DF8D04D-5BFA-101B-BDE5-00AA0044DE52"), TypeIdentifier]
+    [ComImport, Guid("2DF8D04D-5BFA-101B-BDE5-00AA0044DE52")]
     public interface DocumentProperties : System.Collections.IEnumerable
     {
         /// <summary>
@@ -32,10 +32,11 @@ namespace Microsoft.Office.Core
 
 
     /// <summary>
-    /// TypeIdentifier lets these local declarations stand in for the Office interop types with the
-    /// same GUIDs, so no primary interop assembly is needed at run time.
+    /// These declarations with the Office GUIDs stand in for the primary interop assembly's types.
+    /// They are not TypeIdentifier (embedded) types: those cannot be named from the add-ins that
+    /// override OpenXObject's properties, nor from the host, and Mono does not unify them.
     /// </summary>
-    [ComImport, TypeIdentifier, Guid("2DF8D04E-5BFA-101B-BDE5-00AA0044DE52"), DefaultMember("Value")]
+    [ComImport, Guid("2DF8D04E-5BFA-101B-BDE5-00AA0044DE52"), DefaultMember("Value")]
     public interface DocumentProperty
     {
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
@@ -71,7 +72,6 @@ namespace Microsoft.Office.Core
     /// <summary>
     /// The values must match the Office enumeration, because they are passed through COM unchanged.
     /// </summary>
-    [TypeIdentifier("2df8d04c-5bfa-101b-bde5-00aa0044de52", "Microsoft.Office.Core.MsoDocProperties")]
     public enum MsoDocProperties
     {
         //

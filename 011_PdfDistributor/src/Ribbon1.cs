@@ -10,7 +10,6 @@ using PdfDistributor.Configuration;
 using PdfDistributor.UI;
 using PdfDistributor.Properties;
 using Tools.Utilities.Util;
-using PdfDistributor.Util;
 using Microsoft.Office.Interop.Word;
 
 namespace PdfDistributor {
@@ -18,6 +17,11 @@ namespace PdfDistributor {
     private static readonly ILog log = LogManager.GetLogger(typeof(PdfDistributor.Ribbon1));
 
     private static readonly string applicationSupplierKey = "applicationSupplier";
+
+    /// <summary>
+    /// The document paths sent in this session.
+    /// </summary>
+    private readonly System.Collections.Generic.HashSet<string> distributed = new System.Collections.Generic.HashSet<string>();
 
     private void Ribbon1_Load(object sender, RibbonUIEventArgs e) {
 
@@ -44,7 +48,7 @@ namespace PdfDistributor {
 
       } catch (Exception error) {
         log.Error(error);
-        Util.Util.AsyncDisplayError(error);
+        PluginArchiverUI.Util.AsyncDisplayError(error);
       }
 
       sw.Stop();
@@ -112,13 +116,13 @@ namespace PdfDistributor {
               // repeat question.
               distributed.Add(path);
 
-              Util.Util.DisplayInfo(PluginArchiverUI.Localization.Resources.Get("SUCCESSFULLY_SENT_MESSAGE", PathUtil.GetFile(path, "\t")));
+              PluginArchiverUI.Util.DisplayInfo(PluginArchiverUI.Localization.Resources.Get("SUCCESSFULLY_SENT_MESSAGE", PathUtil.GetFile(path, "\t")));
             }
           }
         }
       } catch (Exception error) {
         log.Error(error);
-        Util.Util.DisplayError(error);
+        PluginArchiverUI.Util.DisplayError(error);
       }
     }
 
@@ -144,7 +148,7 @@ namespace PdfDistributor {
 
         log.Error(error);
 
-        Util.Util.DisplayError(error);
+        PluginArchiverUI.Util.DisplayError(error);
 
         // After any failure the settings file is still opened with its associated program.
         Process.Start(PluginArchiver.Configuration.Configuration.configurationPath);

@@ -11,8 +11,6 @@ using System.Linq;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using System.Security.Cryptography;
-using Tools.Utilities.Extension;
-using Tools.Logging;
 using Distribution.Data;
 using Tools.Utilities.Checker;
 using Tools.Utilities.Util;
@@ -32,7 +30,7 @@ namespace PdfDistributor.Configuration {
         .Get(f => {
           // The id is whatever follows the first underscore in the file name, so
           // "distribute_a_b.config" gives "a_b"; a name with no underscore throws here.
-          var id = PathUtil.GetFile(f.Name).Split(new char[] { '_' }, 2)[1];
+          var id = PathUtil.GetFile(f.Name, null).Split(new char[] { '_' }, 2)[1];
           var distributionProfile = SerializerUtil.Deserialize<DistributionProfile>(f);
           distributionProfile.SetSettingValue(DistributionType.id, id);
           distributionProfile.SetSettingValue(DistributionType.rootPath, PathUtil.GetParentPath(f));

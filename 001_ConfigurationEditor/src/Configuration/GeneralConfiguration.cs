@@ -1,10 +1,8 @@
 using ConfigurationEditor.Localization;
-using ConfigurationEditor.Utilities;
 using ConfigurationEditor.ViewModels;
 using ConfigurationEditor.ViewModels.Controls;
 using log4net.Core;
 using OutlookArchiver.Configuration;
-using OutlookArchiver.Configuration.Utilities;
 using PdfDistributor.Configuration;
 using PluginArchiver.Configuration;
 using System;

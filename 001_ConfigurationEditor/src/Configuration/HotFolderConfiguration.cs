@@ -1,10 +1,8 @@
 using ConfigurationEditor.Localization;
-using ConfigurationEditor.Utilities;
 using ConfigurationEditor.ViewModels;
 using ConfigurationEditor.ViewModels.Controls;
 using MvvmValidation;
 using OutlookArchiver.Configuration;
-using OutlookArchiver.Configuration.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -21,11 +21,12 @@ namespace ConfigurationEditor.Configuration {
         }
         /// <summary>
         /// Copying is offered only when the item type has exactly one public instance Clone method.
-        /// Overloads throw AmbiguousMatchException, which counts as not copyable.
+        /// Overloads throw AmbiguousMatchException, which counts as not copyable, and so does a
+        /// generic Clone&lt;T&gt; (DistributorProfile inherits only those), which cannot be invoked.
         /// </summary>
         public virtual bool CanCopy(object obj) {
             try {
-                return type.GetMethod("Clone", BindingFlags.Instance | BindingFlags.Public) != null;
+                return type.GetMethod("Clone", BindingFlags.Instance | BindingFlags.Public)?.IsGenericMethodDefinition == false;
             } catch (AmbiguousMatchException) {
                 return false;
             }

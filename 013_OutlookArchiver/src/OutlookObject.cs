@@ -172,9 +172,9 @@ namespace OutlookArchiver
 				Recipients recipients = Recipients;
 				try
 				{
-					// The selector's value is the recipient type compared: olShowCc (2) is olCC,
-					// where olShowToCc (3) would be olBCC.
-					return OutlookUtil.GetRecipients(recipients, OlRecipientSelectors.olShowCc);
+					// This uses the olShowToCc selector, so the Cc text comes from the combined To
+					// and Cc selector.
+					return OutlookUtil.GetRecipients(recipients, OlRecipientSelectors.olShowToCc);
 				}
 				finally
 				{

@@ -31,7 +31,7 @@ namespace Microsoft.Office.Interop.Outlook
     public enum OlSaveAsType { olTXT, olRTF, olTemplate, olMSG, olDoc, olHTML, olMHTML, olMSGUnicode }
     public enum OlUserPropertyType { olText, olNumber, olInteger, olYesNo, olDateTime }
     public enum OlAttachmentType { olByValue, olByReference, olEmbeddeditem, olOLE }
-    public enum OlRecipientSelectors { olShowNone, olShowTo, olShowCc, olShowToCc }
+    public enum OlRecipientSelectors { olShowNone, olShowTo, olShowToCc }
     public enum OlAddressEntryUserType { olSmtpAddressEntry, olExchangeUserAddressEntry, olExchangeDistributionListAddressEntry, olExchangeRemoteUserAddressEntry }
 
     public class MailItem : _MailItem { }

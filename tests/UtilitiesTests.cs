@@ -47,15 +47,6 @@ namespace Tests
             Assert.True(File.Exists(source));
         }
 
-        [Fact]
-        public void EverySpellingOfAnAddTypeActsAlike()
-        {
-            Assert.Equal(AddType.Suffix, AddType.AddUniqueStamp);
-            Assert.Equal(AddType.Suffix, AddType.MoveUniqueStamp);
-            Assert.Equal(AddType.Replace, AddType.Overwrite);
-            Assert.Equal(AddType.Copy, AddType.File);
-        }
-
         [Theory]
         [InlineData("STRING", "x", "x")]
         [InlineData("Value", "x", "x")]

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Archive.Data;
 using Configuration;
+using Tools.Utilities.BinaryStore;
 using Xunit;
 
 namespace Tests
@@ -82,6 +83,21 @@ namespace Tests
                 var read = new Archive.Data.TextStore.TextStore(str);
                 Assert.Equal(2, read.Pages);
                 Assert.StartsWith("page two", read.GetText(2, 1).Single());
+            }
+        }
+
+        // A property store in a section that has a sibling after it reads only its own bytes.
+        [Fact]
+        public void PropertyStoreInASectionFollowedByAnother()
+        {
+            using (var str = new MemoryStream())
+            {
+                var root = new BinaryStore(str).CreateRoot();
+                new Archive.Data.PropertyStore.PropertyStore(root).SetPropertyValue("subject", "Hello");
+                root.CreateSibling("next section");
+
+                var read = new Archive.Data.PropertyStore.PropertyStore(new BinaryStore(str).GetRoot());
+                Assert.Equal("Hello", read.GetPropertyValue("subject"));
             }
         }
 

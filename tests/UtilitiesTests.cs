@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml.Serialization;
+using Tools.Utilities.DataObjects_V2.Table;
 using Tools.Utilities.FileHandling;
 using Tools.Utilities.ObjectDictionary;
 using Tools.Utilities.Util;
@@ -117,6 +119,36 @@ namespace Tests
             Assert.False(again.ContainsKey(1L));
             Assert.True(again.TryGetValue(2L, out var value));
             Assert.Equal(20L, value);
+        }
+
+        // Compaction on dispose fills the deleted slots from the highest down, so no deleted key
+        // is copied back.
+        [Fact]
+        public void HashLogCompactionKeepsExactlyTheLiveKeys()
+        {
+            var path = TestUtil.Child(TestUtil.NewDirectory(), "hash.log");
+            using (var log = (IDisposable)HashLog.Create(path))
+            {
+                var hashLog = (IHashLog)log;
+                for (long key = 1; key <= 6; ++key)
+                    hashLog.Add(key, key * 10);
+                foreach (var key in new[] { 2L, 3L, 5L })
+                    Assert.True(hashLog.Delete(key));
+            }
+            var again = HashLog.Create(path);
+            Assert.Equal(new[] { 1L, 4L, 6L }, new[] { 1L, 2L, 3L, 4L, 5L, 6L }.Where(again.ContainsKey));
+            Assert.True(again.TryGetValue(6L, out var value));
+            Assert.Equal(60L, value);
+        }
+
+        [Fact]
+        public void TableSavesWithTheDefaultEncoding()
+        {
+            var path = TestUtil.Child(TestUtil.NewDirectory(), "table.csv");
+            var table = new Table(new[] { "a;b", "1;2" }) { FileObject = new FileHandler(path) };
+            table.Save();
+            Assert.Equal(table.GetText(), File.ReadAllText(path));
+            Assert.Contains("1;2", File.ReadAllText(path));
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Tools.Utilities.Util;
 
 namespace Tools.Utilities.BinaryStore
 {
@@ -113,8 +114,8 @@ namespace Tools.Utilities.BinaryStore
 
         public T Get<T>(int index)
         {
-            section.Seek(offsets[index]);
-            return section.Get<T>();
+            using (var bytes = new MemoryStream(this[index]))
+                return SerializerUtil.Deserialize<T>(bytes);
         }
 
         public byte[] this[int index]

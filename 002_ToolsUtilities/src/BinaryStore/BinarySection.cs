@@ -325,8 +325,8 @@ namespace Tools.Utilities.BinaryStore
         {
             if (Length > 0)
             {
-                Seek();
-                return SerializerUtil.Deserialize<T>(str);
+                using (var bytes = new MemoryStream(GetBytes()))
+                    return SerializerUtil.Deserialize<T>(bytes);
             }
             return default(T);
         }

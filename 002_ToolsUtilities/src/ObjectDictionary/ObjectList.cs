@@ -177,10 +177,10 @@ namespace Tools.Utilities.ObjectDictionary
 				{
 					try
 					{
-						// On dispose each deleted interior slot gets the current last record
-						// copied into it and the file is shortened, so slot numbers of moved
-						// records change.
-						this.deleted.ToList().ForEach(i =>
+						// On dispose each deleted interior slot, from the highest down, gets the
+						// current last record copied into it and the file is shortened, so slot
+						// numbers of moved records change.
+						this.deleted.OrderByDescending(i => i).ToList().ForEach(i =>
 						{
 							long offset = (long)i * size;
 							if (offset < fs.Length)

@@ -326,7 +326,7 @@ namespace Tools.Utilities.DataObjects_V2.Table
             if (arg1 is FileHandler fo) fileObject = fo;
 
             // Without a FileHandler in arg1, the file is written to the table's own FileObject.
-            FileUtil.TryWriteAllText((fileObject ?? FileObject).File, GetText(lines, headerType, arg2), encoding);
+            FileUtil.TryWriteAllText((fileObject ?? FileObject).File, GetText(lines, headerType, arg2), encoding ?? Encoding.UTF8);
         }
     }
 }

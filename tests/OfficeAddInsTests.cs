@@ -75,7 +75,8 @@ namespace Tests
         }
 
         // Job 12's rules: a configuration that cannot be had (its path is a folder) disables the
-        // add-in and hides its buttons; one without an enabled default profile hides the send group.
+        // add-in, hides its buttons and leaves an opened document alone; one without an enabled
+        // default profile hides the send group.
         [Theory]
         [InlineData(false, "callback GetVisible(rbArchive) = False", "callback GetVisible(rbOptions) = False")]
         [InlineData(true, "callback GetVisible(rgFennoZo) = False", "callback GetVisible(rbOptions) = True")]
@@ -86,7 +87,7 @@ namespace Tests
                 Configure(run, "Word", isDefault: false);
             else
                 Directory.CreateDirectory(ConfigPath(run, "Word"));
-            var output = run.Run(AddIn("Word"));
+            var output = run.Run(AddIn("Word"), "--document", Document(run, "doc.docx"));
 
             Assert.Equal(0, run.ExitCode);
             Assert.Contains(hidden, output);

@@ -16,7 +16,8 @@ namespace Tests
         }
 
         // Jobs 1 and 11: the add-in starts in the host, builds its configuration, ribbon, menus,
-        // command bar and timer, and on quit keeps the pending sent profiles for the next start.
+        // command bar and timer, and on quit stops the timer and keeps the pending sent profiles for
+        // the next start.
         [Fact]
         public void StartsAndQuitsKeepingPendingSentProfiles()
         {
@@ -31,6 +32,7 @@ namespace Tests
             Assert.Contains("callback GetContent(folder-items-menu) = <menu", output);
             Assert.Equal(12, output.Split('\n').Count(l => l.Contains("command bar \"")));
             Assert.Contains("timer timer: running", output);
+            Assert.Contains("timer timer: stopped", output.Substring(output.IndexOf("[host] quit")));
             var sentProfiles = File.ReadAllText(Path.Combine(root, "outlook-sent-profiles.xml"));
             var entryId = Path.GetFileNameWithoutExtension(Directory.GetFiles(Path.Combine(mailbox, "user@mailbox.example", "Sent Items")).Single());
             Assert.Contains(entryId, sentProfiles);

@@ -21,7 +21,6 @@ namespace PluginArchiver
     public SyncArchiver(Func<Exception, bool> callback) {
       // A setting of zero or less leaves exportController null, so every object is exported
       // synchronously on the calling thread.
-      // The key was written as nameof(ms) inside ms's own declaration, which does not compile.
       var ms = Int32.Parse(AppSettings["ms"]);
       log.DebugFormat("AppSettings: ms = {0}", ms);
       if (ms > 0) {

@@ -329,6 +329,8 @@ namespace OutlookArchiver
         }
         private ConcurrentDictionary<string, OutlookProfile> sentProfiles;
         private FileInfo sentProfileFile;
+        // Kept for as long as the add-in runs, so that its ItemAdd event keeps coming.
+        private Microsoft.Office.Interop.Outlook.Items sentItems;
 
         private void ThisAddIn_Startup(object sender, System.EventArgs e)
         {
@@ -341,7 +343,8 @@ namespace OutlookArchiver
                 Application.ItemSend += Application_ItemSend;
                 Application.NewMailEx += Application_NewMailEx;
                 Application.Quit += ThisAddIn_Quit;
-                Application.Session.GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderSentMail).Items.ItemAdd += SentItems_ItemAdd;
+                sentItems = Application.Session.GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderSentMail).Items;
+                sentItems.ItemAdd += SentItems_ItemAdd;
                 // Without a ribbon, the context menus get the archive buttons when they open.
                 if(!isRibbon)
                 {
@@ -396,7 +399,7 @@ namespace OutlookArchiver
             }
         }
 
-        private bool quit;
+        private volatile bool quit;
         private void ThisAddIn_Quit()
         {
             // Both Quit and Shutdown can arrive, and the flag makes the second call a no-op.
@@ -406,6 +409,7 @@ namespace OutlookArchiver
             quit = true;
             try
             {
+                timer?.Stop();
                 exportController?.Stop(false);
                 if(sentProfiles != null)
                     sentProfileFile.Serialize(sentProfiles.Reverse().Take(999).Reverse().ToDictionary(k => k.Key, k => k.Value));
@@ -1449,7 +1453,7 @@ namespace OutlookArchiver
         private void timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             // The timer is stopped while the handler runs, so ticks never overlap. The finally
-            // block restarts it.
+            // block restarts it unless the add-in has quit.
             timer.Stop();
             try
             {
@@ -1551,7 +1555,8 @@ namespace OutlookArchiver
             }
             finally
             {
-                timer.Start();
+                if(!quit)
+                    timer.Start();
             }
         }
         #region VSTO generated code

@@ -183,8 +183,12 @@ namespace OfficeHost
                 foreach(CommandBar bar in explorer?.CommandBars ?? new CommandBars())
                     foreach(CommandBarControl control in bar.Controls)
                         Log($"command bar \"{bar.Name}\" button {control.Tag}: \"{control.Caption}\"{(control.Visible ? "" : " (hidden)")}{((control as CommandBarButton)?.Picture != null ? " (picture)" : "")}");
-                foreach(var field in type.GetFields(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(System.Timers.Timer)))
-                    Log(field.GetValue(field.IsStatic ? null : addIn) is System.Timers.Timer timer ? $"timer {field.Name}: {(timer.Enabled ? "running" : "stopped")}, every {timer.Interval} ms" : $"timer {field.Name}: none");
+                void Timers()
+                {
+                    foreach(var field in type.GetFields(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(System.Timers.Timer)))
+                        Log(field.GetValue(field.IsStatic ? null : addIn) is System.Timers.Timer timer ? $"timer {field.Name}: {(timer.Enabled ? "running" : "stopped")}, every {timer.Interval} ms" : $"timer {field.Name}: none");
+                }
+                Timers();
 
                 if(Option("document") is string document)
                     Try($"open {document}", () => documents.Open(document));
@@ -248,6 +252,7 @@ namespace OfficeHost
                 if(outlook != null)
                     Try("Quit", outlook.RaiseQuit);
                 Try("Shutdown", addIn.Shutdown);
+                Timers();
             }
             Log($"done, {errors} error(s) in the add-in's callbacks");
             Console.Out.Flush();

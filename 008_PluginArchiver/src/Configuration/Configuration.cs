@@ -378,8 +378,7 @@ namespace PluginArchiver.Configuration
 
             destinationPath = AppSettings["destinationPath"];
 
-            // Read under the same names as 011 (it had "configPath", and no add-in but 011 set the
-            // user settings path, so the others never saved user settings).
+            // Every add-in reads its configuration and user settings paths under these names.
             InitConfigurationPath(AppSettings["configurationPath"], args);
 
             userSettingsPath = PathUtil.ResolveSpecialPath(string.Format(AppSettings["userSettingsPath"], args));

@@ -335,6 +335,7 @@ namespace OfficeArchiver
 
         public void Application_DocChange(TDoc doc)
         {
+            if (archiver == null) return;
             if (doc != null)
             {
                 RaiseFolderChanged(GetSyncFolder(doc));

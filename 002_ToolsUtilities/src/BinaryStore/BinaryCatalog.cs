@@ -85,7 +85,7 @@ namespace Tools.Utilities.BinaryStore
             if (index + count > offsets.Count)
                 count = offsets.Count - index;
 
-            using (BinaryReader reader = section.GetReader(offsets[index]))
+            using (BinaryReader reader = section.GetReader(GetOffset(index)))
                 for (int i = 0; i < count; ++i)
                     yield return reader.ReadBytes(GetLength(index + i, 1));
         }
@@ -104,7 +104,7 @@ namespace Tools.Utilities.BinaryStore
         public IEnumerable<int> GetOffsets(int index, int count)
         {
             // Subtracting 4 gives positions as seen from before the count prefix.
-            return offsets.Skip(index).Select(o => o - 4);
+            return offsets.Skip(index).Take(count).Select(o => o - 4);
         }
 
         public string GetText(int index, ref int count)
@@ -128,7 +128,7 @@ namespace Tools.Utilities.BinaryStore
             {
                 // Assigning null removes the record. Otherwise the new value keeps the key already
                 // stored for that index.
-                SetBytes(value != null ? new byte[][] { value } : null, value != null ? new byte[][] { keys[index] } : null, index, 1);
+                SetBytes(value != null ? new byte[][] { value } : null, value != null && size > 0 ? new byte[][] { keys[index] } : null, index, 1);
             }
         }
 
@@ -178,6 +178,9 @@ namespace Tools.Utilities.BinaryStore
 
             List<int> offsets = new List<int>();
             bytes = bytes ?? new List<byte[]>();
+            // Keys are checked before the section changes, so a bad key leaves the catalog as it was.
+            if (size > 0 && ((keys?.Count ?? 0) != bytes.Count || (keys?.Any(k => k.Length != size) ?? false)))
+                throw new InvalidDataException("Invalid key size");
             for (int i = 0; i < bytes.Count; ++i)
             {
                 offsets.Add(offset);

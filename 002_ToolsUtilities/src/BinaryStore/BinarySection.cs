@@ -48,8 +48,8 @@ namespace Tools.Utilities.BinaryStore
         {
             if (parent)
             {
-                if (this.parent != null && this.parent.next != null)
-                    this.parent.next.Shift(diff);
+                if (this.parent != null)
+                    this.parent.Shift(diff, true);
             }
             else
             {
@@ -266,7 +266,7 @@ namespace Tools.Utilities.BinaryStore
             if (child != null)
                 return child.GetSibling(diff);
             // Needs room for at least a length prefix before any child can be read.
-            if (Length > 4)
+            if (Length >= 4)
             {
                 using (BinaryReader reader = GetReader())
                 {
@@ -393,8 +393,8 @@ namespace Tools.Utilities.BinaryStore
             int diff = length - count;
             if (diff != 0)
             {
-                Resize(diff, offset);
-                SetBytes(length, -4);
+                Resize(diff, offset + count);
+                SetBytes(Length, -4);
             }
             if (length > 0)
             {

@@ -63,11 +63,11 @@ namespace Tools.Utilities.ObjectDictionary
 
 		/// <summary>
 		/// Duplicates get -1 and are dropped from the batch written to disk; other values get
-		/// consecutive indices from Count.
+		/// consecutive indices from the file's record count, deleted slots included.
 		/// </summary>
 		public override int[] Add(params long[] objects)
 		{
-			int index = this.Count;
+			int index = base.Count;
 
 			int[] indices = objects.Select(o =>
 			{

@@ -73,12 +73,12 @@ namespace Tools.Utilities.ObjectDictionary
 		}
 
 		/// <summary>
-		/// Indices are handed out from Count, so they line up with the file only while there are no
-		/// pending deleted slots; a duplicate key gets -1 and is not written.
+		/// Indices are handed out from the file's record count, deleted slots included, so they match
+		/// the slots written; a duplicate key gets -1 and is not written.
 		/// </summary>
 		public override int[] Add(params KeyValuePair<long, long>[] objects)
 		{
-			int index = this.Count;
+			int index = base.Count;
 			
 			int[] indices = objects.Select(o =>
 			{

@@ -143,15 +143,17 @@ namespace Tests
             {
                 Setting<TextControlViewModel>(settings, "Id").Value = "Count";
                 Setting<DropdownControlViewModel>(settings, "Type").Value = Tools.Utilities.Util.PropertyType.INTEGER.ToString();
-                Assert.IsType<TextControlViewModel<int>>(settings.Last());
+                Assert.IsType<TextControlViewModel<long>>(settings.Last());
             });
             var count = Setting<TextControlViewModel>(properties.SelectedItem.Settings, "Value");
-            Assert.IsType<TextControlViewModel<int>>(count);
+            Assert.IsType<TextControlViewModel<long>>(count);
             Assert.ThrowsAny<Exception>(() => count.Value = "many");
             Assert.False(editor.IsValid());
             Assert.False(editor.SaveCommand.CanExecute(null));
-            count.Value = "42";
+            count.Value = "3000000000";
             Assert.True(editor.SaveCommand.CanExecute(null));
+            Assert.Equal("3000000000", count.Value);
+            count.Value = "42";
 
             // Hot folders: a directory added (its path required and unique), the Inbox one removed.
             var folders = Assert.IsType<ListControlViewModel>(editor.Tabs[2].Settings.Single());
@@ -192,6 +194,23 @@ namespace Tests
             Assert.Null(saved.HotFolders[0].ProfileId);
             Assert.Equal("Project", saved.HotFolders[1].ProfileId);
             Assert.True(saved.HotFolders[1].Enabled);
+        }
+
+        public class UnnamedElements
+        {
+            [System.Xml.Serialization.XmlElement]
+            public string First { get; set; }
+
+            [System.Xml.Serialization.XmlElement(IsNullable = true)]
+            public string Second { get; set; }
+        }
+
+        // An XmlElement attribute without a name keys its editor by the property's name.
+        [Fact]
+        public void EachPropertyWithAnUnnamedXmlElementGetsAnEditor()
+        {
+            var settings = new ConfigurationEditor.Configuration.Configuration(null, typeof(UnnamedElements)).GetSettings(new UnnamedElements());
+            Assert.Equal(new[] { "First", "Second" }, settings.Select(s => s.Key).OrderBy(k => k));
         }
 
         [Fact]

@@ -64,7 +64,7 @@ namespace ConfigurationEditor.Configuration
 					var attribute = (XmlElementAttribute)p.GetCustomAttributes(typeof(XmlElementAttribute), true).FirstOrDefault();
 					// The XmlElement name is used when present, so lookup keys match the
 					// serialized element names rather than the property names.
-					return new KeyValuePair<string, PropertyInfo>(attribute != null ? attribute.ElementName : p.Name, p);
+					return new KeyValuePair<string, PropertyInfo>(!string.IsNullOrEmpty(attribute?.ElementName) ? attribute.ElementName : p.Name, p);
 				})
 				.GroupBy(k => k.Key, (_, g) => g.First()).ToDictionary(k => k.Key, k => k.Value);
 		}

@@ -55,7 +55,7 @@ namespace ConfigurationEditor.Configuration {
         private static SettingViewModel GetPropertyValueControl(global::Configuration.Property property) {
             switch (property.GetPropertyType()) {
                 case PropertyType.INTEGER:
-                    return TextControlViewModel<int>.Create(propertyValueKey, property, propertyValueProperty, false, c => AssertValidInteger(c));
+                    return TextControlViewModel<long>.Create(propertyValueKey, property, propertyValueProperty, false, c => AssertValidInteger(c));
                 case PropertyType.DOUBLE:
                     return TextControlViewModel<double>.Create(propertyValueKey, property, propertyValueProperty, false, c => AssertValidFloat(c));
                 case PropertyType.BOOLEAN:

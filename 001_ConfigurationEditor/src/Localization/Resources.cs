@@ -134,8 +134,8 @@ namespace ConfigurationEditor.Localization
 
 		public System.Collections.IDictionaryEnumerator GetEnumerator() => GetResourceDict().GetEnumerator();
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetResourceDict().GetEnumerator();
-		public void Close() => resourceStream.Close();
-		public void Dispose() => resourceStream.Dispose();
+		public void Close() { resourceStream.Close(); defaultResourceStream.Close(); }
+		public void Dispose() { resourceStream.Dispose(); defaultResourceStream.Dispose(); }
 
 		private void InitializeStream(Assembly assembly, CultureInfo culture)
 		{

@@ -7,8 +7,8 @@ namespace ConfigurationEditor.ViewModels.Controls
 	internal static class Util
 	{
 		/// <summary>
-		/// Returns a getter of the property of obj. A value of another type is converted, e.g. the
-		/// long that an INTEGER custom property holds is read as int.
+		/// Returns a getter of the property of obj. A value of another type is converted with the
+		/// invariant culture.
 		/// </summary>
 		public static Func<T> GetGetValue<T>(object obj, PropertyInfo property)
 		{

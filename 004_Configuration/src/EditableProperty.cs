@@ -22,9 +22,9 @@ namespace Configuration
         public EditableProperty(KeyValuePair<string, object> value) : this(value.Key, value.Value) { }
 
         /// <summary>
-        /// Merges properties that share an Id, in list order. Ignore keeps the earlier one, Delete
-        /// and Replace take the later one. Append joins both values split on ';', dropping blanks
-        /// and duplicates, sorted. Appending "b;a" to "a;c" gives "a;b;c".
+        /// Merges properties that share an Id, in list order. Ignore and TryAdd keep the earlier
+        /// one, Delete and Replace take the later one. Append joins both values split on ';',
+        /// dropping blanks and duplicates, sorted. Appending "b;a" to "a;c" gives "a;b;c".
         /// </summary>
         public static List<EditableProperty> Unify(IList<EditableProperty> editableProperties)
         {
@@ -36,6 +36,7 @@ namespace Configuration
                         switch (p2.GetEditType())
                         {
                             case Configuration.EditType.Ignore:
+                            case Configuration.EditType.TryAdd:
                                 return p1;
                             case Configuration.EditType.Delete:
                             case Configuration.EditType.Replace:
@@ -46,6 +47,7 @@ namespace Configuration
                                     case Configuration.EditType.Delete:
                                     case Configuration.EditType.Ignore:
                                         return p2;
+                                    case Configuration.EditType.TryAdd:
                                     case Configuration.EditType.Replace:
                                     case Configuration.EditType.Append:
                                         // Cloned before the value is joined, so the input

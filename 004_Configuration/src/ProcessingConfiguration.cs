@@ -28,7 +28,7 @@ namespace Configuration
 		public List<String> Files { get; set; }
 
 		/// <summary>
-		/// Entries look like "section:task" with ":status[:text]" suffixes appended as processing
+		/// Entries look like "section:task" with "[:text]:status" suffixes appended as processing
 		/// moves on; the last colon segment is the current status.
 		/// </summary>
 		[XmlArrayItem("Task")]
@@ -68,7 +68,7 @@ namespace Configuration
 			int index = Tasks.FindIndex(t => t.Split(':').Last() != TaskStatusType.Finished.ToString());
 			if (index > -1)
 			{
-				Tasks[index] = Tasks[index] + ':' + taskStatus + (String.IsNullOrWhiteSpace(text) ? "" : ':' + text);
+				Tasks[index] = Tasks[index] + (String.IsNullOrWhiteSpace(text) ? "" : ':' + text) + ':' + taskStatus;
 				return true;
 			}
 			return false;

@@ -130,9 +130,8 @@ namespace Configuration
 			if (IntervalHours > 0)
 			{
 				sb.Append(IntervalHours.ToString()).Append(':');
-				// Stop is written only when after start, so overnight windows lose their stop on
-				// output.
-				if (StopHour > StartHour) sb.Append(StopHour.ToString()).Append(':');
+				// Stop 0 is left out, as a missing stop reads back as 0.
+				if (StopHour != 0) sb.Append(StopHour.ToString()).Append(':');
 			}
 			// Drops the trailing ':'.
 			if (!String.IsNullOrWhiteSpace(Text)) return sb.ToString(0, sb.Length - 1) + '|' + Text;

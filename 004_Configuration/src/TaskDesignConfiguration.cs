@@ -20,6 +20,7 @@ namespace Configuration {
         public TaskDesignConfiguration Clone() {
             return new TaskDesignConfiguration {
                 ChoiceId = ChoiceId,
+                Script = Script,
                 Choices = Choices == null ? null : Choices.Select(c => c.Clone()).ToList()
             };
         }

@@ -126,7 +126,7 @@ namespace Configuration.Data
                         ? ReadLines().Select(l => {
                             var values = l.Split(new[] { '\t' }, count);
 
-                            return new[] { String.Join("|", keyCols.Select(c => values[c])) }.Concat(valueCols.Select(c => values[c])).ToArray();
+                            return new[] { String.Join("|", keyCols.Select(c => c < values.Length ? values[c] : "")) }.Concat(valueCols.Select(c => c < values.Length ? values[c] : "")).ToArray();
                         })
                         : ReadLines().SelectMany(l => GetListValues(l.Split(new[] { '\t' }, count), valueCols).Select(v => v.ToArray()));
                 }
@@ -157,8 +157,8 @@ namespace Configuration.Data
             };
 
             listValues.ForEach(v => {
-                if (keyValueIndexes == null) {
-                    keyValueIndexes = Enumerable.Range(0, v.Length).Select(_ => new Dictionary<String, HashSet<Int32>>(StringComparer.OrdinalIgnoreCase)).ToArray();
+                if (keyValueIndexes == null || keyValueIndexes.Length < v.Length) {
+                    keyValueIndexes = (keyValueIndexes ?? new Dictionary<String, HashSet<Int32>>[0]).Concat(Enumerable.Range(0, v.Length - (keyValueIndexes?.Length ?? 0)).Select(_ => new Dictionary<String, HashSet<Int32>>(StringComparer.OrdinalIgnoreCase))).ToArray();
                 }
 
                 for (var i = 0; i < v.Length; i++) {

@@ -102,6 +102,28 @@ namespace Tests
         }
 
         [Fact]
+        public void ObjectAddressesWithAFlagInTheQueryOrNoPartsAreRead()
+        {
+            Assert.Equal("7", new ObjectUri("doc://1.2/a.pdf?flag&id=7").Id);
+            Assert.True(new ObjectUri().IsEqual(new ObjectUri()));
+            Assert.False(new ObjectUri().IsEqual(new ObjectUri("1")));
+        }
+
+        [Fact]
+        public void ANoteAddedOnANewPageIsFoundInItsPageRange()
+        {
+            var store = new Archive.Data.AnnotationStore.AnnotationStore(new MemoryStream());
+            store.SetAnnotation(new Annotation { Page = 3, Body = "on page 3" });
+            Assert.Equal("on page 3", Assert.Single(store.GetAnnotations(2, 0)).Body);
+        }
+
+        [Fact]
+        public void ATypedConditionWithAnEmptyValueMatchesABlankValue()
+        {
+            Assert.Equal("yes", Archive.Data.Util.GetConditionalValue("", "?string:=yes"));
+        }
+
+        [Fact]
         public void UnifyMergesPropertiesPerEditType()
         {
             var unified = EditableProperty.Unify(new List<EditableProperty>
@@ -110,10 +132,17 @@ namespace Tests
                 new EditableProperty("a", "2") { EditType = "Ignore" },
                 new EditableProperty("b", "x;z") { EditType = "Replace" },
                 new EditableProperty("b", "y") { EditType = "Append" },
+                new EditableProperty("c", "1") { EditType = "Value" },
+                new EditableProperty("c", "2") { EditType = "TryAdd" },
+                new EditableProperty("c", "3") { EditType = "Append" },
+                new EditableProperty("d", "x") { EditType = "TryAdd" },
+                new EditableProperty("d", "y") { EditType = "Append" },
             });
 
             Assert.Equal("1", unified.Single(p => p.Id == "a").ValueString);
             Assert.Equal("x;y;z", unified.Single(p => p.Id == "b").ValueString);
+            Assert.Equal("1;3", unified.Single(p => p.Id == "c").ValueString);
+            Assert.Equal("x;y", unified.Single(p => p.Id == "d").ValueString);
         }
     }
 }

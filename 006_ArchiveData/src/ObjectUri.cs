@@ -215,7 +215,7 @@ namespace Archive.Data
         {
             // Compares the full string forms without regard to case, so query order and encoding
             // take part. SetQuery keeps keys sorted, so rebuilt queries compare consistently.
-            return (objectUri == null) ? false : Uri.Equals(objectUri.Uri, System.StringComparison.OrdinalIgnoreCase);
+            return (objectUri == null) ? false : string.Equals(Uri, objectUri.Uri, System.StringComparison.OrdinalIgnoreCase);
         }
 
         private Dictionary<string, string> GetQueryStringDictionary()
@@ -224,13 +224,13 @@ namespace Archive.Data
             if (query != null)
             {
                 // ParseQueryString decodes the values, and repeated keys come back joined with
-                // commas. A key with no "=" shows up under a null key, which this dictionary would
-                // reject.
+                // commas. A key with no "=" shows up under a null key, kept here under the empty
+                // key.
                 var nameValueCollection = HttpUtility.ParseQueryString(query);
 
                 foreach (var key in nameValueCollection.AllKeys)
                 {
-                    dict[key] = nameValueCollection[key];
+                    dict[key ?? ""] = nameValueCollection[key];
                 }
             }
             return dict;

@@ -431,7 +431,7 @@ namespace Archive.Data
                     var result = expression.Substring(index + 1);
                     // The search for ':' is limited to the filter part so that a colon inside the
                     // result, such as ":current-date", is not taken as the type separator.
-                    tmpExpression = tmpExpression.Substring(0, index - 1);
+                    tmpExpression = tmpExpression.Substring(0, index);
                     var filter = new Filter();
 
                     if (getIndex(':') > -1)

@@ -36,7 +36,8 @@ namespace Archive.Data.AnnotationStore
 		private Dictionary<int, List<Annotation>> annotationsByPage;
 
 		/// <summary>
-		/// Highest page number seen while loading; stays -1 when no note has a page.
+		/// Highest page number of the notes, found at load and after each edit; stays -1 when no
+		/// note has a page.
 		/// </summary>
 		private int page = -1;
 
@@ -187,6 +188,7 @@ namespace Archive.Data.AnnotationStore
 			if (changed)
 			{
 				this.annotationsByPage = null;
+				this.page = this.AnnotationDict.Values.Select(a => a.Page.GetValueOrDefault(-2)).Concat(new[] { -1 }).Max();
 				Save();
 			}
 			return changed;
@@ -214,6 +216,7 @@ namespace Archive.Data.AnnotationStore
 			if (changed)
 			{
 				annotationsByPage = null;
+				this.page = this.AnnotationDict.Values.Select(a => a.Page.GetValueOrDefault(-2)).Concat(new[] { -1 }).Max();
 				Save();
 			}
 			return changed;

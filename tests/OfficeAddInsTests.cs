@@ -229,6 +229,19 @@ namespace Tests
             Assert.Contains("<Setting id=\"language\">eng</Setting>", File.ReadAllText(run.Path($".config/FennoZo/{host}Archiver/UserSettings.config")));
         }
 
+        // Job 15: with no editor set, a configuration file that no program opens is reported, and
+        // the add-in carries on.
+        [Fact]
+        public void OptionsReportAConfigurationFileThatCannotBeOpened()
+        {
+            var run = new OfficeHostRun();
+            Configure(run, "Word");
+            var output = run.Run(AddIn("Word"), "--action", "ribbon:rbOptions", "--answer", "OK");
+
+            Assert.Contains("dialog \"Archiver Error\"", output);
+            Assert.Contains("0 error(s) in the add-in's callbacks", output);
+        }
+
         static void Process(string file, string arguments)
         {
             using (var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file, arguments) { UseShellExecute = false }))

@@ -113,6 +113,18 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void AFailedExportLeavesNoWorkingDirectory()
+        {
+            var dir = InitializeConfiguration();
+            var work = TestUtil.Child(dir, "work");
+            var store = ZipStoreCreator.Create(IdUtil.GetId(), ".txt", TestUtil.Child(dir, "blocked"), work);
+            File.WriteAllText(TestUtil.Child(dir, "blocked").Replace('\\', '/'), "a file where the folder should be");
+            store.AddFile(Archive.Data.Util.fileUri + "a.txt", path => File.WriteAllText(path.Replace('\\', '/'), "a"));
+            Assert.ThrowsAny<Exception>(() => ExportController.Export(store));
+            Assert.Empty(Directory.GetFileSystemEntries(work.Replace('\\', '/')));
+        }
+
         [Theory]
         [InlineData("NO", ReArchiveType.Ignore)]
         [InlineData("Create", ReArchiveType.Ignore)]

@@ -42,8 +42,12 @@ namespace PluginArchiver
     /// Synchronous path: export, then delete the working directory.
     /// </summary>
     public static void Export(IZipStoreCreator zipStoreCreator) {
-      zipStoreCreator.Export();
-      zipStoreCreator.Delete();
+      try {
+        zipStoreCreator.Export();
+      }
+      finally {
+        zipStoreCreator.Delete();
+      }
     }
 
     protected override void Clear() {

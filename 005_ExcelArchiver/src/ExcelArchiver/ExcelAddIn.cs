@@ -61,10 +61,10 @@ namespace ExcelArchiver
 					// Alerts are off only for the save back, which overwrites the existing file.
 					doc.Application.DisplayAlerts = false;
 					doc.SaveAs(path2, AddToMru: false);
-					doc.Application.DisplayAlerts = true;
 				}
 				finally
 				{
+					doc.Application.DisplayAlerts = true;
 					inSave = false;
 				}
 			}

@@ -373,8 +373,15 @@ namespace OfficeArchiver
             {
                 log.Error(ex.ToString());
                 PluginArchiverUI.Util.DisplayError(ex, MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                //open xml
-                System.Diagnostics.Process.Start(PluginArchiver.Configuration.Configuration.configurationPath);
+                try
+                {
+                    //open xml
+                    System.Diagnostics.Process.Start(PluginArchiver.Configuration.Configuration.configurationPath);
+                }
+                catch (Exception e)
+                {
+                    log.Error(e.ToString());
+                }
             }
         }
 

@@ -111,5 +111,18 @@ namespace Tests
             Assert.Equal(0, run.ExitCode);
             Assert.Equal(ConfigPath(run), File.ReadAllText(run.Path("editor-arguments")).Replace('\\', '/'));
         }
+
+        // Job 18: an editor that cannot be started is reported, and the add-in carries on.
+        [Fact]
+        public void OptionsReportAnEditorThatCannotBeStarted()
+        {
+            var run = new OfficeHostRun();
+            Directory.CreateDirectory(Path.GetDirectoryName(ConfigPath(run)));
+            File.WriteAllText(ConfigPath(run), $"<configuration><ConfigEditor>{run.Path("missing-editor")}</ConfigEditor><Profiles /></configuration>");
+            var output = run.Run(addIn, "--action", "ribbon:rbOptions", "--answer", "OK");
+
+            Assert.Contains("dialog \"Archiver Error\"", output);
+            Assert.Contains("0 error(s) in the add-in's callbacks", output);
+        }
     }
 }

@@ -151,7 +151,11 @@ namespace PdfDistributor {
         PluginArchiverUI.Util.DisplayError(error);
 
         // After any failure the settings file is still opened with its associated program.
-        Process.Start(PluginArchiver.Configuration.Configuration.configurationPath);
+        try {
+          Process.Start(PluginArchiver.Configuration.Configuration.configurationPath);
+        } catch (Exception e2) {
+          log.Error(e2);
+        }
       }
     }
 

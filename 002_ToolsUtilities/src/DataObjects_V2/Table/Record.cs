@@ -178,7 +178,7 @@ namespace Tools.Utilities.DataObjects_V2.Table
         /// This returns the first configured separator that appears anywhere in the line, so the
         /// order of SeparatorChars decides ties. It gives '\0' when none appears.
         /// </summary>
-        private char GetSeparatorChar(string line) => Table.Options.SeparatorChars.FirstOrDefault(c => line.IndexOf(c) > -1);
+        private char GetSeparatorChar(string line) => Table.Options.SeparatorChars.FirstOrDefault(c => line?.IndexOf(c) > -1);
         
         private static string Escape(string valueString, char[] separatorChars)
         {
@@ -214,7 +214,7 @@ namespace Tools.Utilities.DataObjects_V2.Table
                     // When headers exist, values are taken in header order. A header missing from
                     // the dictionary gives null, and dictionary keys that are not headers are
                     // dropped.
-                    values = Enumerable.Range(0, Table.Options.Headers.Count).Select(i => valueDict.TryGetValue(Table.Options.GetHeader(i), out object value) ? value : null).ToList();
+                    values = Enumerable.Range(0, Table.Options.Headers.Count).Select(i => valueDict.TryGetValue(Table.Options.Headers[i], out object value) ? value : null).ToList();
                 }
                 else
                 {

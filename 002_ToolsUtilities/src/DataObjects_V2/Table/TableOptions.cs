@@ -492,7 +492,7 @@ namespace Tools.Utilities.DataObjects_V2.Table
                     // Types are looked up by each header name, so a header missing from typeDict
                     // gets string.
                     types = hs
-                        .Select((_, i) => GetType(GetHeader(i)))
+                        .Select(h => GetType(h))
                         .ToList();
                     return types;
                 }
@@ -508,7 +508,7 @@ namespace Tools.Utilities.DataObjects_V2.Table
                 return typeDict;
             }
             typeDict = GetTypes()
-                .Select((t, i) => new KeyValuePair<string, Type>(GetHeader(i), t))
+                .Select((t, i) => new KeyValuePair<string, Type>(GetHeaders().ElementAtOrDefault(i) ?? GetHeader(i), t))
                 .SafeToStringDictionary(true);
             return typeDict;
         }
@@ -538,9 +538,9 @@ namespace Tools.Utilities.DataObjects_V2.Table
         }
 
         /// <summary>
-        /// With no positional list yet, a name is written straight into the dictionary. Otherwise
-        /// the list is padded with string up to the index and the dictionary, if present, is kept
-        /// in step.
+        /// With no positional list yet, a name is written straight into the dictionary, from which
+        /// the list is rebuilt on next read. Otherwise the list is padded with string up to the
+        /// index and the dictionary, if present, is kept in step.
         /// </summary>
         public void SetType(object arg, Type type)
         {
@@ -550,7 +550,7 @@ namespace Tools.Utilities.DataObjects_V2.Table
                 if (types != null)
                 { i = GetHeaderIndex((string)arg); }
                 else
-                { GetTypeDict()[(string)arg] = type; return; }
+                { GetTypeDict()[(string)arg] = type; types = null; return; }
             }
             else
             {
@@ -568,7 +568,7 @@ namespace Tools.Utilities.DataObjects_V2.Table
                 ts[i] = type;
                 if (typeDict != null)
                 {
-                    typeDict[GetHeader(i)] = type;
+                    typeDict[GetHeaders().ElementAtOrDefault(i) ?? GetHeader(i)] = type;
                 }
             }
         }

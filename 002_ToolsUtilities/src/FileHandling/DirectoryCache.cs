@@ -123,6 +123,7 @@ namespace Tools.Utilities.FileHandling {
             resetEvent = new ManualResetEventSlim();
             if (inCall) {
                 resetEvent.Wait(9999);
+                resetEvent.Reset();
             }
             // Unlike the timer, every pending path is taken here, however recent.
             var paths = rootPathDirectoryDateDict.Select(k => new KeyValuePair<string, List<string>>(k.Key, k.Value.OrderBy(_k => _k.Value).Select(_k => _k.Key).ToList())).Where(k => (k.Value.Count > 0)).ToList();

@@ -276,7 +276,7 @@ namespace Tools.Utilities.FileHandling
             if (System.IO.File.Exists(destinationPath) || Directory.Exists(destinationPath))
             {
                 string prefix, extension;
-                int length = destinationPath.IndexOf('.', destinationPath.LastIndexOf('\\'));
+                int length = destinationPath.IndexOf('.', destinationPath.LastIndexOfAny(new[] { '\\', '/' }) + 1);
 
                 if (length > -1)
                 {
@@ -322,8 +322,8 @@ namespace Tools.Utilities.FileHandling
 
         /// <summary>
         /// Copies or moves the file to destinationPath and then points this handler at the result.
-        /// It returns false when the source is missing or the target already equals the source and
-        /// copy is not set.
+        /// It returns false when the source is missing, the target already equals the source and
+        /// copy is not set, or Ignore finds the target already there.
         /// </summary>
         public bool TryAdd(string destinationPath, AddType type = AddType.Error, bool copy = false, bool delete = false, int tryCount = 3, int interval = 99)
         {
@@ -351,12 +351,13 @@ namespace Tools.Utilities.FileHandling
                                     {
                                         using (FileStream outputStream = Create(ref destinationPath, type))
                                         {
-                                            if (outputStream != null)
+                                            if (outputStream == null)
                                             {
-                                                inputStream.CopyTo(outputStream);
+                                                return false;
                                             }
 
                                             fileCreated = true;
+                                            inputStream.CopyTo(outputStream);
                                         }
                                     }
                                     catch
@@ -366,6 +367,7 @@ namespace Tools.Utilities.FileHandling
                                         if (fileCreated)
                                         {
                                             destinationPath.Delete(false, false);
+                                            fileCreated = false;
                                         }
 
                                         throw;

@@ -30,7 +30,7 @@ namespace Tools.Utilities.FileHandling
                     string str = strs[index];
                     // The cut takes at most str.Length - 24 from a folder. Folders of 21 to 24
                     // characters therefore match the search but cannot be shortened.
-                    int diff2 = Math.Min(str.Length - 24, diff);
+                    int diff2 = Math.Max(0, Math.Min(str.Length - 24, diff));
 
                     strs[index] = str = str.Substring(0, str.Length - diff2);
 

@@ -631,7 +631,7 @@ namespace Tools.Utilities.LinqExtensions_V2
         {
             // An element that is not T is kept only if it is already an IEnumerable of T.
             // Otherwise it maps to null, which the type filter then drops.
-            return value.SafeSelectConcat(o => o is T v ? selector(v) : o as IEnumerable<T>, v => v is T, values).Cast<T>();
+            return value.SafeSelectConcat(selector == null ? null : (Func<object, IEnumerable>)(o => o is T v ? selector(v) : o as IEnumerable<T>), v => v is T, values).Cast<T>();
         }
 
         public static IEnumerable<T> SafeSelectConcat<T>(this IEnumerable value, Func<T, IEnumerable<T>> selector = null, params object[] values)
@@ -643,7 +643,7 @@ namespace Tools.Utilities.LinqExtensions_V2
         {
             // The selector applies to elements of type T1. Other elements pass through only as
             // IEnumerable of T2, and only T2 items survive.
-            return ((IEnumerable)value).SafeSelectConcat(o => o is T1 v ? selector(v) : o as IEnumerable<T2>, v => v is T2, values).Cast<T2>();
+            return ((IEnumerable)value).SafeSelectConcat(selector == null ? null : (Func<object, IEnumerable>)(o => o is T1 v ? selector(v) : o as IEnumerable<T2>), v => v is T2, values).Cast<T2>();
         }
 
         public static IEnumerable<T2> SafeSelectConcat<T1, T2>(this IEnumerable<T1> value, Func<T1, IEnumerable<T2>> selector = null, params object[] values)
@@ -655,7 +655,7 @@ namespace Tools.Utilities.LinqExtensions_V2
         {
             // The selector accepts T2 items found inside a sequence of T1, so T1 and T2 may
             // differ.
-            return ((IEnumerable)value).SafeSelectConcat(o => o is T2 v ? selector(v) : o as IEnumerable<T3>, v => v is T3, values).Cast<T3>();
+            return ((IEnumerable)value).SafeSelectConcat(selector == null ? null : (Func<object, IEnumerable>)(o => o is T2 v ? selector(v) : o as IEnumerable<T3>), v => v is T3, values).Cast<T3>();
         }
 
         public static IEnumerable<T3> SafeSelectConcat<T1, T2, T3>(this IEnumerable<T1> value, Func<T2, IEnumerable<T3>> selector = null, params object[] values)
@@ -687,17 +687,18 @@ namespace Tools.Utilities.LinqExtensions_V2
             // A len of zero is rejected here. Each chunk ends when its countdown reaches zero, so
             // with zero it would never end on its own.
             if (len == 0)
-                throw new ArgumentNullException();
+                throw new ArgumentOutOfRangeException(nameof(len));
 
             // One enumerator is shared by the outer loop and every chunk. A chunk must be
             // enumerated fully, in order, before the next one is requested. For example, len 3
             // over 1..7 gives [1,2,3], [4,5,6], [7] only when each chunk is read to the end first.
-            var enumer = source.GetEnumerator();
-
-            // Each MoveNext here lands on the first element that the previous chunk did not take.
-            // That element becomes the head of the next chunk.
-            while (enumer.MoveNext())
-                yield return Take(enumer.Current, enumer, len);
+            using (var enumer = source.GetEnumerator())
+            {
+                // Each MoveNext here lands on the first element that the previous chunk did not
+                // take. That element becomes the head of the next chunk.
+                while (enumer.MoveNext())
+                    yield return Take(enumer.Current, enumer, len);
+            }
         }
 
         /// <summary>

@@ -79,7 +79,7 @@ namespace Tools.Utilities.Cache
                         .ForEach(k =>
                         {
                             log.DebugFormat("Expired: {0}", k.Key);
-                            checkers.TryRemove(k.Key, out CacheChecker _);
+                            ((ICollection<KeyValuePair<string, CacheChecker>>)checkers).Remove(k);
                         });
                     log.InfoFormat("{0} object(s) in cache", checkers.Count);
                 }
@@ -102,7 +102,7 @@ namespace Tools.Utilities.Cache
             {
                 if (checker.IsExpired)
                 {
-                    checkers.TryRemove(key, out _);
+                    ((ICollection<KeyValuePair<string, CacheChecker>>)checkers).Remove(new KeyValuePair<string, CacheChecker>(key, checker));
                 }
                 else return checker;
             }

@@ -1,10 +1,13 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml.Serialization;
 using Tools.Utilities.DataObjects_V2.Table;
 using Tools.Utilities.FileHandling;
+using Tools.Utilities.LinqExtensions_V2;
 using Tools.Utilities.ObjectDictionary;
 using Tools.Utilities.Util;
 using Xunit;
@@ -18,7 +21,7 @@ namespace Tests
         [InlineData(AddType.Replace, "new", "b.txt", false)]
         [InlineData(AddType.Suffix, "old", "b_1.txt", false)]
         [InlineData(AddType.Copy, "new", "b.txt", true)]
-        [InlineData(AddType.Ignore, "old", "b.txt", false)]
+        [InlineData(AddType.Ignore, "old", null, true)]
         public void TryAddOverAnExistingFile(AddType type, string keptInB, string added, bool sourceStays)
         {
             var dir = TestUtil.NewDirectory();
@@ -29,9 +32,9 @@ namespace Tests
 
             var result = FileHandler.TryAdd(source, destination, type);
 
-            Assert.Equal(added, Path.GetFileName(result.Replace('\\', '/')));
+            Assert.Equal(added, result == null ? null : Path.GetFileName(result.Replace('\\', '/')));
             Assert.Equal(keptInB, File.ReadAllText(destination));
-            Assert.Equal(type == AddType.Ignore ? "old" : "new", File.ReadAllText(result));
+            Assert.Equal("new", File.ReadAllText(result ?? source));
             Assert.Equal(sourceStays, File.Exists(source));
         }
 
@@ -149,6 +152,104 @@ namespace Tests
             table.Save();
             Assert.Equal(table.GetText(), File.ReadAllText(path));
             Assert.Contains("1;2", File.ReadAllText(path));
+        }
+
+        [Fact]
+        public void SuffixNamingTakesForwardSlashPaths()
+        {
+            var dir = TestUtil.NewDirectory().Replace('\\', '/');
+            File.WriteAllText(dir + "/b.txt", "old");
+            Assert.Equal(dir + "/b_1.txt", FileHandler.GetDestinationPath(dir + "/b.txt"));
+        }
+
+        [Fact]
+        public void ConvertDirectoryPassesOverFoldersItCannotCut()
+        {
+            var directory = "c:\\" + new string('a', 40) + "\\" + new string('b', 22);
+            Assert.Equal("c:\\" + new string('a', 35) + "\\" + new string('b', 22),
+                Tools.Utilities.FileHandling.Util.ConvertDirectory(directory, directory.Length - 5));
+        }
+
+        [Fact]
+        public void DirectoryCacheStopFlushesPathsAddedDuringABatch()
+        {
+            var root = TestUtil.NewDirectory();
+            var export = TestUtil.Child(root, "export");
+            var first = Directory.CreateDirectory(TestUtil.Child(root, "first")).FullName;
+            var second = Directory.CreateDirectory(TestUtil.Child(root, "second")).FullName;
+            var scheduled = new ManualResetEventSlim();
+            var gate = new ManualResetEventSlim();
+            var cache = DirectoryCache.Start(0.2, export, a =>
+            {
+                if (scheduled.IsSet) { a(CancellationToken.None); return; }
+                scheduled.Set();
+                new Thread(() => { gate.Wait(); a(CancellationToken.None); }).Start();
+            });
+            cache.Add(new KeyValuePair<string, string>(root, first));
+            Assert.True(scheduled.Wait(5000));
+            cache.Add(new KeyValuePair<string, string>(root, second));
+            new Thread(() => { Thread.Sleep(500); gate.Set(); }).Start();
+            cache.Stop();
+            Assert.Contains(Directory.GetFiles(export), f => File.ReadAllText(f).Contains("second"));
+        }
+
+        [Fact]
+        public void RecordWithOnlyATableReadsEmpty()
+        {
+            var record = new Tools.Utilities.DataObjects_V2.Table.Record(new Table());
+            Assert.Empty(record.Values);
+            Assert.Equal("", record.Line);
+        }
+
+        [Fact]
+        public void DuplicateHeadersKeepTheirOwnTypesAndValues()
+        {
+            var options = new TableOptions(new[] { "A:vbLong", "A:vbDouble" }, (IEnumerable<Type>)null);
+            Assert.Equal(typeof(double), options.GetType("A^2"));
+            options.SetType("A^2", typeof(bool));
+            Assert.Equal(typeof(int), options.GetType("A"));
+            Assert.Equal(typeof(bool), options.GetType("A^2"));
+
+            var record = new Tools.Utilities.DataObjects_V2.Table.Record(new Table(new TableOptions(new[] { "A", "A" }, (IEnumerable<Type>)null)), "1;2");
+            Assert.Equal(new object[] { "1", "2" }, new Tools.Utilities.DataObjects_V2.Table.Record(record.Table, record.ValueDict).Values);
+        }
+
+        [Fact]
+        public void TypeSetByNameIsReadByIndex()
+        {
+            var options = new TableOptions(new[] { "A", "A" }, (IEnumerable<Type>)null);
+            options.SetType("A^2", typeof(int));
+            Assert.Equal(typeof(int), options.GetType(1));
+            Assert.Equal(typeof(string), options.GetType(0));
+        }
+
+        [Fact]
+        public void SafeSelectConcatWithoutSelectorPassesElementsThrough()
+        {
+            Assert.Equal(new[] { 1, 2 }, new object[] { 1, "x", 2 }.SafeSelectConcat<int>((Func<int, IEnumerable<int>>)null));
+            Assert.Equal(new[] { 1, 2 }, new[] { 1, 2 }.SafeSelectConcat<int, int>());
+            Assert.Equal(new[] { 1, 2 }, new[] { 1, 2 }.SafeSelectConcat<int, int, int>());
+        }
+
+        private class OneTwoThree : IEnumerable<int>, IEnumerator<int>
+        {
+            public bool Disposed;
+            public int Current { get; private set; }
+            object IEnumerator.Current => Current;
+            public bool MoveNext() => ++Current <= 3;
+            public void Reset() { }
+            public void Dispose() => Disposed = true;
+            public IEnumerator<int> GetEnumerator() => this;
+            IEnumerator IEnumerable.GetEnumerator() => this;
+        }
+
+        [Fact]
+        public void SplitRejectsZeroAndDisposesTheSource()
+        {
+            Assert.Throws<ArgumentOutOfRangeException>(() => new[] { 1 }.Split(0).ToList());
+            var source = new OneTwoThree();
+            Assert.Equal(new[] { new[] { 1, 2 }, new[] { 3 } }, source.Split(2).Select(c => c.ToArray()).ToArray());
+            Assert.True(source.Disposed);
         }
     }
 }

@@ -87,13 +87,11 @@ namespace Tools.AsyncProcessing.Service
             
                 if (runstate != (int) RunState.Stopped)
                 {
-                    // A zero interval lets the loop drain the queue without waiting, so it reaches
-                    // the stop message sooner.
-                    intervalMs = 0;
                     // The stop message goes to the back of the queue, so every message sent before
                     // it is still processed first.
                     synchQ.Enqueue(new ServiceMessage(RunState.Stopped));
                     runstate = (int) RunState.Stopped;
+                    PauseTrigger.Set(); // Wake a paused thread so it reads the stop message.
                     if (RunStateChanged != null)
                         RunStateChanged((RunState) runstate);
                 }
@@ -129,11 +127,14 @@ namespace Tools.AsyncProcessing.Service
 
                 // An empty queue produces a heartbeat with null args, so Heartbeat must accept
                 // null.
-                if (q.Count == 0)
+                ServiceMessage o = null;
+                lock (q.SyncRoot)
+                    if (q.Count > 0)
+                        o = (ServiceMessage) q.Dequeue();
+                if (o == null)
                     Heartbeat.DynamicInvoke(new object[] { null });
                 else
                 {
-                    var o = (ServiceMessage) synchQ.Dequeue();
                     if (o.ChangeToRunState != 0)
                     {
                         // A run state message carries args only when created with them. Those args
@@ -147,9 +148,11 @@ namespace Tools.AsyncProcessing.Service
                         Heartbeat.DynamicInvoke(o.Args);
                 }
 
-                // Each pass sleeps intervalMs. A Start call while the loop is waiting here wakes
-                // it early.
-                PauseTrigger.WaitOne(intervalMs, false);
+                // Each pass sleeps intervalMs, or not at all once stopped so that the loop drains
+                // the queue and reaches the stop message sooner. A Start or Stop call while the
+                // loop is waiting here wakes it early.
+                PauseTrigger.WaitOne(runstate == (int) RunState.Stopped ? 0 : intervalMs, false);
+                PauseTrigger.Reset();
             }
         }
     }

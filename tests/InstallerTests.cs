@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using System.Xml.Serialization;
+using Tools.Installation;
 using Xunit;
 
 namespace Tests
@@ -69,6 +71,47 @@ namespace Tests
         {
             Assert.Equal("Machine", Setting(Install("013_OutlookArchiver", "OutlookArchiver.dll", "Machine", "/Install=True", "/Setup=<dir>/setup.exe"), "applicationSupplier"));
             Assert.Null(Setting(Install("013_OutlookArchiver", "OutlookArchiver.dll", "Machine", "/Install=False", "/Setup=<dir>/setup.exe"), "installedFrom"));
+        }
+
+        /// <summary>Applies an InstallConfiguration, read as from an installation file, to a config file.</summary>
+        static XElement Apply(string installConfiguration, string config)
+        {
+            var configPath = Path.Combine(TestUtil.NewDirectory().Replace('\\', '/'), "app.config");
+            File.WriteAllText(configPath, config);
+            ((InstallConfiguration)new XmlSerializer(typeof(InstallConfiguration)).Deserialize(new StringReader("<InstallConfiguration>" + installConfiguration + "</InstallConfiguration>"))).Install(configPath);
+            return XElement.Load(configPath);
+        }
+
+        // IIS: new pools, and a new site with its applications, go in together.
+        [Fact]
+        public void NewPoolsAndASiteWithApplicationsAreCreated()
+        {
+            var iis = Path.Combine(TestUtil.NewDirectory().Replace('\\', '/'), "iis.xml");
+            Environment.SetEnvironmentVariable("IIS_STANDIN_CONFIG", iis);
+            Apply(@"<IISConfiguration>
+  <AppPoolConfigurations><AppPoolConfiguration><Name>Pool1</Name></AppPoolConfiguration><AppPoolConfiguration><Name>Pool2</Name></AppPoolConfiguration></AppPoolConfigurations>
+  <SiteConfigurations><SiteConfiguration><Name>Site1</Name><PhysicalPath>site</PhysicalPath><Port>8081</Port><ApplicationConfigurations>
+    <ApplicationConfiguration><Path>/app1</Path><PhysicalPath>app1</PhysicalPath><ApplicationPoolName>Pool1</ApplicationPoolName></ApplicationConfiguration>
+    <ApplicationConfiguration><Path>/app2</Path><PhysicalPath>app2</PhysicalPath><ApplicationPoolName>Pool2</ApplicationPoolName></ApplicationConfiguration>
+  </ApplicationConfigurations></SiteConfiguration></SiteConfigurations></IISConfiguration>", "<configuration />");
+
+            var root = XElement.Load(iis);
+            Assert.Equal(new[] { "Pool1", "Pool2" }, root.Element("applicationPools").Elements().Select(e => (string)e.Attribute("name")));
+            Assert.Equal(new[] { "/", "/app1", "/app2" }, root.Element("sites").Element("site").Elements("application").Select(e => (string)e.Attribute("path")));
+        }
+
+        // Mail settings: network delivery without credentials, and pickup from IIS without a directory.
+        [Theory]
+        [InlineData("Network", "<network host=\"mail.example.org\" />", "<network host=\"mail.example.org\" />")]
+        [InlineData("PickupDirectoryFromIis", "", "")]
+        public void SmtpSettingsLeaveOutWhatIsNotGiven(string deliveryMethod, string given, string written)
+        {
+            var config = Apply($"<configuration><system.net><mailSettings><smtp deliveryMethod=\"{deliveryMethod}\" from=\"me@example.org\">{given}</smtp></mailSettings></system.net></configuration>",
+                "<configuration><system.net><mailSettings><smtp /></mailSettings></system.net></configuration>");
+
+            var smtp = config.Descendants("smtp").Single();
+            Assert.Equal(deliveryMethod, (string)smtp.Attribute("deliveryMethod"));
+            Assert.Equal(written, string.Concat(smtp.Elements()));
         }
     }
 }

@@ -29,8 +29,9 @@ namespace Tools.Installation
     #region Methods
 
     /// <summary>
-    /// Creates the web server pools and sites first, then edits the application config file. The
-    /// config file is edited only when AppConfig is set and configPath is not blank.
+    /// Creates the web server pools and sites first and commits them together, then edits the
+    /// application config file. The config file is edited only when AppConfig is set and
+    /// configPath is not blank.
     /// </summary>
     public void Install(string configPath = null)
     {
@@ -40,6 +41,7 @@ namespace Tools.Installation
         {
           IISConfiguration.AppPoolConfigurations.ForEach(c => c.CreateApplicationPool(serverManager));
           IISConfiguration.SiteConfigurations.ForEach(c => c.CreateSite(serverManager));
+          serverManager.CommitChanges();
         }
       }
 
@@ -145,8 +147,8 @@ namespace Tools.Installation
                   new XAttribute("host", AppConfig.SysDotNet.MailSettings.Smtp.Network.Host),
                   AppConfig.SysDotNet.MailSettings.Smtp.Network.ShouldSerializePort() ? new XAttribute("port", AppConfig.SysDotNet.MailSettings.Smtp.Network.Port) : null,
                   AppConfig.SysDotNet.MailSettings.Smtp.Network.EnableSsl ? new XAttribute("enableSsl", Boolean.TrueString.ToLower()) : null,
-                  new XAttribute("userName", AppConfig.SysDotNet.MailSettings.Smtp.Network.UserName),
-                  new XAttribute("password", AppConfig.SysDotNet.MailSettings.Smtp.Network.Password)
+                  AppConfig.SysDotNet.MailSettings.Smtp.Network.UserName != null ? new XAttribute("userName", AppConfig.SysDotNet.MailSettings.Smtp.Network.UserName) : null,
+                  AppConfig.SysDotNet.MailSettings.Smtp.Network.Password != null ? new XAttribute("password", AppConfig.SysDotNet.MailSettings.Smtp.Network.Password) : null
                 }));
               }
               break;
@@ -161,9 +163,9 @@ namespace Tools.Installation
 
               if (specifiedPickupDirectory != null)
               {
-                setAttributeValue(specifiedPickupDirectory, "pickupDirectoryLocation", AppConfig.SysDotNet.MailSettings.Smtp.SpecifiedPickupDirectory.PickupDirectoryLocation);
+                setAttributeValue(specifiedPickupDirectory, "pickupDirectoryLocation", AppConfig.SysDotNet.MailSettings.Smtp.SpecifiedPickupDirectory?.PickupDirectoryLocation);
               }
-              else
+              else if (AppConfig.SysDotNet.MailSettings.Smtp.SpecifiedPickupDirectory != null)
               {
                 smtp.Add(new XElement("specifiedPickupDirectory", new XAttribute("pickupDirectoryLocation", AppConfig.SysDotNet.MailSettings.Smtp.SpecifiedPickupDirectory.PickupDirectoryLocation)));
                 hasChanged = true;

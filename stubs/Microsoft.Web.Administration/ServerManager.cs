@@ -2,7 +2,9 @@
 // application pools, sites with their applications and the settings set through
 // GetApplicationHostConfiguration in one XML file: the path in the environment variable
 // IIS_STANDIN_CONFIG, or iis-standin.xml in the temp folder. A new ServerManager reads the file and
-// CommitChanges writes it. Only the types and members that Tools.Installation calls.
+// CommitChanges writes it; as in IIS, the ServerManager's collections are read-only after that
+// (a new ServerManager is needed to change more). Only the types and members that
+// Tools.Installation calls.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -67,9 +69,11 @@ namespace Microsoft.Web.Administration
   public class ApplicationPoolCollection : IEnumerable<ApplicationPool>
   {
     private readonly List<ApplicationPool> pools = new List<ApplicationPool>();
+    internal ServerManager Owner;
 
     public ApplicationPool Add(string name)
     {
+      Owner.CheckWritable();
       var pool = new ApplicationPool(name);
       pools.Add(pool);
       return pool;
@@ -95,9 +99,11 @@ namespace Microsoft.Web.Administration
   public class ApplicationCollection : IEnumerable<Application>
   {
     private readonly List<Application> applications = new List<Application>();
+    internal ServerManager Owner;
 
     public Application Add(string path, string physicalPath)
     {
+      Owner?.CheckWritable();
       var application = new Application(path, physicalPath);
       applications.Add(application);
       return application;
@@ -126,17 +132,24 @@ namespace Microsoft.Web.Administration
   public class SiteCollection : IEnumerable<Site>
   {
     private readonly List<Site> sites = new List<Site>();
+    internal ServerManager Owner;
 
     // A site's root application "/" holds its physical path.
     public Site Add(string name, string bindingProtocol, string bindingInformation, string physicalPath)
     {
+      Owner.CheckWritable();
       var site = new Site(name, bindingProtocol, bindingInformation);
       site.Applications.Add("/", physicalPath);
+      site.Applications.Owner = Owner;
       sites.Add(site);
       return site;
     }
 
-    internal void AddExisting(Site site) => sites.Add(site);
+    internal void AddExisting(Site site)
+    {
+      site.Applications.Owner = Owner;
+      sites.Add(site);
+    }
 
     public Site Add(string name, string physicalPath, int port)
     {
@@ -180,14 +193,15 @@ namespace Microsoft.Web.Administration
   {
     private readonly string path;
     private readonly Configuration applicationHostConfiguration = new Configuration();
+    private bool committed;
 
     public ServerManager()
     {
       path = Environment.GetEnvironmentVariable("IIS_STANDIN_CONFIG");
       if (String.IsNullOrWhiteSpace(path))
         path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "iis-standin.xml");
-      ApplicationPools = new ApplicationPoolCollection();
-      Sites = new SiteCollection();
+      ApplicationPools = new ApplicationPoolCollection { Owner = this };
+      Sites = new SiteCollection { Owner = this };
       if (File.Exists(path))
         Read(XDocument.Load(path).Root);
     }
@@ -203,6 +217,13 @@ namespace Microsoft.Web.Administration
       string folder = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(path));
       Directory.CreateDirectory(folder);
       new XDocument(Write()).Save(path);
+      committed = true;
+    }
+
+    internal void CheckWritable()
+    {
+      if (committed)
+        throw new InvalidOperationException("The configuration object is read only, because it has been committed by a call to ServerManager.CommitChanges(). If write access is required, use ServerManager to get a new reference.");
     }
 
     public void Dispose()

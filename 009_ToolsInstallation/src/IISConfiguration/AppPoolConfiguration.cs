@@ -20,7 +20,7 @@ namespace Tools.Installation.IISConfiguration
 
     /// <summary>
     /// An existing pool with the same name, ignoring case, is returned without change. New pools
-    /// get fixed defaults and are committed immediately.
+    /// get fixed defaults; the caller commits them.
     /// </summary>
     public ApplicationPool CreateApplicationPool(ServerManager serverManager)
     {
@@ -47,7 +47,6 @@ namespace Tools.Installation.IISConfiguration
       // A five-minute idle timeout and a single worker process are fixed for every pool created
       // here.
       applicationPool.ProcessModel.MaxProcesses = 1;
-      serverManager.CommitChanges();
 
       return applicationPool;
     }

@@ -24,7 +24,7 @@ namespace Tools.Installation.IISConfiguration
 
     /// <summary>
     /// Returns an existing application with the same path, ignoring case, without changing it.
-    /// Otherwise the application is created and committed.
+    /// Otherwise the application is created; the caller commits it.
     /// </summary>
     public Application CreateApplication(ServerManager serverManager, Site site)
     {
@@ -52,7 +52,6 @@ namespace Tools.Installation.IISConfiguration
           });
         }
       }
-      serverManager.CommitChanges();
 
       return application;
     }

@@ -53,9 +53,6 @@ namespace Tools.Installation.IISConfiguration
                         physicalPath: PhysicalPath
                     );
                }
-                // Commits the new site before its applications are added, so they attach to a
-                // saved site.
-                serverManager.CommitChanges();
             }
 
             // Runs even when the site already existed; ApplicationConfigurations must not be null

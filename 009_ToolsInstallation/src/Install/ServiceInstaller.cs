@@ -153,7 +153,9 @@ namespace Tools.Installation.Install
               // state is remembered so it can be restarted afterwards.
               System.Configuration.Install.ManagedInstallerClass.InstallHelper(new[] { "/u",
                 "/Uninstall=" + Boolean.TrueString,
-              Assembly.GetExecutingAssembly().Location });
+                "/Service=" + (Context.Parameters["Service"] ?? (serviceConfiguration != null ? serviceConfiguration.Service : null)),
+                "/Instance=" + GetInstance(),
+              this.GetType().Assembly.Location });
             }
           }
 

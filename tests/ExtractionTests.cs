@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -68,8 +69,34 @@ namespace Tests
                 store.Traverse(zipPath, CancellationToken.None);
                 Assert.Equal(0, extracted);
                 Assert.False(store.IsRegistered(".DOCX"));
+                Assert.False(store.Traverse(TestUtil.Child(dir, "notes.txt"), CancellationToken.None));
+                Assert.False(store.Traverse(TestUtil.Child(dir, "notes"), CancellationToken.None));
             }
             Assert.True(Extraction.Zip.Util.IsZip(".7z"));
+        }
+
+        // A lower-case extension with an i is a zip in any culture, Turkish too.
+        [Fact]
+        public void ALowerCaseZipIsRecognisedUnderTurkishCulture()
+        {
+            var dir = TestUtil.NewDirectory();
+            var zipPath = TestUtil.Child(dir, "turkish.zip");
+            using (var zip = new ZipFile())
+            {
+                zip.AddEntry("a.txt", "alpha");
+                zip.Save(zipPath.Replace('\\', '/'));
+            }
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("tr-TR");
+            try
+            {
+                Assert.True(Extraction.Zip.Util.IsZip(".zip"));
+                Assert.Equal(new[] { "alpha" }, ExtractThroughTheStore(zipPath, Directory.CreateDirectory(TestUtil.Child(dir, "out")).FullName, new List<string>()));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }

@@ -578,7 +578,7 @@ namespace OutlookArchiver
 							// pipe-delimited whitelist. The surrounding pipes stop partial
 							// matches, so "XLS" does not match inside "XLSX". Substring(1) drops
 							// the leading dot, e.g. ".pdf" becomes "|PDF|".
-							if (string.IsNullOrWhiteSpace(extension) || !"|DWFX|XPS|XAML|TIF|TIFF|BMP|GIF|JPEG|JPG|PNG|CSV|XLS|XLSB|XLSM|XLSX|MSG|PPT|PPTM|PPTX|DOC|DOCM|DOCX|HTM|HTML|EML|MHT|RTF|TXT|WPS|WDP|PDF|ZIP|".Contains("|" + extension.Substring(1).ToUpper() + "|"))
+							if (string.IsNullOrWhiteSpace(extension) || !"|DWFX|XPS|XAML|TIF|TIFF|BMP|GIF|JPEG|JPG|PNG|CSV|XLS|XLSB|XLSM|XLSX|MSG|PPT|PPTM|PPTX|DOC|DOCM|DOCX|HTM|HTML|EML|MHT|RTF|TXT|WPS|WDP|PDF|ZIP|".Contains("|" + extension.Substring(1).ToUpperInvariant() + "|"))
 							{
 								log.DebugFormat("Skipping {0} (extension: {1})", fileName, extension);
 								continue;

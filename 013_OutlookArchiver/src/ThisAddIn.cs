@@ -598,7 +598,7 @@ namespace OutlookArchiver
                         // Only listed extensions are extracted. Others get a null DestinationPath
                         // and are skipped. The extension is upper-cased and wrapped in bars so
                         // "PDF" cannot match inside a longer name.
-                        if(string.IsNullOrWhiteSpace(extension) || !"|DWFX|XPS|XAML|TIF|TIFF|BMP|GIF|JPEG|JPG|PNG|CSV|XLS|XLSB|XLSM|XLSX|MSG|PPT|PPTM|PPTX|DOC|DOCM|DOCX|HTM|HTML|EML|MHT|RTF|TXT|WPS|WDP|PDF|".Contains(String.Concat("|", extension.Substring(1).ToUpper(), "|")))
+                        if(string.IsNullOrWhiteSpace(extension) || !"|DWFX|XPS|XAML|TIF|TIFF|BMP|GIF|JPEG|JPG|PNG|CSV|XLS|XLSB|XLSM|XLSX|MSG|PPT|PPTM|PPTX|DOC|DOCM|DOCX|HTM|HTML|EML|MHT|RTF|TXT|WPS|WDP|PDF|".Contains(String.Concat("|", extension.Substring(1).ToUpperInvariant(), "|")))
                             e.DestinationPath = null;
                         else
                         {

@@ -11,7 +11,7 @@ namespace Extraction.Zip
 		{
 			// Keys in the extension map are upper case, so the extension is upper-cased first; a
 			// null extension throws here.
-			return ZipExtractor.extractionTypes.ContainsKey(extractionType.ToUpper());
+			return ZipExtractor.extractionTypes.ContainsKey(extractionType.ToUpperInvariant());
 		}
 
 		private static Boolean Extract(String path, AddType type, Action<ExtractorEventArgs> found, Action<ExtractorEventArgs> extracted, CancellationToken cancellationToken)

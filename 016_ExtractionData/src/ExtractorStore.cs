@@ -92,7 +92,7 @@ namespace Extraction.Data
 			// Upper-cased keys make lookups case-insensitive; a repeated key replaces the earlier
 			// type.
 			foreach(var extractionType in extractionTypes) 
-				this.extractionTypes[extractionType.Key.ToUpper()] = extractionType.Value;
+				this.extractionTypes[extractionType.Key.ToUpperInvariant()] = extractionType.Value;
 		}
 
 		/// <summary>
@@ -102,15 +102,15 @@ namespace Extraction.Data
 		/// <returns>True if registered, false otherwise.</returns>
 		public bool IsRegistered(string extractionType)
 		{
-			return extractionTypes.ContainsKey(extractionType.ToUpper());
+			return extractionTypes.ContainsKey(extractionType.ToUpperInvariant());
 		}
 
 		public bool Traverse(object source, CancellationToken cancellationToken)
 		{
 			// Source must be a path string; for an unregistered extension GetExtractor returns
-			// null and the call throws.
-			var extractor = GetExtractor(Path.GetExtension((string) source).ToUpper());
-			return extractor.Traverse(source, cancellationToken);
+			// null and the source is not processed.
+			var extractor = GetExtractor(Path.GetExtension((string) source).ToUpperInvariant());
+			return extractor != null && extractor.Traverse(source, cancellationToken);
 		}
 
 		#endregion IExtractorStore implementation

@@ -558,12 +558,14 @@ namespace OutlookArchiver
 				try
 				{
 					// Only embedded items and by-value attachments are considered; links and other
-					// types are skipped without being released here.
-					foreach (Attachment attachment in attachments.OfType<Attachment>().Where(a => a.Type == OlAttachmentType.olEmbeddeditem || a.Type == OlAttachmentType.olByValue))
+					// types are skipped and released like any other skipped attachment.
+					foreach (Attachment attachment in attachments.OfType<Attachment>())
 					{
 						OutlookChildObject outlookChildObject = null;
 						try
 						{
+							if (attachment.Type != OlAttachmentType.olEmbeddeditem && attachment.Type != OlAttachmentType.olByValue)
+								continue;
 							string fileName = attachment.FileName;
 							log.DebugFormat("file: {0}", fileName);
 							if (string.IsNullOrWhiteSpace(fileName))

@@ -747,7 +747,7 @@ namespace OutlookArchiver
             string id = null;
             // A per-item id injected at send time becomes the archive id and is removed from the
             // profile, so it is used only once.
-            if(profile.Properties.FirstOrDefault(p => p.Id == Archive.Data.Properties.id) is global::Configuration.Property pid)
+            if(profile.Properties?.FirstOrDefault(p => p.Id == Archive.Data.Properties.id) is global::Configuration.Property pid)
             {
                 id = (string)pid.Value;
                 profile.Properties.Remove(pid);

@@ -44,7 +44,7 @@ namespace PluginArchiverUI.UI
     }
 
     /// <summary>
-    /// Enter triggers No and Escape triggers Yes, so an accidental keypress declines re-archiving;
+    /// Enter and Escape both trigger No, so an accidental keypress declines re-archiving;
     /// apply to all starts checked.
     /// </summary>
     private void InitializeComponent()
@@ -104,7 +104,7 @@ namespace PluginArchiverUI.UI
       this.AcceptButton = this.noButton;
       this.AutoScaleDimensions = new System.Drawing.SizeF(8f, 16f);
       this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-      this.CancelButton = this.yesButton;
+      this.CancelButton = this.noButton;
       this.ClientSize = new System.Drawing.Size(456, 122);
       this.Controls.Add(this.reArchiveLabel);
       this.Controls.Add(this.panel1);

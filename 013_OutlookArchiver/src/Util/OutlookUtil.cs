@@ -257,6 +257,7 @@ namespace OutlookArchiver.Util
                 // becomes 80004005.
                 mailItem.Subject = Resources.Get(exception != null ? "OUTLOOK_ARCHIVER_REPORT_ERROR_SUBJECT" : "OUTLOOK_ARCHIVER_REPORT_ISSUE_SUBJECT", Tools.Utilities.Util.SysInfoUtil.SysInfoArgs[0], Tools.Utilities.Util.SysInfoUtil.AppInfoProperties[Tools.Utilities.Util.SysInfoUtil.Version], exception is COMException ? ((uint)((COMException)exception).ErrorCode).ToString("X") : "");
                 mailItem.Body = Resources.Get("OUTLOOK_ARCHIVER_REPORT_ISSUE_BODY");
+                Attachments attachments = mailItem.Attachments;
                 List<Exception> exceptions = new List<Exception>();
                 try
                 {
@@ -264,7 +265,7 @@ namespace OutlookArchiver.Util
                     {
                         FileAppender fileAppender = log4net.LogManager.GetRepository().GetAppenders().OfType<FileAppender>().FirstOrDefault();
                         if (fileAppender != null)
-                            mailItem.Attachments.Add(fileAppender.File, Type.Missing, Type.Missing, Type.Missing);
+                            attachments.Add(fileAppender.File, Type.Missing, Type.Missing, Type.Missing);
                     }
                     catch (Exception ex)
                     {
@@ -287,7 +288,7 @@ namespace OutlookArchiver.Util
                             log.Debug($"configPath: {assemblyPath}");
                             assemblyPath = FileHandler.TryAdd(assemblyPath, path.GetChildPath($"{assemblyPath.GetFile(".txt")}"), AddType.Copy);
                             log.Debug($"configPath: {assemblyPath}");
-                            mailItem.Attachments.Add(assemblyPath, Type.Missing, Type.Missing, Type.Missing);
+                            attachments.Add(assemblyPath, Type.Missing, Type.Missing, Type.Missing);
                         }
                         catch (Exception ex)
                         {
@@ -300,7 +301,7 @@ namespace OutlookArchiver.Util
                             log.Debug($"configurationPath: {configurationPath}");
                             configurationPath = FileHandler.TryAdd(configurationPath, path.GetChildPath($"{configurationPath.GetFile(".txt")}"), AddType.Copy);
                             log.Debug($"configurationPath: {configurationPath}");
-                            mailItem.Attachments.Add(configurationPath, Type.Missing, Type.Missing, Type.Missing);
+                            attachments.Add(configurationPath, Type.Missing, Type.Missing, Type.Missing);
                         }
                         catch (Exception ex)
                         {
@@ -314,7 +315,7 @@ namespace OutlookArchiver.Util
                             string sysInfoPath = $"{path.GetChildPath("SysInfo.txt")}";
                             log.Debug($"sysInfoPath: {sysInfoPath}");
                             $"{sysInfoPath}".TryWriteAllText(sysInfo);
-                            mailItem.Attachments.Add(sysInfoPath, Type.Missing, Type.Missing, Type.Missing);
+                            attachments.Add(sysInfoPath, Type.Missing, Type.Missing, Type.Missing);
                         }
                         catch (Exception ex)
                         {
@@ -332,7 +333,7 @@ namespace OutlookArchiver.Util
                                 log.Debug($"userSettingsPath: {userSettingsPath}");
                                 userSettingsPath = FileHandler.TryAdd(userSettingsPath, path.GetChildPath($"{userSettingsPath.GetFile(".txt")}"), AddType.Copy);
                                 log.Debug($"userSettingsPath: {userSettingsPath}");
-                                mailItem.Attachments.Add(userSettingsPath, Type.Missing, Type.Missing, Type.Missing);
+                                attachments.Add(userSettingsPath, Type.Missing, Type.Missing, Type.Missing);
                             }
                             catch (Exception ex)
                             {
@@ -368,6 +369,10 @@ namespace OutlookArchiver.Util
                         PluginArchiverUI.Util.DisplayError(exceptions[0], MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     }
                     mailItem.Display(true);
+                    if (Marshal.IsComObject(attachments))
+                        Marshal.ReleaseComObject(attachments);
+                    if (Marshal.IsComObject(mailItem))
+                        Marshal.ReleaseComObject(mailItem);
                 }
             }
             catch (Exception ex)

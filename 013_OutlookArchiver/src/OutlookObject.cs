@@ -558,12 +558,14 @@ namespace OutlookArchiver
 				try
 				{
 					// Only embedded items and by-value attachments are considered; links and other
-					// types are skipped without being released here.
-					foreach (Attachment attachment in attachments.OfType<Attachment>().Where(a => a.Type == OlAttachmentType.olEmbeddeditem || a.Type == OlAttachmentType.olByValue))
+					// types are skipped and released like any other skipped attachment.
+					foreach (Attachment attachment in attachments.OfType<Attachment>())
 					{
 						OutlookChildObject outlookChildObject = null;
 						try
 						{
+							if (attachment.Type != OlAttachmentType.olEmbeddeditem && attachment.Type != OlAttachmentType.olByValue)
+								continue;
 							string fileName = attachment.FileName;
 							log.DebugFormat("file: {0}", fileName);
 							if (string.IsNullOrWhiteSpace(fileName))
@@ -578,7 +580,7 @@ namespace OutlookArchiver
 							// pipe-delimited whitelist. The surrounding pipes stop partial
 							// matches, so "XLS" does not match inside "XLSX". Substring(1) drops
 							// the leading dot, e.g. ".pdf" becomes "|PDF|".
-							if (string.IsNullOrWhiteSpace(extension) || !"|DWFX|XPS|XAML|TIF|TIFF|BMP|GIF|JPEG|JPG|PNG|CSV|XLS|XLSB|XLSM|XLSX|MSG|PPT|PPTM|PPTX|DOC|DOCM|DOCX|HTM|HTML|EML|MHT|RTF|TXT|WPS|WDP|PDF|ZIP|".Contains("|" + extension.Substring(1).ToUpper() + "|"))
+							if (string.IsNullOrWhiteSpace(extension) || !"|DWFX|XPS|XAML|TIF|TIFF|BMP|GIF|JPEG|JPG|PNG|CSV|XLS|XLSB|XLSM|XLSX|MSG|PPT|PPTM|PPTX|DOC|DOCM|DOCX|HTM|HTML|EML|MHT|RTF|TXT|WPS|WDP|PDF|ZIP|".Contains("|" + extension.Substring(1).ToUpperInvariant() + "|"))
 							{
 								log.DebugFormat("Skipping {0} (extension: {1})", fileName, extension);
 								continue;

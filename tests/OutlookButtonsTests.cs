@@ -108,6 +108,19 @@ namespace Tests
             Assert.Contains("] " + string.Format(expected, Root(run)), output.Replace('\\', '/'));
         }
 
+        // Job 9: an editor that cannot be started is reported, and the add-in carries on.
+        [Fact]
+        public void OptionsReportAnEditorThatCannotBeStarted()
+        {
+            var run = new OfficeHostRun();
+            WriteUserSettings(run, true);
+            File.WriteAllText(Root(run, "OutlookArchiver.config"), $"<configuration><ConfigEditor>{run.Path("missing-editor")}</ConfigEditor></configuration>");
+            var output = Click(run, addIn, "OA_OPTIONS_BUTTON_2015", "--answer", "OK");
+
+            Assert.Contains("dialog \"Archiver Error\"", output);
+            Assert.Contains("0 error(s) in the add-in's callbacks", output);
+        }
+
         // Job 10: the dialog shows the current settings; OK saves them, completed, to the user
         // settings file; Cancel leaves the file as it was.
         [Theory]

@@ -1279,7 +1279,14 @@ namespace OutlookArchiver
                 OutlookUtil.DisplayReportError(ex);
                 // On any failure the configuration file is opened with its associated program
                 // instead.
-                System.Diagnostics.Process.Start(PluginArchiver.Configuration.Configuration.configurationPath);
+                try
+                {
+                    System.Diagnostics.Process.Start(PluginArchiver.Configuration.Configuration.configurationPath);
+                }
+                catch(Exception e)
+                {
+                    log.Error(e);
+                }
             }
         }
         private void UserSettingsButton_Click(Microsoft.Office.Core.CommandBarButton Ctrl, ref bool CancelDefault)

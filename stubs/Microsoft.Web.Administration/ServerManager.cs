@@ -223,7 +223,7 @@ namespace Microsoft.Web.Administration
     internal void CheckWritable()
     {
       if (committed)
-        throw new InvalidOperationException("The configuration object is read only, because it has been committed by a call to ServerManager.CommitChanges(). If write access is required, use ServerManager to get a new reference.");
+        throw new InvalidOperationException("Changes were committed; a new ServerManager is needed to change more.");
     }
 
     public void Dispose()

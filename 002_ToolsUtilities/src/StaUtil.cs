@@ -1,5 +1,6 @@
 using log4net;
 using System;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 
 namespace Tools.Utilities
@@ -14,14 +15,23 @@ namespace Tools.Utilities
         /// </summary>
         public static void CallSta(Action action)
         {
+            Exception exception = null;
             var staThread = new Thread(() =>
             {
-                // An exception thrown here is not passed back to the caller of CallSta.
-                action();
+                // An exception thrown here is passed back to the caller of CallSta.
+                try
+                {
+                    action();
+                }
+                catch (Exception ex)
+                {
+                    exception = ex;
+                }
             });
             staThread.SetApartmentState(ApartmentState.STA);
             staThread.Start();
             staThread.Join();
+            if (exception != null) ExceptionDispatchInfo.Capture(exception).Throw();
         }
 
         public static T CallSta<T>(Func<T> func)

@@ -80,7 +80,7 @@ namespace Tools.Utilities.Util
       request.Accept = "application/xml,text/plain";
       request.ContentType = "application/xml";
       request.Headers.Add("Accept-Language", "en-US");
-      request.Headers.Add("Accept-Encoding", "gzip, deflate");
+      request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
       request.Headers.Add("Cache-Control", "no-cache");
       request.Headers.Add("DNT", "1");
       request.UserAgent = "Mozilla/5.0 (compatible; MSIE 10.0; Windows NT 6.1; WOW64; Trident/6.0)";

@@ -22,8 +22,10 @@ namespace Tools.Utilities.Util
             { "ALL",    Level.All   },
             { "DEBUG",  Level.Debug },
             { "ERROR",  Level.Error },
+            { "FATAL",  Level.Fatal },
             { "INFO",   Level.Info  },
             { "OFF",    Level.Off   },
+            { "WARN",   Level.Warn  },
         };
 
         /// <summary>
@@ -165,9 +167,9 @@ namespace Tools.Utilities.Util
         /// <param name="logLevel">The logging level value to set. <b>If null or empty, the previous log level is restored.</b></param>
         public static void SetLogLevel(string logLevel)
         {
-            // Names outside the table, such as WARN, throw KeyNotFoundException. ToUpper is
-            // culture-sensitive.
-            SetLogLevel(string.IsNullOrWhiteSpace(logLevel) ? null : logLevels[logLevel.ToUpper()]);
+            // Names outside the table, such as TRACE, throw KeyNotFoundException. ToUpperInvariant
+            // reads the name alike under every culture.
+            SetLogLevel(string.IsNullOrWhiteSpace(logLevel) ? null : logLevels[logLevel.ToUpperInvariant()]);
         }
 
         /// <summary>

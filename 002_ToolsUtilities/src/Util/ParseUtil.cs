@@ -32,7 +32,7 @@ namespace Tools.Utilities.Util
                     typeof(TimeSpan),
                     typeof(Guid)
                 }.Contains(type) ||
-                Convert.GetTypeCode(type) != TypeCode.Object ||
+                Type.GetTypeCode(type) != TypeCode.Object ||
                 (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Nullable<>) && IsSimpleType(type.GetGenericArguments()[0]))
                 ;
         }
@@ -46,9 +46,9 @@ namespace Tools.Utilities.Util
         public static IEnumerable<KeyValuePair<string, object>> GetKeyVals(this Type type, object obj = null)
         {
             // Type.Namespace is null for types in the global namespace, so StartsWith would throw
-            // there. With no object, GetValue only works on static properties.
-            foreach (var p in (obj != null ? type.GetProperties(BindingFlags.Public | BindingFlags.Instance) : type.GetProperties())
-                .Where(p => p.CanRead && !p.PropertyType.Namespace.StartsWith("System.Data.")))
+            // there. With no object, only static properties are read; indexers are skipped.
+            foreach (var p in (obj != null ? type.GetProperties(BindingFlags.Public | BindingFlags.Instance) : type.GetProperties(BindingFlags.Public | BindingFlags.Static))
+                .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && !p.PropertyType.Namespace.StartsWith("System.Data.")))
             {
                 var value = p.GetValue(obj, null);
                 if (IsSimpleType(p.PropertyType))

@@ -7,8 +7,8 @@ using System.Runtime.Versioning;
 namespace MSScriptControl
 {
     /// <summary>
-    /// COM script control interface. Calls go through the listed dispatch IDs, which must stay as
-    /// they are.
+    /// COM script control interface. Calls go through the vtable slots of the dual interface; the
+    /// gap members stand for the slots of the members not declared here.
     /// </summary>
     [ComImport]
     [TypeIdentifier]
@@ -29,6 +29,8 @@ namespace MSScriptControl
             set;
         }
 
+        void _VtblGap1_17();
+
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(2000)]
         void AddCode([In][MarshalAs(UnmanagedType.BStr)] string Code);
@@ -37,6 +39,8 @@ namespace MSScriptControl
         [DispId(2001)]
         [return: MarshalAs(UnmanagedType.Struct)]
         object Eval([In][MarshalAs(UnmanagedType.BStr)] string Expression);
+
+        void _VtblGap2_1();
 
         /// <summary>
         /// Parameters are passed by reference as an array of arguments for the named procedure.

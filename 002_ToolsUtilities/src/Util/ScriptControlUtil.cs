@@ -161,12 +161,12 @@ namespace Tools.Utilities.Util
                         })
                         .ToArray();
 
-                    var processArgs = string.Join(" ", inputs.Select(a => ("\"" + a.ToString() + "\"")));
+                    var processArgs = string.Join(" ", inputs.Select(a => ("\"" + a + "\"")));
                     log.InfoFormat("Executing Script process...: {0} {1}", procedure, processArgs);
                     try
                     {
                         string text;
-                        var exitCode = ProcessUtil.ExecuteProcess(procedure, processArgs, out text, CancellationToken.None);
+                        var exitCode = ProcessUtil.ExecuteProcess(((FileHandler)scriptControl).Path, processArgs, out text, CancellationToken.None);
                         log.InfoFormat("Script process executed: {0} {1} (exitCode: {2}, text: {3})", procedure, processArgs, exitCode, text);
 
                         if ((outputType & OutputArray) != 0)

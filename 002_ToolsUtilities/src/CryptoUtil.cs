@@ -139,9 +139,9 @@ namespace Tools.Utilities
                 // is what the read length below subtracts.
                 var salt = binaryReader.ReadBytes(8);
                 byte[] key, iv;
-                // One MD5 round per block, with the passphrase as ASCII bytes; key and IV are set
+                // One MD5 round per block, with the passphrase as UTF-8 bytes; key and IV are set
                 // on the algorithm passed in, and only the ciphertext is returned.
-                OpenSSLAES256DeriveKeyAndIV(System.Text.Encoding.ASCII.GetBytes(passphrase), salt, 1, out key, out iv);
+                OpenSSLAES256DeriveKeyAndIV(System.Text.Encoding.UTF8.GetBytes(passphrase), salt, 1, out key, out iv);
                 algo.Key = key;
                 algo.IV = iv;
                 return binaryReader.ReadBytes((int)stream.Length - 16);

@@ -16,7 +16,7 @@ namespace Tools.Utilities.Util
   {
     private static readonly log4net.ILog log = log4net.LogManager.GetLogger(typeof(FileUtil));
 
-    [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Auto)]
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
     public struct SHFILEOPSTRUCT
     {
       public IntPtr hwnd;
@@ -728,7 +728,8 @@ namespace Tools.Utilities.Util
       FileOp.pFrom = path + '\0';
       FileOp.pTo = null;
 
-      FileUtil.SHFileOperation(ref FileOp);
+      var result = FileUtil.SHFileOperation(ref FileOp);
+      if (result != 0) throw new IOException(string.Format("Recycle failed (path: {0}, error: 0x{1:X})", path, result));
     }
   }
 }

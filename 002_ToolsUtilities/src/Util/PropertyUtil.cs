@@ -113,7 +113,7 @@ namespace Tools.Utilities.Util
                     throw new NotSupportedException(string.Format("Unsupported data type: {0}", value.GetType()));
                 }
                 type = PropertyType.Date;
-                return ((DateTime)value).ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+                return ((DateTime)value).ToUniversalTime().ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
             }
             return PropertyUtil.GetValidString(value.ToString());
         }

@@ -46,7 +46,7 @@ namespace Tools.Utilities.Util
         /// Replaceable so callers can partition the caches by something other than the Windows
         /// identity; every cache lookup goes through this.
         /// </summary>
-        public static Func<string> getKey = () => WindowsIdentity.GetCurrent().Name;
+        public static Func<string> getKey = () => { using (var identity = WindowsIdentity.GetCurrent()) return identity.Name; };
         public static string Key => getKey();
         public static object[] defaultSysInfoObjects = null;
 
@@ -133,7 +133,8 @@ namespace Tools.Utilities.Util
 
                     try
                     {
-                        keyVals.AddRange(new object[] { WindowsIdentity.GetCurrent() }.GetKeyVals());
+                        using (var identity = WindowsIdentity.GetCurrent())
+                            keyVals.AddRange(new object[] { identity }.GetKeyVals());
                     }
                     catch (Exception e)
                     {

@@ -52,10 +52,10 @@ namespace Tools.Utilities.Util
 
         private void Release(bool dispose)
         {
-            foreach (KeyValuePair<Mutex, bool> kv in lockedDict.Where(k => k.Value).ToList())
+            foreach (KeyValuePair<Mutex, bool> kv in lockedDict.Where(k => k.Value || dispose).ToList())
             {
                 // ReleaseMutex must run on the thread that acquired the mutex.
-                kv.Key.ReleaseMutex();
+                if (kv.Value) kv.Key.ReleaseMutex();
                 // After Dispose the mutexes are closed, so the instance must not be used again.
                 if (dispose)
                     kv.Key.Dispose();

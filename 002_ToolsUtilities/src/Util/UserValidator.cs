@@ -23,8 +23,9 @@ namespace Tools.Utilities.Util
                 IntPtr p = IntPtr.Zero;
 
                 // A network logon checks the credentials without starting an interactive session;
-                // the token handle is closed right away.
-                if (LogonUser(parts[1], parts[0], password, LOGON32_LOGON_NETWORK, LOGON32_PROVIDER_DEFAULT, ref p))
+                // the token handle is closed right away. A name without a domain is looked up as a
+                // user@domain name, or else in the local account database.
+                if (LogonUser(parts[parts.Length - 1], parts.Length > 1 ? parts[0] : user.Contains("@") ? null : ".", password, LOGON32_LOGON_NETWORK, LOGON32_PROVIDER_DEFAULT, ref p))
                 {
                     CloseHandle(p);
                     return true;

@@ -102,20 +102,20 @@ namespace Tests
         [Fact]
         public void ExecuteProcessReturnsEveryLine()
         {
-            var exitCode = ProcessUtil.ExecuteProcess("/bin/sh", "-c \"seq 1 3000\"", out var text, CancellationToken.None);
+            var exitCode = ProcessUtil.ExecuteProcess("/bin/sh", "-c \"seq 1 20000\"", out var text, CancellationToken.None);
 
             Assert.Equal(0, exitCode);
-            Assert.Equal(Enumerable.Range(1, 3000).Select(i => i.ToString()), text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
+            Assert.Equal(Enumerable.Range(1, 20000).Select(i => i.ToString()), text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
         }
 
         [Fact]
         public void ExitedGetsEveryLine()
         {
             var done = new TaskCompletionSource<string>();
-            using (ProcessUtil.StartProcess("/bin/sh", "-c \"seq 1 3000\"", (output, error) => done.TrySetResult(output)))
+            using (ProcessUtil.StartProcess("/bin/sh", "-c \"seq 1 20000\"", (output, error) => done.TrySetResult(output)))
             {
                 Assert.True(done.Task.Wait(30000));
-                Assert.Equal(Enumerable.Range(1, 3000).Select(i => i.ToString()), done.Task.Result.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
+                Assert.Equal(Enumerable.Range(1, 20000).Select(i => i.ToString()), done.Task.Result.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
             }
         }
 

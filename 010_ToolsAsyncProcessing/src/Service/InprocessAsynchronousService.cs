@@ -127,25 +127,25 @@ namespace Tools.AsyncProcessing.Service
 
                 // An empty queue produces a heartbeat with null args, so Heartbeat must accept
                 // null.
-                ServiceMessage o = null;
+                ServiceMessage message = null;
                 lock (q.SyncRoot)
                     if (q.Count > 0)
-                        o = (ServiceMessage) q.Dequeue();
-                if (o == null)
+                        message = (ServiceMessage) q.Dequeue();
+                if (message == null)
                     Heartbeat.DynamicInvoke(new object[] { null });
                 else
                 {
-                    if (o.ChangeToRunState != 0)
+                    if (message.ChangeToRunState != 0)
                     {
                         // A run state message carries args only when created with them. Those args
                         // are delivered before the loop stops.
-                        if (o.Args != null)
-                            Heartbeat.DynamicInvoke(o.Args);
-                        if (o.ChangeToRunState == (int) RunState.Stopped)
+                        if (message.Args != null)
+                            Heartbeat.DynamicInvoke(message.Args);
+                        if (message.ChangeToRunState == (int) RunState.Stopped)
                             break;
                     }
                     else
-                        Heartbeat.DynamicInvoke(o.Args);
+                        Heartbeat.DynamicInvoke(message.Args);
                 }
 
                 // Each pass sleeps intervalMs, or not at all once stopped so that the loop drains

@@ -9,11 +9,11 @@ namespace Tools.AsyncProcessing.Service
     public class ServiceMessage
     {
         private int state;
-        private object o;
+        private object args;
         public ServiceMessage(RunState State, object args)
         {
             this.state = (int)State;
-            this.o = args;
+            this.args = args;
         }
         /// <summary>
         /// Carries no args, so the loop invokes no heartbeat for this message.
@@ -24,7 +24,7 @@ namespace Tools.AsyncProcessing.Service
         }
         public ServiceMessage(object args)
         {
-            this.o = args;
+            this.args = args;
         }
         public int ChangeToRunState
         {
@@ -33,7 +33,7 @@ namespace Tools.AsyncProcessing.Service
 
         public object Args
         {
-            get { return this.o; }
+            get { return this.args; }
         }
     }
 }

@@ -9,7 +9,7 @@ using ConfigurationEditor.ViewModels.Controls;
 using PluginArchiver.Configuration;
 using System.Linq;
 using System.Reflection;
-using Licence = PdfDistributor.Configuration;
+using Distributor = PdfDistributor.Configuration;
 using Outlook = OutlookArchiver.Configuration;
 
 namespace ConfigurationEditor.Configuration {
@@ -27,7 +27,7 @@ namespace ConfigurationEditor.Configuration {
             { "excel", typeof(SyncProfile) },
             { "outlook", typeof(Outlook.OutlookProfile) },
             { "word", typeof(SyncProfile) },
-            { "distributor", typeof(Licence.DistributorProfile) },
+            { "distributor", typeof(Distributor.DistributorProfile) },
         };
         /// <summary>
         /// The live profile list; duplicate-ID checks read it and OnRemove removes from it.

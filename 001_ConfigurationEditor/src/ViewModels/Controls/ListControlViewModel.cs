@@ -70,7 +70,7 @@ namespace ConfigurationEditor.ViewModels.Controls
 
 				// Built once from the list's current contents; later changes must go through Add,
 				// Copy and Remove so that Items and Value stay in step.
-				items = new ObservableCollection<ListItemViewModel>(((IEnumerable)Value).Cast<object>().Select(o => new ListItemViewModel(configuration, o)).ToList());
+				items = new ObservableCollection<ListItemViewModel>(Value.Cast<object>().Select(o => new ListItemViewModel(configuration, o)).ToList());
 				// Setting SelectedItem here also raises the Settings change, so the detail pane
 				// shows the first entry; on an empty list it stays null.
 				SelectedItem = items.FirstOrDefault();

@@ -49,49 +49,49 @@ namespace Configuration
         /// </summary>
         public bool CopyTo(Annotation annotation)
         {
-            var twoStage = false;
+            var changed = false;
 
             // Id and CreatedDate are never copied, so the target keeps its identity and creation
             // time.
             if (CreatedBy != null)
             {
                 annotation.CreatedBy = CreatedBy;
-                twoStage = true;
+                changed = true;
             }
             if (ModifiedBy != null)
             {
                 annotation.ModifiedBy = ModifiedBy;
-                twoStage = true;
+                changed = true;
             }
             if (Page != null)
             {
                 annotation.Page = Page;
-                twoStage = true;
+                changed = true;
             }
             if (Header != null)
             {
                 annotation.Header = Header;
-                twoStage = true;
+                changed = true;
             }
             if (Body != null)
             {
                 annotation.Body = Body;
-                twoStage = true;
+                changed = true;
             }
             // The configuration is cloned, not shared, so later edits to this instance do not
             // reach the target.
             if (this.AnnotationConfiguration != null)
             {
                 annotation.AnnotationConfiguration = this.AnnotationConfiguration.Clone();
-                twoStage = true;
+                changed = true;
             }
 
-            if (twoStage)
+            if (changed)
             {
                 annotation.ModifiedDate = DateTime.UtcNow;
             }
 
-            return twoStage;
+            return changed;
         }
 
 

@@ -34,7 +34,7 @@ namespace Configuration
         /// </summary>
         public Choice Clone()
         {
-            var c = new Choice
+            return new Choice
             {
                 Id = Id,
                 Description = Description,
@@ -44,7 +44,6 @@ namespace Configuration
                 Delay = Delay,
                 AssignTo = AssignTo
             };
-            return c;
         }
     }
 }

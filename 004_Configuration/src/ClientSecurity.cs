@@ -13,11 +13,10 @@ namespace Configuration
         /// </summary>
         public ClientSecurity Clone()
         {
-            var c = new ClientSecurity
+            return new ClientSecurity
             {
                 Security = Security?.Clone()
             };
-            return c;
         }
     }
 }

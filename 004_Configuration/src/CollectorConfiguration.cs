@@ -14,12 +14,11 @@ namespace Configuration
         /// </summary>
         public CollectorConfiguration Clone()
         {
-            var c = new CollectorConfiguration
+            return new CollectorConfiguration
             {
                 HotFolder = HotFolder?.Clone(),
                 ClientId = ClientId
             };
-            return c;
         }
     }
 }

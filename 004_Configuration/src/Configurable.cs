@@ -144,11 +144,10 @@ namespace Configuration
 
         public T Clone<T>() where T : Configurable, new()
         {
-            var t = new T
+            return new T
             {
                 Settings = this.Settings != null ? this.Settings.Select(s => s.Clone()).ToList() : null
             };
-            return t;
         }
     }
 }

@@ -29,8 +29,7 @@ namespace Configuration
         /// </summary>
         public ArchiveSecurity Clone()
         {
-            var ac = new ArchiveSecurity();
-            return ac;
+            return new ArchiveSecurity();
         }
     }
 }

@@ -22,22 +22,22 @@ namespace Tools.Utilities.FileHandling
 
             if (diff > 0)
             {
-                string[] strs = directory.Split('/', '\\');
-                int index = Array.FindLastIndex(strs, s => s.Length > 20);
+                string[] folders = directory.Split('/', '\\');
+                int index = Array.FindLastIndex(folders, s => s.Length > 20);
 
                 while (index > -1)
                 {
-                    string str = strs[index];
-                    // The cut takes at most str.Length - 24 from a folder. Folders of 21 to 24
+                    string folder = folders[index];
+                    // The cut takes at most folder.Length - 24 from a folder. Folders of 21 to 24
                     // characters therefore match the search but cannot be shortened.
-                    int diff2 = Math.Max(0, Math.Min(str.Length - 24, diff));
+                    int cut = Math.Max(0, Math.Min(folder.Length - 24, diff));
 
-                    strs[index] = str = str.Substring(0, str.Length - diff2);
+                    folders[index] = folder = folder.Substring(0, folder.Length - cut);
 
-                    if ((diff -= diff2) <= 0)
-                        return string.Join("\\", strs);
+                    if ((diff -= cut) <= 0)
+                        return string.Join("\\", folders);
 
-                    index = Array.FindLastIndex(strs, index - 1, s => s.Length > 20);
+                    index = Array.FindLastIndex(folders, index - 1, s => s.Length > 20);
                 }
 
                 log.Error(string.Format("Destination directory {0} is too long ({1})", directory, length));
@@ -55,76 +55,76 @@ namespace Tools.Utilities.FileHandling
         /// </summary>
         public static string ConvertFile(string file, int length = 120, bool fixOriginalExtension = true)
         {
-            string str1 = file;
-            string str2;
+            string name = file;
+            string dxExtension;
 
-            if (str1.IsExtension(".DX_"))
+            if (name.IsExtension(".DX_"))
             {
-                str1 = str1.Substring(0, str1.Length - 4);
-                str2 = ".dx_";
+                name = name.Substring(0, name.Length - 4);
+                dxExtension = ".dx_";
             }
             else
-                str2 = "";
+                dxExtension = "";
 
-            int diff = str1.Length - length;
+            int diff = name.Length - length;
 
             log.DebugFormat("diff: {0}", diff);
 
-            int index = str1.LastIndexOf('.');
-            string str3;
+            int index = name.LastIndexOf('.');
+            string extension;
 
             // A dot more than five characters from the end is treated as part of the name, not as
             // an extension.
-            if (index < 0 || index < str1.Length - 5)
-                str3 = "";
+            if (index < 0 || index < name.Length - 5)
+                extension = "";
             else
             {
-                str3 = str1.Substring(index);
-                str1 = str1.Substring(0, index);
+                extension = name.Substring(index);
+                name = name.Substring(0, index);
             }
 
-            log.DebugFormat("str1: {0}, str2: {1}, str3: {2}", str1, str2, str3);
+            log.DebugFormat("str1: {0}, str2: {1}, str3: {2}", name, dxExtension, extension);
 
             // The cut is worked out on the name plus extension, so the extension's characters come
             // out of the name.
             if (diff > 0)
-                str1 = str1.Substring(0, str1.Length - diff);
+                name = name.Substring(0, name.Length - diff);
 
-            if (str3.Equals(".pdf", StringComparison.OrdinalIgnoreCase))
+            if (extension.Equals(".pdf", StringComparison.OrdinalIgnoreCase))
             {
-                if (str1 != "")
+                if (name != "")
                 {
                     // For PDFs, dots in the last five characters of the name become underscores,
                     // so a leftover extension such as "x.doc" cannot be mistaken for the real one.
                     // A trailing space also becomes an underscore.
                     if (fixOriginalExtension)
-                        str1 = str1.Length > 5 ? str1.Substring(0, str1.Length - 5) + str1.Substring(str1.Length - 5).Replace('.', '_') : str1.Replace('.', '_');
+                        name = name.Length > 5 ? name.Substring(0, name.Length - 5) + name.Substring(name.Length - 5).Replace('.', '_') : name.Replace('.', '_');
 
-                    if (str1.EndsWith(" "))
-                        str1 = str1.Substring(0, str1.Length - 1) + "_";
+                    if (name.EndsWith(" "))
+                        name = name.Substring(0, name.Length - 1) + "_";
                 }
                 else
-                    str1 = "Untitled";
+                    name = "Untitled";
             }
 
-            return str1 + str3 + str2;
+            return name + extension + dxExtension;
         }
 
         public static string ConvertPath(string path)
         {
-            int length1 = 260;
+            int maxLength = 260;
             string parentPath = PathUtil.GetParentPath(path);
 
             parentPath = ConvertDirectory(parentPath);
 
             // Leaves room in the total of 259 for the separator, a "_n" suffix and the
             // extension. For example, a 200-character folder leaves 49 characters for the name.
-            int length2 = 259 - parentPath.Length - 5 - 5;
+            int fileLength = 259 - parentPath.Length - 5 - 5;
 
-            if (length2 > length1)
-                length2 = length1;
+            if (fileLength > maxLength)
+                fileLength = maxLength;
 
-            return PathUtil.GetChildPath(parentPath, ConvertFile(PathUtil.GetFile(path), length2));
+            return PathUtil.GetChildPath(parentPath, ConvertFile(PathUtil.GetFile(path), fileLength));
         }
 
         #endregion Convert

@@ -55,25 +55,25 @@ namespace Tools.Utilities.Util
                 case PropertyType.Null:
                     return null;
                 case PropertyType.Guid:
-                    Guid result1;
-                    Guid.TryParse(value, out result1);
-                    return result1;
+                    Guid guid;
+                    Guid.TryParse(value, out guid);
+                    return guid;
                 case PropertyType.Integer:
-                    long result2;
-                    long.TryParse(value, out result2);
-                    return result2;
+                    long integer;
+                    long.TryParse(value, out integer);
+                    return integer;
                 case PropertyType.Float:
-                    double result3;
-                    double.TryParse(value?.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out result3);
-                    return result3;
+                    double number;
+                    double.TryParse(value?.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out number);
+                    return number;
                 case PropertyType.Bool:
-                    bool result4;
-                    bool.TryParse(value, out result4);
-                    return result4;
+                    bool boolean;
+                    bool.TryParse(value, out boolean);
+                    return boolean;
                 case PropertyType.Date:
-                    DateTime result5;
-                    DateTime.TryParseExact(value, PropertyUtil.dateTypes, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out result5);
-                    return result5.ToUniversalTime();
+                    DateTime date;
+                    DateTime.TryParseExact(value, PropertyUtil.dateTypes, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out date);
+                    return date.ToUniversalTime();
                 default:
                     return value ?? "";
             }

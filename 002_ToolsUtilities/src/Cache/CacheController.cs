@@ -54,9 +54,7 @@ namespace Tools.Utilities.Cache
                 }
                 lock (lockObj)
                 {
-                    ICacheController _instance = instance ?? new CacheController();
-                    instance = _instance;
-                    return _instance;
+                    return instance = instance ?? new CacheController();
                 }
             }
         }

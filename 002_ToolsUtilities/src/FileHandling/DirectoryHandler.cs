@@ -14,9 +14,7 @@ namespace Tools.Utilities.FileHandling {
             get {
                 // Path and Directory are each filled lazily from the other and cached; setting one
                 // clears the other.
-                var value = path ?? Directory.FullName;
-                path = value;
-                return value;
+                return path ?? (path = Directory.FullName);
             }
             set {
                 path = value;
@@ -25,9 +23,7 @@ namespace Tools.Utilities.FileHandling {
         }
         public DirectoryInfo Directory {
             get {
-                var value = directory ?? new DirectoryInfo(path);
-                directory = value;
-                return value;
+                return directory ?? (directory = new DirectoryInfo(path));
             }
             set {
                 directory = value;
@@ -90,20 +86,20 @@ namespace Tools.Utilities.FileHandling {
 
         public bool TryLock(int tryCount = 3, int interval = 99) {
             // Locking renames the directory by adding ".~x~"; Unlock strips that suffix again.
-            var _path = Path + ".~x~";
+            var destinationPath = Path + ".~x~";
             while (true) {
                 try {
                     // A leftover directory at the lock name is removed first so MoveTo can
                     // succeed.
-                    if (System.IO.Directory.Exists(_path)) {
-                        FileUtil.Delete(_path, true, false);
+                    if (System.IO.Directory.Exists(destinationPath)) {
+                        FileUtil.Delete(destinationPath, true, false);
                     }
                     // ReadOnly is cleared before MoveTo, as the move is tried only after the flag
                     // is gone.
                     if (Directory.Attributes.HasFlag(FileAttributes.ReadOnly)) {
                         Directory.Attributes &= ~FileAttributes.ReadOnly;
                     }
-                    Directory.MoveTo(_path);
+                    Directory.MoveTo(destinationPath);
                     // path is cleared so Path is re-read from the moved DirectoryInfo.
                     path = null;
                     return true;
@@ -129,14 +125,14 @@ namespace Tools.Utilities.FileHandling {
 
         public void Unlock() {
             // Throws if the path has no ".~x~", since LastIndexOf then returns -1.
-            var _path = Path.Substring(0, Path.LastIndexOf(".~x~"));
-            if (System.IO.Directory.Exists(_path)) {
-                FileUtil.Delete(_path, true, false);
+            var destinationPath = Path.Substring(0, Path.LastIndexOf(".~x~"));
+            if (System.IO.Directory.Exists(destinationPath)) {
+                FileUtil.Delete(destinationPath, true, false);
             }
             if (Directory.Attributes.HasFlag(FileAttributes.ReadOnly)) {
                 Directory.Attributes &= ~FileAttributes.ReadOnly;
             }
-            Directory.MoveTo(_path);
+            Directory.MoveTo(destinationPath);
             path = null;
         }
 

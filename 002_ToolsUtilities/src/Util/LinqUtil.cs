@@ -151,8 +151,7 @@ namespace Tools.Utilities.Util
 
             // SingleOrDefault returns default(T) when no row matches and throws when more than one
             // row shares the id.
-            var result = source.Where(predicate).SingleOrDefault();
-            return result;
+            return source.Where(predicate).SingleOrDefault();
         }
     }
 }

@@ -61,7 +61,7 @@ namespace Tools.Utilities.FileHandling {
                 // Each root keeps only entries whose last change is older than one interval;
                 // sorting by time lets TakeWhile stop at the first recent one. With an interval of
                 // 30, a path added 10 seconds ago waits for a later tick.
-                var paths = rootPathDirectoryDateDict.Select(k => new KeyValuePair<string, List<string>>(k.Key, k.Value.OrderBy(_k => _k.Value).TakeWhile(_k => _k.Value < date).Select(_k => _k.Key).ToList())).Where(k => (k.Value.Count > 0)).ToList();
+                var paths = rootPathDirectoryDateDict.Select(k => new KeyValuePair<string, List<string>>(k.Key, k.Value.OrderBy(e => e.Value).TakeWhile(e => e.Value < date).Select(e => e.Key).ToList())).Where(k => (k.Value.Count > 0)).ToList();
                 if (paths.Count > 0) {
                     Process(paths);
                 }
@@ -86,15 +86,15 @@ namespace Tools.Utilities.FileHandling {
                 try {
                     // TryRemove makes each path handled once; if Add touched it again meanwhile,
                     // it is removed anyway. Roots stop being taken once Stop's event is set.
-                    var paths_ = paths.TakeWhile(__ => (resetEvent?.IsSet != true)).Select(k => new KeyValuePair<string, List<DirectoryInfo>>(k.Key, k.Value.Select(d => rootPathDirectoryDateDict[k.Key].TryRemove(d, out DateTime _d) ? new DirectoryInfo(d) : null).Where(d => (d != null)).ToList())).Where(k => (k.Value.Count > 0)).ToList();
-                    if (paths_.Count > 0) {
-                        paths_.ForEach(k => {
+                    var directories = paths.TakeWhile(_ => (resetEvent?.IsSet != true)).Select(k => new KeyValuePair<string, List<DirectoryInfo>>(k.Key, k.Value.Select(d => rootPathDirectoryDateDict[k.Key].TryRemove(d, out DateTime _) ? new DirectoryInfo(d) : null).Where(d => (d != null)).ToList())).Where(k => (k.Value.Count > 0)).ToList();
+                    if (directories.Count > 0) {
+                        directories.ForEach(k => {
                             k.Value.Cast<FileSystemInfo>().Touch(k.Key);
                         });
                         if (!string.IsNullOrWhiteSpace(exportPath)) {
                             var dateStr = DateTime.UtcNow.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
                             Directory.CreateDirectory(exportPath);
-                            paths_.ForEach(k => {
+                            directories.ForEach(k => {
                                 // Names carry a root id, a UTC stamp and a fresh id, so two
                                 // exports in the same second do not collide.
                                 var file = new FileInfo(PathUtil.GetChildPath(exportPath, $"directories_{IdUtil.GetId(k.Key)}_{dateStr}_{IdUtil.GetId()}.txt"));
@@ -126,7 +126,7 @@ namespace Tools.Utilities.FileHandling {
                 resetEvent.Reset();
             }
             // Unlike the timer, every pending path is taken here, however recent.
-            var paths = rootPathDirectoryDateDict.Select(k => new KeyValuePair<string, List<string>>(k.Key, k.Value.OrderBy(_k => _k.Value).Select(_k => _k.Key).ToList())).Where(k => (k.Value.Count > 0)).ToList();
+            var paths = rootPathDirectoryDateDict.Select(k => new KeyValuePair<string, List<string>>(k.Key, k.Value.OrderBy(e => e.Value).Select(e => e.Key).ToList())).Where(k => (k.Value.Count > 0)).ToList();
             if (paths.Count > 0) {
                 Process(paths);
             }

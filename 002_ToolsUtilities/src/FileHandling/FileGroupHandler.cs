@@ -39,10 +39,10 @@ namespace Tools.Utilities.FileHandling
                 {
                     // After the shared name, a companion must hold exactly one dot, in first
                     // place, and that suffix must pass the type filter.
-                    string str = PathUtil.GetFile(p, "\t").Substring(fileName.Length);
+                    string suffix = PathUtil.GetFile(p, "\t").Substring(fileName.Length);
 
-                    return !string.IsNullOrWhiteSpace(str) && str.LastIndexOf('.') <= 0 && !str.Equals(this[0].Extension, System.StringComparison.OrdinalIgnoreCase)
-                        && PathUtil.ContainsType(str, type);
+                    return !string.IsNullOrWhiteSpace(suffix) && suffix.LastIndexOf('.') <= 0 && !suffix.Equals(this[0].Extension, System.StringComparison.OrdinalIgnoreCase)
+                        && PathUtil.ContainsType(suffix, type);
                 })
                 .Select(p => new FileHandler(p)));
         }

@@ -6,8 +6,8 @@ namespace Tools.Utilities.ObjectDictionary
 {
 	public static class HashUtil
 	{
-		public static long GetHashCode(object obj1, object obj2) => BitConverter.ToInt64(BitConverter.GetBytes
-			(obj1.GetHashCode()).Concat(BitConverter.GetBytes(obj2.GetHashCode())).ToArray(), 0);
+		public static long GetHashCode(object first, object second) => BitConverter.ToInt64(BitConverter.GetBytes
+			(first.GetHashCode()).Concat(BitConverter.GetBytes(second.GetHashCode())).ToArray(), 0);
 
 		/// <summary>
 		/// Hashes four bytes at a time; the first word's hash fills the low four bytes and the
@@ -28,8 +28,8 @@ namespace Tools.Utilities.ObjectDictionary
 		{
 			// Splits the string in half, so "abcde" becomes "ab" and "cde", and combines the two
 			// string hashes.
-			int l = str.Length >> 1;
-			return GetHashCode(str.Substring(0, l), str.Substring(l));
+			int half = str.Length >> 1;
+			return GetHashCode(str.Substring(0, half), str.Substring(half));
 		}
 
 		public static string GetUTF8String(byte[] bytes, int index)

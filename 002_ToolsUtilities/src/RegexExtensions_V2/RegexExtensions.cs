@@ -39,16 +39,16 @@ namespace Tools.Utilities.RegexExtensions_V2
 
             while (result.Success)
             {
-                var dictionaries = new StringDictionary<string>(ignoreCase);
+                var dictionary = new StringDictionary<string>(ignoreCase);
                 GroupCollection groups = result.Groups;
 
                 for (var i = 0; i < groups.Count; i++)
                 {
                     if (groups[i].Success)
-                        dictionaries[regex.GroupNameFromNumber(i)] = groups[i].Value;
+                        dictionary[regex.GroupNameFromNumber(i)] = groups[i].Value;
                 }
 
-                yield return dictionaries;
+                yield return dictionary;
 
                 result = result.NextMatch();
             }

@@ -18,18 +18,18 @@ namespace Tools.Utilities.Util
       // The uri field packs extra parts separated by tabs: url, then user, password and optional
       // domain. With fewer than three parts, or an empty user, the process's default credentials
       // are used.
-      var lines = uri.Split('\t');
+      var parts = uri.Split('\t');
 
       try
       {
         using (var wc = new WebClient())
         {
-          if (lines.Length < 3 || string.IsNullOrWhiteSpace(lines[1]))
+          if (parts.Length < 3 || string.IsNullOrWhiteSpace(parts[1]))
             wc.UseDefaultCredentials = true;
           else
-            wc.Credentials = lines.Length > 3 ? new NetworkCredential(lines[1], lines[2], lines[3]) : new NetworkCredential(lines[1], lines[2]);
+            wc.Credentials = parts.Length > 3 ? new NetworkCredential(parts[1], parts[2], parts[3]) : new NetworkCredential(parts[1], parts[2]);
 
-          string str = wc.DownloadString(lines[0]);
+          string str = wc.DownloadString(parts[0]);
 
           exitCode = 1;
 
@@ -38,7 +38,7 @@ namespace Tools.Utilities.Util
       }
       catch (Exception ex)
       {
-        log.Error(string.Format("HTTP error (uri: {0})", lines[0]), ex);
+        log.Error(string.Format("HTTP error (uri: {0})", parts[0]), ex);
 
         if (ex is WebException)
         {
@@ -68,14 +68,14 @@ namespace Tools.Utilities.Util
     /// </summary>
     static HttpWebRequest GetXHttpRequest(string uri)
     {
-      var lines = uri.Split('\t');
+      var parts = uri.Split('\t');
 
-      var request = (HttpWebRequest)WebRequest.Create(lines[0]);
+      var request = (HttpWebRequest)WebRequest.Create(parts[0]);
 
-      if (lines.Length < 3 || string.IsNullOrWhiteSpace(lines[1]))
+      if (parts.Length < 3 || string.IsNullOrWhiteSpace(parts[1]))
         request.UseDefaultCredentials = true;
       else
-        request.Credentials = lines.Length > 3 ? new NetworkCredential(lines[1], lines[2], lines[3]) : new NetworkCredential(lines[1], lines[2]);
+        request.Credentials = parts.Length > 3 ? new NetworkCredential(parts[1], parts[2], parts[3]) : new NetworkCredential(parts[1], parts[2]);
 
       request.Accept = "application/xml,text/plain";
       request.ContentType = "application/xml";

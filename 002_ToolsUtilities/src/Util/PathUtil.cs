@@ -35,11 +35,11 @@ namespace Tools.Utilities.Util
             Int32 start = path.StartsWith("\\\\") ? 2 : path.StartsWith("\\") ? 1 : 0;
             return path.Substring(0, start) + String.Join("\\", Enumerable.Repeat(path.Substring(start), 1).Concat(paths.Where(p => p != null).Select(p => p.Replace('/', '\\'))).Select(p =>
             {
-                Int32 _start = p.StartsWith("\\") ? 1 : 0;
+                Int32 partStart = p.StartsWith("\\") ? 1 : 0;
                 Int32 end = p.EndsWith("\\") ? p.Length - 1 : p.Length;
                 // Each part loses at most one leading and one trailing separator. Blank and null
                 // parts are skipped, so no empty segments appear.
-                return end > _start ? p.Substring(_start, end - _start) : null;
+                return end > partStart ? p.Substring(partStart, end - partStart) : null;
             }).Where(p => !String.IsNullOrWhiteSpace(p)));
         }
 
@@ -182,9 +182,9 @@ namespace Tools.Utilities.Util
             {
                 // Each relative entry resolves against the parent of the entry before it, so a
                 // sequence can chain siblings.
-                String _path = GetAbsolutePath(rootPath, ResolveSpecialPath(path));
-                yield return _path;
-                rootPath = GetParentPath(_path, 1);
+                String absolutePath = GetAbsolutePath(rootPath, ResolveSpecialPath(path));
+                yield return absolutePath;
+                rootPath = GetParentPath(absolutePath, 1);
             }
         }
 

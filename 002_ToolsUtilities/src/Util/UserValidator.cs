@@ -20,14 +20,14 @@ namespace Tools.Utilities.Util
             try
             {
                 string[] parts = user.Split('\\');
-                IntPtr p = IntPtr.Zero;
+                IntPtr token = IntPtr.Zero;
 
                 // A network logon checks the credentials without starting an interactive session;
                 // the token handle is closed right away. A name without a domain is looked up as a
                 // user@domain name, or else in the local account database.
-                if (LogonUser(parts[parts.Length - 1], parts.Length > 1 ? parts[0] : user.Contains("@") ? null : ".", password, LOGON32_LOGON_NETWORK, LOGON32_PROVIDER_DEFAULT, ref p))
+                if (LogonUser(parts[parts.Length - 1], parts.Length > 1 ? parts[0] : user.Contains("@") ? null : ".", password, LOGON32_LOGON_NETWORK, LOGON32_PROVIDER_DEFAULT, ref token))
                 {
-                    CloseHandle(p);
+                    CloseHandle(token);
                     return true;
                 }
             }

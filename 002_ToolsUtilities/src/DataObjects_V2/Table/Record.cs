@@ -197,9 +197,9 @@ namespace Tools.Utilities.DataObjects_V2.Table
             if (line != null) return line;
 
             var separatorChars = new char[] { '"', '\r', '\n' }.Concat(Table.Options.SeparatorChars).ToArray();
-            var List = GetValues();
+            var recordValues = GetValues();
             
-            line = string.Join(Table.Options.SeparatorChar.ToString(), List.Select(v => Escape(ValueToString(v) ?? "", separatorChars)));
+            line = string.Join(Table.Options.SeparatorChar.ToString(), recordValues.Select(v => Escape(ValueToString(v) ?? "", separatorChars)));
             return line;
         }
 

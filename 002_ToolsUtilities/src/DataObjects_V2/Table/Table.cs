@@ -239,22 +239,22 @@ namespace Tools.Utilities.DataObjects_V2.Table
 
             dataTable = new DataTable();
 
-            var lholder = Options.Headers.ToList();
+            var headers = Options.Headers.ToList();
             if (lRecords.Count > 0)
             {
                 var values = lRecords[0].Values;
                 // Generated columns are added so that the first record's values fit. Rows wider
                 // than the first record fail in Rows.Add.
-                if (values.Count > lholder.Count)
+                if (values.Count > headers.Count)
                 {
-                    for (int i = lholder.Count; i < values.Count; i++)
+                    for (int i = headers.Count; i < values.Count; i++)
                     {
-                        lholder.Add(Options.GetHeader(i));
+                        headers.Add(Options.GetHeader(i));
                     }
                 }
             }
 
-            lholder.ForEach(h =>
+            headers.ForEach(h =>
             {
                 dataTable.Columns.Add(new DataColumn(h, Options.GetType(h)));
             });

@@ -393,8 +393,8 @@ namespace Tools.Utilities.DataObjects_V2.Table
             {
                 // With a select dictionary, a mapped non-blank value renames the column; a missing
                 // key returns null.
-                if (colSelectDict.TryGetValue(header, out string _header))
-                { if (!String.IsNullOrWhiteSpace(_header)) { header = _header; } }
+                if (colSelectDict.TryGetValue(header, out string selectedHeader))
+                { if (!String.IsNullOrWhiteSpace(selectedHeader)) { header = selectedHeader; } }
                 else
                 { return null; }
             }
@@ -434,9 +434,9 @@ namespace Tools.Utilities.DataObjects_V2.Table
                 if (arg != null)
                 {
                     List<int> indexes = GetHeaderIndexes(arg);
-                    var _colSelectDict = arg as IDictionary<string, string>;
+                    var colSelectDict = arg as IDictionary<string, string>;
                     return indexes
-                        .Select(i => GetHeader(i, headerType, _colSelectDict))
+                        .Select(i => GetHeader(i, headerType, colSelectDict))
                         .ToList();
                 }
                 return hs

@@ -97,8 +97,7 @@ namespace Tools.Utilities.DataObjects_V2.Table
             {
                 // A list holding exactly one empty string is the placeholder GetHeaders builds
                 // when nothing was set; any other list, even an empty one, counts as initialized.
-                bool val = Headers.Count != 1 || Headers[0] != "";
-                return val;
+                return Headers.Count != 1 || Headers[0] != "";
             }
         }
 

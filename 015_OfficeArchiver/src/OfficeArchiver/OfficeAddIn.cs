@@ -69,10 +69,9 @@ namespace OfficeArchiver
             initialized = true;
             try
             {
-                Assembly aassembly = assembly ?? Assembly.GetCallingAssembly();
-                OfficeAddIn<TDoc>.assembly = assembly = aassembly;
-                var aname = assembly.GetName();
-                SysInfoUtil.SysInfoObjects = new object[] { aname, aname.Version };
+                OfficeAddIn<TDoc>.assembly = assembly = assembly ?? Assembly.GetCallingAssembly();
+                var assemblyName = assembly.GetName();
+                SysInfoUtil.SysInfoObjects = new object[] { assemblyName, assemblyName.Version };
                 // The config file sits next to the add-in assembly, for example
                 // "...\OfficeArchiver.dll" becomes "...\OfficeArchiver.dll.config".
                 OfficeConfiguration<SyncConfiguration>.Initialize(new Uri(assembly.CodeBase).LocalPath + ".config", SysInfoUtil.EnvInfoArgs);

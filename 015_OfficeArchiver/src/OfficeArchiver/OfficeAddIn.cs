@@ -110,7 +110,7 @@ namespace OfficeArchiver
         private void SyncObject(TDoc doc)
         {
             if (archiver == null) return;
-            var ao = ArchivingOptions.None;
+            var archivingOptions = ArchivingOptions.None;
             SyncFolder folder = GetSyncFolder(doc);
             if (folder != null)
             {
@@ -125,25 +125,25 @@ namespace OfficeArchiver
                         // The key is the folder id plus the upper-cased relative path, for example
                         // "F1|SUB\DOC.DOCX", so a change in letter case alone does not count as a
                         // move.
-                        var cpath = folder.Id + "|" + docPath.ToUpper();
+                        var pathKey = folder.Id + "|" + docPath.ToUpper();
                         bool isNewVersion = true;
                         // When the stored path differs, the document was moved, renamed or copied.
                         // It stays the same version only if the parent folder is unchanged, and
                         // the offered version number goes up by one.
-                        if (!cpath.Equals(pluginObject.GetPropertyValue("_at_path")))
+                        if (!pathKey.Equals(pluginObject.GetPropertyValue("_at_path")))
                         {
-                            isNewVersion = cpath.GetParentPath(1) != ((string)pluginObject.GetPropertyValue("_at_path")).GetParentPath(1);
+                            isNewVersion = pathKey.GetParentPath(1) != ((string)pluginObject.GetPropertyValue("_at_path")).GetParentPath(1);
                             ++version;
                         }
                         // True only for a document that already has an id whose first-version
                         // marker differs from it, or whose stored path no longer matches.
                         var isFirstVersion = !string.IsNullOrWhiteSpace(firstVersionId) &&
                                                 (!firstVersionId.Equals(pluginObject.GetPropertyValue(Properties.firstVersion)) ||
-                                                !cpath.Equals(pluginObject.GetPropertyValue("_at_path")));
-                        var t = (string)pluginObject.GetPropertyValue("-at-title");
-                        using (var dlg = new PluginArchiverUI.UI.SyncDialog(version, ao.HasFlag(ArchivingOptions.RE_ARCHIVE), isNewVersion, isFirstVersion,
+                                                !pathKey.Equals(pluginObject.GetPropertyValue("_at_path")));
+                        var title = (string)pluginObject.GetPropertyValue("-at-title");
+                        using (var dlg = new PluginArchiverUI.UI.SyncDialog(version, archivingOptions.HasFlag(ArchivingOptions.RE_ARCHIVE), isNewVersion, isFirstVersion,
                                             !string.IsNullOrWhiteSpace(profile.DescriptionPropertyId),
-                            string.IsNullOrWhiteSpace(t) ? GetTitle(doc) : t,
+                            string.IsNullOrWhiteSpace(title) ? GetTitle(doc) : title,
                             (string)pluginObject.GetPropertyValue("-at-subject"),
                             (string)pluginObject.GetPropertyValue("-at-description")))
                         {
@@ -155,21 +155,21 @@ namespace OfficeArchiver
                                 {
                                     // A document without an id gets one derived from its path key,
                                     // and it counts as its own first version.
-                                    firstVersionId = cpath.GetId();
+                                    firstVersionId = pathKey.GetId();
                                     pluginObject.SetPropertyValue(Properties.id, firstVersionId);
-                                    pluginObject.SetPropertyValue("_at_path", cpath);
+                                    pluginObject.SetPropertyValue("_at_path", pathKey);
                                     pluginObject.SetPropertyValue(Properties.firstVersion, firstVersionId);
                                 }
                                 else
                                 {
-                                    if (!cpath.Equals(pluginObject.GetPropertyValue("_at_path")))
+                                    if (!pathKey.Equals(pluginObject.GetPropertyValue("_at_path")))
                                     {
                                         // A document at a new path gets a fresh id, while its
                                         // first-version marker is kept unless the user confirms a
                                         // new first version.
-                                        firstVersionId = cpath.GetId();
+                                        firstVersionId = pathKey.GetId();
                                         pluginObject.SetPropertyValue(Properties.id, firstVersionId);
-                                        pluginObject.SetPropertyValue("_at_path", cpath);
+                                        pluginObject.SetPropertyValue("_at_path", pathKey);
                                     }
                                     if (dlg.IsFirstVersion)
                                     {
@@ -181,7 +181,7 @@ namespace OfficeArchiver
                                 pluginObject.SetPropertyValue("-at-title", dlg.Title);
                                 pluginObject.SetPropertyValue("-at-subject", dlg.Subject);
                                 pluginObject.SetPropertyValue("-at-description", dlg.Description);
-                                archiver.ProcessObject(pluginObject, profile, docPath.GetParentPath(1), firstVersionId, ao);
+                                archiver.ProcessObject(pluginObject, profile, docPath.GetParentPath(1), firstVersionId, archivingOptions);
                             }
                         }
                     }
@@ -276,10 +276,10 @@ namespace OfficeArchiver
                 log.DebugFormat("profile: {0}", profile);
                 if (profile != null)
                 {
-                    using (var iPluginObject = GetPluginObject((TDoc)obj, !archivingOptions.HasFlag(ArchivingOptions.RE_ARCHIVE)))
+                    using (var pluginObject = GetPluginObject((TDoc)obj, !archivingOptions.HasFlag(ArchivingOptions.RE_ARCHIVE)))
                     {
                         // Checked first so that an already saved document is not saved again.
-                        if (iPluginObject.Saved || iPluginObject.Save())
+                        if (pluginObject.Saved || pluginObject.Save())
                         {
                             // EachTime always re-archives. A document never archived is always
                             // archived. Option asks the user again for an archived document, and
@@ -287,7 +287,7 @@ namespace OfficeArchiver
                             var reArchive = profile.GetReArchiveType() == ReArchiveType.EachTime;
                             if (!reArchive)
                             {
-                                var archiveDate = (DateTime?)iPluginObject.GetPropertyValue("-at-archived");
+                                var archiveDate = (DateTime?)pluginObject.GetPropertyValue("-at-archived");
                                 log.DebugFormat("archiveDate: {0}", archiveDate);
                                 if (archiveDate != null)
                                 {
@@ -312,8 +312,8 @@ namespace OfficeArchiver
                                 // A null first-version id is passed, so on-demand archiving never
                                 // links the document to an earlier version.
                                 string firstVersionId = null;
-                                archiver.ProcessObject(iPluginObject, profile, path, firstVersionId, archivingOptions);
-                                PluginArchiverUI.Util.DisplayInfo(Resources.Get("OBJECT_ARCHIVED_FORMAT", iPluginObject.Uri.GetFile("\t")), MessageBoxButtons.OK, MessageBoxIcon.Information);
+                                archiver.ProcessObject(pluginObject, profile, path, firstVersionId, archivingOptions);
+                                PluginArchiverUI.Util.DisplayInfo(Resources.Get("OBJECT_ARCHIVED_FORMAT", pluginObject.Uri.GetFile("\t")), MessageBoxButtons.OK, MessageBoxIcon.Information);
                             }
                         }
                     }

@@ -53,14 +53,14 @@ namespace WordArchiver
         {
             if (string.IsNullOrWhiteSpace(extension))
             {
-                var path2 = doc.FullName;
+                var originalPath = doc.FullName;
                 inSave = true;
                 try
                 {
                     // SaveAs2 switches the open document to the copy, so it is saved back under its
                     // former name.
                     doc.SaveAs2(path, AddToRecentFiles: false);
-                    doc.SaveAs2(path2, AddToRecentFiles: false);
+                    doc.SaveAs2(originalPath, AddToRecentFiles: false);
                 }
                 finally
                 {

@@ -51,7 +51,7 @@ namespace ExcelArchiver
 		{
 			if (string.IsNullOrWhiteSpace(extension))
 			{
-				var path2 = doc.FullName;
+				var originalPath = doc.FullName;
 				inSave = true;
 				try
 				{
@@ -60,7 +60,7 @@ namespace ExcelArchiver
 					doc.SaveAs(path, AddToMru: false);
 					// Alerts are off only for the save back, which overwrites the existing file.
 					doc.Application.DisplayAlerts = false;
-					doc.SaveAs(path2, AddToMru: false);
+					doc.SaveAs(originalPath, AddToMru: false);
 				}
 				finally
 				{

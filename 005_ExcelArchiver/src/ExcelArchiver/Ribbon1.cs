@@ -61,13 +61,13 @@ namespace ExcelArchiver
             }
             catch (Exception ex)
             {
-                ExcelArchiver.Ribbon1.log.Error(ex);
+                log.Error(ex);
                 PluginArchiverUI.Util.AsyncDisplayError(ex, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             sw.Stop();
             // Milliseconds is only the millisecond part of the elapsed time, so a load longer than
             // a second is logged short.
-            ExcelArchiver.Ribbon1.log.InfoFormat("Finished Ribbon1_Load (sw.Elapsed.Milliseconds: {0})", sw.Elapsed.Milliseconds);
+            log.InfoFormat("Finished Ribbon1_Load (sw.Elapsed.Milliseconds: {0})", sw.Elapsed.Milliseconds);
         }
 
         private void ToggleSendToButton(SyncConfiguration config)
@@ -88,7 +88,7 @@ namespace ExcelArchiver
             }
             catch (Exception ex)
             {
-                ExcelArchiver.Ribbon1.log.Error(ex);
+                log.Error(ex);
                 PluginArchiverUI.Util.DisplayError(ex, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }

@@ -273,7 +273,7 @@ namespace Archive.Data
                 // Replaces all properties. Unlike the constructor, each element always gets a
                 // "type" attribute, even when Type is empty.
                 GetXProperties(xDoc).RemoveNodes();
-                GetXProperties(xDoc).Add((from p in (IEnumerable<Property>)value select new XElement(XmlConvert.EncodeLocalName(p.Id), new XAttribute("type", p.Type), p.GetValueString())).ToArray());
+                GetXProperties(xDoc).Add((from p in value select new XElement(XmlConvert.EncodeLocalName(p.Id), new XAttribute("type", p.Type), p.GetValueString())).ToArray());
 
                 RaiseChanged();
             }
@@ -398,7 +398,7 @@ namespace Archive.Data
             {
                 // Each element always gets both "type" and "editType" attributes.
                 GetXEditableProperties(xDoc).RemoveNodes();
-                GetXEditableProperties(xDoc).Add((from p in (IEnumerable<EditableProperty>)value select new XElement(XmlConvert.EncodeLocalName(p.Id), new XAttribute("type", p.Type), new XAttribute("editType", p.EditType), p.GetValueString())).ToArray());
+                GetXEditableProperties(xDoc).Add((from p in value select new XElement(XmlConvert.EncodeLocalName(p.Id), new XAttribute("type", p.Type), new XAttribute("editType", p.EditType), p.GetValueString())).ToArray());
 
                 RaiseChanged();
             }

@@ -503,13 +503,13 @@ namespace Archive.Data
                     Properties.createdSysInfo,
                     string.Join(
                         "\r\n",
-                        ((Dictionary<string, object>) SysInfoUtil.SysInfoProperties).Select(
+                        SysInfoUtil.SysInfoProperties.Select(
                             k => k.Key.Split('_').Last() + "\t" + k.Value))),
                 new Property(
                     Properties.createdAppInfo,
                     string.Join(
                         "\r\n",
-                        ((Dictionary<string, object>) SysInfoUtil.AppInfoProperties).Select(
+                        SysInfoUtil.AppInfoProperties.Select(
                             k => k.Key.Split('_').Last() + "\t" + k.Value))),
             };
         }
@@ -523,13 +523,13 @@ namespace Archive.Data
                     Properties.changedSysInfo,
                     string.Join(
                         "\r\n",
-                        ((Dictionary<string, object>) SysInfoUtil.SysInfoProperties).Select(
+                        SysInfoUtil.SysInfoProperties.Select(
                             k => k.Key.Split('_').Last() + "\t" + k.Value))),
                 new Property(
                     Properties.changedAppInfo,
                     string.Join(
                         "\r\n",
-                        ((Dictionary<string, object>) SysInfoUtil.AppInfoProperties).Select(
+                        SysInfoUtil.AppInfoProperties.Select(
                             k => k.Key.Split('_').Last() + "\t" + k.Value))),
             };
         }

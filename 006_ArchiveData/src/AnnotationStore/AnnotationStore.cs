@@ -17,7 +17,7 @@ namespace Archive.Data.AnnotationStore
 	{
 		private BinarySection section;
 
-		public AnnotationStore(BinarySection section) : base((Stream)null)
+		public AnnotationStore(BinarySection section) : base(null)
 		{
 			this.section = section;
 		}

@@ -18,7 +18,7 @@ namespace Archive.Data.PropertyStore
 	{
 		private BinarySection section;
 
-		public PropertyStore(BinarySection section) : base((Stream)null)
+		public PropertyStore(BinarySection section) : base(null)
 		{
 			this.section = section;
 		}

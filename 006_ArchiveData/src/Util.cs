@@ -212,9 +212,9 @@ namespace Archive.Data
 
         public static byte[] GetContent(this IArchivableObject archivableObject, ref ContentType type)
         {
-            // If the requested content type is unavailable, the default type 0 is tried, and type
-            // is updated through ref so the caller knows what it received.
-            using (var str = archivableObject.GetContent(-1, -1, type) ?? archivableObject.GetContent(-1, -1, type = 0))
+            // If the requested content type is unavailable, Source is tried, and type is updated
+            // through ref so the caller knows what it received.
+            using (var str = archivableObject.GetContent(-1, -1, type) ?? archivableObject.GetContent(-1, -1, type = ContentType.Source))
             {
                 if (str != null)
                 {
@@ -297,9 +297,9 @@ namespace Archive.Data
 
         public static string AddToZip(this IArchivableObject archivableObject, ZipFile zipFile, ContentType type, string uri)
         {
-            // As with GetContent, a fallback to type 0 changes the extension chosen by
+            // As with GetContent, a fallback to Source changes the extension chosen by
             // SetExtension.
-            using (var str = archivableObject.GetContent(-1, -1, type) ?? archivableObject.GetContent(-1, -1, type = 0))
+            using (var str = archivableObject.GetContent(-1, -1, type) ?? archivableObject.GetContent(-1, -1, type = ContentType.Source))
             {
                 if (str != null)
                 {

@@ -326,9 +326,7 @@ namespace Archive.Data
 
         public object GetPropertyValue(string propertyId)
         {
-            var property = GetProperty(propertyId);
-
-            return property?.Value;
+            return GetProperty(propertyId)?.Value;
         }
 
         /// <summary>
@@ -434,9 +432,7 @@ namespace Archive.Data
         /// </summary>
         public string GetStringValue(string id, string defaultValue = null)
         {
-            var x = xDoc.Descendants(XmlConvert.EncodeLocalName(id)).FirstOrDefault();
-
-            return x?.Value ?? defaultValue;
+            return xDoc.Descendants(XmlConvert.EncodeLocalName(id)).FirstOrDefault()?.Value ?? defaultValue;
         }
 
         public bool GetBoolValue(string id, bool defaultValue = false)

@@ -75,8 +75,7 @@ namespace Archive.Data.PropertyStore
 			{
 				if (property != null)
 				{
-					var et = editableProperty.GetEditType();
-					switch (et)
+					switch (editableProperty.GetEditType())
 					{
 						// A read-only edit keeps the stored property unchanged.
 						case ReadOnly:

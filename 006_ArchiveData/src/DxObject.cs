@@ -504,10 +504,10 @@ namespace Archive.Data
                     serializer.Serialize(writer, obj);
                 }
 
-                string xpath = null;
+                string baseXPath = null;
 
                 // The Select is lazy and runs only through Count, in element order. That order
-                // matters because SetXPath mutates the captured xpath for following SetValue
+                // matters because SetXPath mutates the captured baseXPath for following SetValue
                 // entries.
                 var applied = xRoot.Elements().Select(e =>
                 {
@@ -517,11 +517,11 @@ namespace Archive.Data
 
                             if (!string.IsNullOrWhiteSpace(e.Value))
                             {
-                                xpath = e.Value;
+                                baseXPath = e.Value;
                             }
                             else
                             {
-                                xpath = e.GetAttributeValue("xpath");
+                                baseXPath = e.GetAttributeValue("xpath");
                             }
 
                             break;
@@ -530,7 +530,7 @@ namespace Archive.Data
 
                             // With a base path, "/" joins it to the SetValue path. For example,
                             // base "Options" and "Size" give "Options/Size".
-                            var xPath = (string.IsNullOrWhiteSpace(xpath) ? e.GetAttributeValue("xpath") : (xpath + "/" + e.GetAttributeValue("xpath")));
+                            var xPath = (string.IsNullOrWhiteSpace(baseXPath) ? e.GetAttributeValue("xpath") : (baseXPath + "/" + e.GetAttributeValue("xpath")));
 
                             // The cast assumes a node-set result. An xpath that evaluates to a
                             // number, string or boolean makes the cast throw.

@@ -284,12 +284,12 @@ namespace Archive.Data
 
         public bool Remove(string key)
         {
-            var r = QueryStringDictionary.Remove(key);
-            if (r)
+            var removed = QueryStringDictionary.Remove(key);
+            if (removed)
             {
                 SetQuery();
             }
-            return r;
+            return removed;
         }
 
         public bool TryGetValue(string key, out string value)
@@ -358,12 +358,12 @@ namespace Archive.Data
 
         public bool Remove(KeyValuePair<string, string> item)
         {
-            var r = QueryStringDictionary.Remove(item);
-            if (r)
+            var removed = QueryStringDictionary.Remove(item);
+            if (removed)
             {
                 SetQuery();
             }
-            return r;
+            return removed;
         }
 
         public IEnumerator<KeyValuePair<string, string>> GetEnumerator()

@@ -168,7 +168,7 @@ namespace Archive.Data
             new Field { Id = origSize, Caption = "Original_size", Type = PropertyType.LONG.ToString(), EditVisible = false }
         };
 
-        public static readonly Field[] fields_2 = new[]
+        public static readonly Field[] emailFields = new[]
         {
             new Field { Id = subject, Caption = "Subject", Type = PropertyType.STRING.ToString(), EditVisible = false },
             new Field { Id = recipientsTo, Caption = "To", Type = PropertyType.STRING.ToString(), EditVisible = false },

@@ -39,7 +39,7 @@ namespace Archive.Data.AnnotationStore
 		/// Highest page number of the notes, found at load and after each edit; stays -1 when no
 		/// note has a page.
 		/// </summary>
-		private int page = -1;
+		private int highestPage = -1;
 
 
 		private string GetText()
@@ -64,8 +64,8 @@ namespace Archive.Data.AnnotationStore
 				return JsonConvert.DeserializeObject<List<Annotation>>(text).ToDictionary(a =>
 				{
 					// Notes without a page count as page -2, so they never raise the highest page.
-					if (a.Page.GetValueOrDefault(-2) > this.page)
-						this.page = a.Page.Value;
+					if (a.Page.GetValueOrDefault(-2) > this.highestPage)
+						this.highestPage = a.Page.Value;
 					return a.Id;
 				});
 			else
@@ -139,7 +139,7 @@ namespace Archive.Data.AnnotationStore
 					start = 1;
 				// E.g. highest page 5 and start 2 gives 4 pages; a count below 1 or above that is
 				// clamped to it.
-				var totalNumPages = this.page - start + 1;
+				var totalNumPages = this.highestPage - start + 1;
 				if (count < 1 || count > totalNumPages)
 					count = Math.Max(totalNumPages, 0);
 				if (start > 1 || count < totalNumPages)
@@ -188,7 +188,7 @@ namespace Archive.Data.AnnotationStore
 			if (changed)
 			{
 				this.annotationsByPage = null;
-				this.page = this.AnnotationDict.Values.Select(a => a.Page.GetValueOrDefault(-2)).Concat(new[] { -1 }).Max();
+				this.highestPage = this.AnnotationDict.Values.Select(a => a.Page.GetValueOrDefault(-2)).Concat(new[] { -1 }).Max();
 				Save();
 			}
 			return changed;
@@ -216,7 +216,7 @@ namespace Archive.Data.AnnotationStore
 			if (changed)
 			{
 				annotationsByPage = null;
-				this.page = this.AnnotationDict.Values.Select(a => a.Page.GetValueOrDefault(-2)).Concat(new[] { -1 }).Max();
+				this.highestPage = this.AnnotationDict.Values.Select(a => a.Page.GetValueOrDefault(-2)).Concat(new[] { -1 }).Max();
 				Save();
 			}
 			return changed;

@@ -34,24 +34,24 @@ namespace Archive.Data.TextStore
             // Pages are numbered from 1. A start below 1 means the first page, and a count below 1
             // or past the end means through the last page.
             if (start < 1) start = 1;
-            var num = this.catalog.Count - start + 1;
-            if (count < 1 || count > num) count = num;
+            var pagesFromStart = this.catalog.Count - start + 1;
+            if (count < 1 || count > pagesFromStart) count = pagesFromStart;
             this.catalog.SetText(text.Select(t => GetText(t)).ToList(), null, start - 1, count);
             base.RaiseChanged();
         }
         public List<string> GetText(int start = -1, int count = -1)
         {
             if (start < 1) start = 1;
-            var num = this.catalog.Count - start + 1;
-            if (count < 1 || count > num) count = num;
+            var pagesFromStart = this.catalog.Count - start + 1;
+            if (count < 1 || count > pagesFromStart) count = pagesFromStart;
             return this.catalog.GetText(start - 1, count).ToList();
         }
 
         public string GetText(int start, int count, out int pages)
         {
             if (start < 1) start = 1;
-            var num = this.catalog.Count - start + 1;
-            if (count < 1 || count > num) count = num;
+            var pagesFromStart = this.catalog.Count - start + 1;
+            if (count < 1 || count > pagesFromStart) count = pagesFromStart;
             pages = count;
             // A start beyond the last page gives a negative count. pages reports that count, and
             // null is returned.
@@ -61,8 +61,8 @@ namespace Archive.Data.TextStore
         public int[] GetOffsets(int start = -1, int count = -1)
         {
             if (start < 1) start = 1;
-            var num = this.catalog.Count - start + 1;
-            if (count < 1 || count > num) count = num;
+            var pagesFromStart = this.catalog.Count - start + 1;
+            if (count < 1 || count > pagesFromStart) count = pagesFromStart;
             return this.catalog.GetOffsets(start - 1, count).ToArray();
         }
     }

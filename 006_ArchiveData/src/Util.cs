@@ -66,13 +66,13 @@ namespace Archive.Data
             // "_atd_To" is stored as "new|previous". A value without '|' is paired with the second
             // part of the stored value, or with itself when nothing is stored yet. For example,
             // "B" over a stored "X|A" becomes "B|A". Only "_atd_" keys are written.
-            if (propertyValues.TryGetValue("_atd_To", out var toValue))
+            if (propertyValues.TryGetValue(Properties.distTo, out var toValue))
             {
                 var toString = (string)toValue;
                 if (!toString.Contains('|'))
                 {
-                    toValue = GetPropertyValue(archivableObject, "_atd_To");
-                    propertyValues["_atd_To"] = toString + "|" + (toValue == null ? toString : ((string)toValue).Split(new char[] { '|' }, 2)[1]);
+                    toValue = GetPropertyValue(archivableObject, Properties.distTo);
+                    propertyValues[Properties.distTo] = toString + "|" + (toValue == null ? toString : ((string)toValue).Split(new char[] { '|' }, 2)[1]);
                 }
             }
 
@@ -380,7 +380,7 @@ namespace Archive.Data
                     case "short-id":
                         return (string)getContextValue?.Invoke(Properties.id);
                     case "orig-file":
-                        var origUri = (string)getContextValue?.Invoke("_at_origUri");
+                        var origUri = (string)getContextValue?.Invoke(Properties.origUri);
                         return origUri == null ? null : PathUtil.GetFile(origUri, "\t");
                     default:
                         return getContextValue?.Invoke(value.Substring(1));

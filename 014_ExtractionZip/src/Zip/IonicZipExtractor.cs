@@ -31,7 +31,7 @@ namespace Extraction.Zip.Zip
 			// the 7-Zip entries.
 			return new Dictionary<String, Object>()
 			{
-				{ "_at_origUri", zipEntry.FileName },
+				{ Properties.origUri, zipEntry.FileName },
 				{ Properties.origDate, zipEntry.LastModified.ToUniversalTime() },
 				{ Properties.origSize, (Int64)zipEntry.UncompressedSize }
 			};

@@ -35,7 +35,7 @@ namespace Extraction.Zip.Zip
 		{
 			return new Dictionary<String, Object>()
 			{
-				{ "_at_origUri", archiveFileInfo.FileName },
+				{ Properties.origUri, archiveFileInfo.FileName },
 				{ Properties.origDate, archiveFileInfo.LastWriteTime },
 				{ Properties.origSize, archiveFileInfo.Size }
 			};

@@ -27,13 +27,13 @@ namespace Extraction.Zip.Zip
 
 		private Dictionary<String, Object> GetProperties(ZipEntry zipEntry)
 		{
-			// The modification time is converted to UTC, and the size is widened to Int64 to match
-			// the 7-Zip entries.
+			// The modification time is converted to UTC; the size is an Int64, as for the 7-Zip
+			// entries.
 			return new Dictionary<String, Object>()
 			{
 				{ Properties.origUri, zipEntry.FileName },
 				{ Properties.origDate, zipEntry.LastModified.ToUniversalTime() },
-				{ Properties.origSize, (Int64)zipEntry.UncompressedSize }
+				{ Properties.origSize, zipEntry.UncompressedSize }
 			};
 		}
 

@@ -43,10 +43,10 @@ namespace Extraction.Zip.Zip
 
 		public override Boolean Traverse(Object source, CancellationToken cancellationToken)
 		{
-			var operation = (String)source;
+			var path = (String)source;
 			// Each entry's wrapper holds this extractor, so its contents can be read only inside
 			// this using block.
-			using (var extractor = new SevenZip.SevenZipExtractor(operation))
+			using (var extractor = new SevenZip.SevenZipExtractor(path))
 				foreach (var args in extractor.ArchiveFileData.Where(d => !d.IsDirectory).Select(i =>
 							new ExtractorEventArgs(
 								i.FileName,

@@ -273,7 +273,7 @@ namespace Archive.Data
                 // Replaces all properties. Unlike the constructor, each element always gets a
                 // "type" attribute, even when Type is empty.
                 GetXProperties(xDoc).RemoveNodes();
-                GetXProperties(xDoc).Add((from p in (IEnumerable<Property>)value select new XElement(XmlConvert.EncodeLocalName(p.Id), new XAttribute("type", p.Type), p.GetValueString())).ToArray());
+                GetXProperties(xDoc).Add((from p in value select new XElement(XmlConvert.EncodeLocalName(p.Id), new XAttribute("type", p.Type), p.GetValueString())).ToArray());
 
                 RaiseChanged();
             }
@@ -326,9 +326,7 @@ namespace Archive.Data
 
         public object GetPropertyValue(string propertyId)
         {
-            var property = GetProperty(propertyId);
-
-            return property?.Value;
+            return GetProperty(propertyId)?.Value;
         }
 
         /// <summary>
@@ -398,7 +396,7 @@ namespace Archive.Data
             {
                 // Each element always gets both "type" and "editType" attributes.
                 GetXEditableProperties(xDoc).RemoveNodes();
-                GetXEditableProperties(xDoc).Add((from p in (IEnumerable<EditableProperty>)value select new XElement(XmlConvert.EncodeLocalName(p.Id), new XAttribute("type", p.Type), new XAttribute("editType", p.EditType), p.GetValueString())).ToArray());
+                GetXEditableProperties(xDoc).Add((from p in value select new XElement(XmlConvert.EncodeLocalName(p.Id), new XAttribute("type", p.Type), new XAttribute("editType", p.EditType), p.GetValueString())).ToArray());
 
                 RaiseChanged();
             }
@@ -434,9 +432,7 @@ namespace Archive.Data
         /// </summary>
         public string GetStringValue(string id, string defaultValue = null)
         {
-            var x = xDoc.Descendants(XmlConvert.EncodeLocalName(id)).FirstOrDefault();
-
-            return x?.Value ?? defaultValue;
+            return xDoc.Descendants(XmlConvert.EncodeLocalName(id)).FirstOrDefault()?.Value ?? defaultValue;
         }
 
         public bool GetBoolValue(string id, bool defaultValue = false)
@@ -508,10 +504,10 @@ namespace Archive.Data
                     serializer.Serialize(writer, obj);
                 }
 
-                string xpath = null;
+                string baseXPath = null;
 
                 // The Select is lazy and runs only through Count, in element order. That order
-                // matters because SetXPath mutates the captured xpath for following SetValue
+                // matters because SetXPath mutates the captured baseXPath for following SetValue
                 // entries.
                 var applied = xRoot.Elements().Select(e =>
                 {
@@ -521,11 +517,11 @@ namespace Archive.Data
 
                             if (!string.IsNullOrWhiteSpace(e.Value))
                             {
-                                xpath = e.Value;
+                                baseXPath = e.Value;
                             }
                             else
                             {
-                                xpath = e.GetAttributeValue("xpath");
+                                baseXPath = e.GetAttributeValue("xpath");
                             }
 
                             break;
@@ -534,7 +530,7 @@ namespace Archive.Data
 
                             // With a base path, "/" joins it to the SetValue path. For example,
                             // base "Options" and "Size" give "Options/Size".
-                            var xPath = (string.IsNullOrWhiteSpace(xpath) ? e.GetAttributeValue("xpath") : (xpath + "/" + e.GetAttributeValue("xpath")));
+                            var xPath = (string.IsNullOrWhiteSpace(baseXPath) ? e.GetAttributeValue("xpath") : (baseXPath + "/" + e.GetAttributeValue("xpath")));
 
                             // The cast assumes a node-set result. An xpath that evaluates to a
                             // number, string or boolean makes the cast throw.

@@ -66,13 +66,13 @@ namespace Archive.Data
             // "_atd_To" is stored as "new|previous". A value without '|' is paired with the second
             // part of the stored value, or with itself when nothing is stored yet. For example,
             // "B" over a stored "X|A" becomes "B|A". Only "_atd_" keys are written.
-            if (propertyValues.TryGetValue("_atd_To", out var toValue))
+            if (propertyValues.TryGetValue(Properties.distTo, out var toValue))
             {
                 var toString = (string)toValue;
                 if (!toString.Contains('|'))
                 {
-                    toValue = GetPropertyValue(archivableObject, "_atd_To");
-                    propertyValues["_atd_To"] = toString + "|" + (toValue == null ? toString : ((string)toValue).Split(new char[] { '|' }, 2)[1]);
+                    toValue = GetPropertyValue(archivableObject, Properties.distTo);
+                    propertyValues[Properties.distTo] = toString + "|" + (toValue == null ? toString : ((string)toValue).Split(new char[] { '|' }, 2)[1]);
                 }
             }
 
@@ -212,9 +212,9 @@ namespace Archive.Data
 
         public static byte[] GetContent(this IArchivableObject archivableObject, ref ContentType type)
         {
-            // If the requested content type is unavailable, the default type 0 is tried, and type
-            // is updated through ref so the caller knows what it received.
-            using (var str = archivableObject.GetContent(-1, -1, type) ?? archivableObject.GetContent(-1, -1, type = 0))
+            // If the requested content type is unavailable, Source is tried, and type is updated
+            // through ref so the caller knows what it received.
+            using (var str = archivableObject.GetContent(-1, -1, type) ?? archivableObject.GetContent(-1, -1, type = ContentType.Source))
             {
                 if (str != null)
                 {
@@ -297,9 +297,9 @@ namespace Archive.Data
 
         public static string AddToZip(this IArchivableObject archivableObject, ZipFile zipFile, ContentType type, string uri)
         {
-            // As with GetContent, a fallback to type 0 changes the extension chosen by
+            // As with GetContent, a fallback to Source changes the extension chosen by
             // SetExtension.
-            using (var str = archivableObject.GetContent(-1, -1, type) ?? archivableObject.GetContent(-1, -1, type = 0))
+            using (var str = archivableObject.GetContent(-1, -1, type) ?? archivableObject.GetContent(-1, -1, type = ContentType.Source))
             {
                 if (str != null)
                 {
@@ -380,7 +380,7 @@ namespace Archive.Data
                     case "short-id":
                         return (string)getContextValue?.Invoke(Properties.id);
                     case "orig-file":
-                        var origUri = (string)getContextValue?.Invoke("_at_origUri");
+                        var origUri = (string)getContextValue?.Invoke(Properties.origUri);
                         return origUri == null ? null : PathUtil.GetFile(origUri, "\t");
                     default:
                         return getContextValue?.Invoke(value.Substring(1));
@@ -503,13 +503,13 @@ namespace Archive.Data
                     Properties.createdSysInfo,
                     string.Join(
                         "\r\n",
-                        ((Dictionary<string, object>) SysInfoUtil.SysInfoProperties).Select(
+                        SysInfoUtil.SysInfoProperties.Select(
                             k => k.Key.Split('_').Last() + "\t" + k.Value))),
                 new Property(
                     Properties.createdAppInfo,
                     string.Join(
                         "\r\n",
-                        ((Dictionary<string, object>) SysInfoUtil.AppInfoProperties).Select(
+                        SysInfoUtil.AppInfoProperties.Select(
                             k => k.Key.Split('_').Last() + "\t" + k.Value))),
             };
         }
@@ -523,13 +523,13 @@ namespace Archive.Data
                     Properties.changedSysInfo,
                     string.Join(
                         "\r\n",
-                        ((Dictionary<string, object>) SysInfoUtil.SysInfoProperties).Select(
+                        SysInfoUtil.SysInfoProperties.Select(
                             k => k.Key.Split('_').Last() + "\t" + k.Value))),
                 new Property(
                     Properties.changedAppInfo,
                     string.Join(
                         "\r\n",
-                        ((Dictionary<string, object>) SysInfoUtil.AppInfoProperties).Select(
+                        SysInfoUtil.AppInfoProperties.Select(
                             k => k.Key.Split('_').Last() + "\t" + k.Value))),
             };
         }

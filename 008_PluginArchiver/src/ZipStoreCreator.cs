@@ -35,14 +35,14 @@ namespace PluginArchiver
       }
     }
 
-    private ZipStoreCreator(string id, string extension, string destinationPath, string originDirectory) {
+    private ZipStoreCreator(string id, string extension, string originDirectory, string destinationPath) {
       // Sets a process-wide static, so every SharpZipLib zip created afterwards uses this code
       // page.
       ICSharpCode.SharpZipLib.Zip.ZipConstants.DefaultCodePage = 437;
       this[Properties.id] = id;
       this.extension = extension;
-      this.originDirectory = destinationPath;
-      this.destinationPath = originDirectory;
+      this.originDirectory = originDirectory;
+      this.destinationPath = destinationPath;
     }
 
     /// <summary>

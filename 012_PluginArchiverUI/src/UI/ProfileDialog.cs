@@ -26,7 +26,7 @@ namespace PluginArchiverUI.UI
     public Profile SelectedProfile
     {
       get => (Profile) this.profileComboBox.SelectedValue;
-      set => this.profileComboBox.SelectedValue = (object) value;
+      set => this.profileComboBox.SelectedValue = value;
     }
 
     public int? ArchivingOptions
@@ -35,7 +35,7 @@ namespace PluginArchiverUI.UI
       // option.
       get => this.archivingOptionsComboBox.SelectedValue is int selectedValue ? new int?(selectedValue) : new int?();
       // Null selects the first entry by its empty-string value.
-      set => this.archivingOptionsComboBox.SelectedValue = value.HasValue ? (object) value : (object) "";
+      set => this.archivingOptionsComboBox.SelectedValue = value.HasValue ? (object) value : "";
     }
 
     public string Description
@@ -69,32 +69,29 @@ namespace PluginArchiverUI.UI
       this.profileComboBox.ValueMember = "Value";
       // Each profile shows its caption, or its Id when the caption is blank, and the Profile
       // object itself is the selected value.
-      this.profileComboBox.DataSource = (object) new BindingSource((object) profiles.Select<Profile, KeyValuePair<string, object>>((Func<Profile, KeyValuePair<string, object>>) (p => new KeyValuePair<string, object>(string.IsNullOrWhiteSpace(p.Caption) ? p.Id : p.Caption, (object) p))).ToList(), (string) null);
-      ComboBox archivingOptionsComboBox = this.archivingOptionsComboBox;
+      this.profileComboBox.DataSource = new BindingSource(profiles.Select(p => new KeyValuePair<string, object>(string.IsNullOrWhiteSpace(p.Caption) ? p.Id : p.Caption, p)).ToList(), null);
       // The first entry carries an empty string value, which the ArchivingOptions getter reads as
       // null, meaning the profile's own setting.
-      KeyValuePair<string, object>[] keyValuePairArray1 = new KeyValuePair<string, object>[1]
+      KeyValuePair<string, object>[] profileOption = new KeyValuePair<string, object>[1]
       {
-        new KeyValuePair<string, object>("<Profile>", (object) "")
+        new KeyValuePair<string, object>("<Profile>", "")
       };
       IEnumerable<string> names = Enum.GetNames(archivingOptionsType);
-      Func<string, KeyValuePair<string, object>> func1 = (Func<string, KeyValuePair<string, object>>) (n => new KeyValuePair<string, object>(Resources.Get("ARCHIVING_OPTIONS_" + n), (object) (int) Enum.Parse(archivingOptionsType, n)));
+      Func<string, KeyValuePair<string, object>> toOption = n => new KeyValuePair<string, object>(Resources.Get("ARCHIVING_OPTIONS_" + n), (int) Enum.Parse(archivingOptionsType, n));
       // Drops enum names without a localized text, assuming Resources.Get returns the key itself
       // when no text is found.
-      Func<KeyValuePair<string, object>, bool> func2 = (Func<KeyValuePair<string, object>, bool>) (o => !o.Key.StartsWith("ARCHIVING_OPTIONS_"));
-      {
-        archivingOptionsComboBox.DataSource = (object) new BindingSource((object) keyValuePairArray1.Concat<KeyValuePair<string, object>>(names.Select<string, KeyValuePair<string, object>>(func1).Where<KeyValuePair<string, object>>(func2)).ToList(), (string) null);
-        this.archivingOptionsComboBox.DisplayMember = "Key";
-        this.archivingOptionsComboBox.ValueMember = "Value";
-        // Selection is applied only after both data sources are bound, since assigning
-        // SelectedValue before binding has nothing to select.
-        if (selectedProfile != null)
-          this.SelectedProfile = selectedProfile;
-        this.ArchivingOptions = archivingsOptions;
-        if (description != null)
-          this.Description = description;
-        this.applyToAllCheckBox.Visible = isApplyToAllCheckBoxVisible;
-      }
+      Func<KeyValuePair<string, object>, bool> hasText = o => !o.Key.StartsWith("ARCHIVING_OPTIONS_");
+      this.archivingOptionsComboBox.DataSource = new BindingSource(profileOption.Concat(names.Select(toOption).Where(hasText)).ToList(), null);
+      this.archivingOptionsComboBox.DisplayMember = "Key";
+      this.archivingOptionsComboBox.ValueMember = "Value";
+      // Selection is applied only after both data sources are bound, since assigning
+      // SelectedValue before binding has nothing to select.
+      if (selectedProfile != null)
+        this.SelectedProfile = selectedProfile;
+      this.ArchivingOptions = archivingsOptions;
+      if (description != null)
+        this.Description = description;
+      this.applyToAllCheckBox.Visible = isApplyToAllCheckBoxVisible;
     }
 
     /// <summary>
@@ -129,9 +126,9 @@ namespace PluginArchiverUI.UI
       this.profileComboBox = new ComboBox();
       this.panel1.SuspendLayout();
       this.SuspendLayout();
-      this.panel1.Controls.Add((Control) this.applyToAllCheckBox);
-      this.panel1.Controls.Add((Control) this.yesButton);
-      this.panel1.Controls.Add((Control) this.noButton);
+      this.panel1.Controls.Add(this.applyToAllCheckBox);
+      this.panel1.Controls.Add(this.yesButton);
+      this.panel1.Controls.Add(this.noButton);
       this.panel1.Dock = DockStyle.Bottom;
       this.panel1.Location = new Point(0, 146);
       this.panel1.Margin = new Padding(4);
@@ -213,18 +210,18 @@ namespace PluginArchiverUI.UI
       this.profileComboBox.Size = new Size(279, 24);
       this.profileComboBox.TabIndex = 105;
       this.profileComboBox.SelectedValueChanged += new EventHandler(this.profileComboBox_SelectedValueChanged);
-      this.AcceptButton = (IButtonControl) this.yesButton;
+      this.AcceptButton = this.yesButton;
       this.AutoScaleDimensions = new SizeF(8f, 16f);
       this.AutoScaleMode = AutoScaleMode.Font;
-      this.CancelButton = (IButtonControl) this.noButton;
+      this.CancelButton = this.noButton;
       this.ClientSize = new Size(429, 208);
-      this.Controls.Add((Control) this.descriptionTextBox);
-      this.Controls.Add((Control) this.archivingOptionsLabel);
-      this.Controls.Add((Control) this.profileLabel);
-      this.Controls.Add((Control) this.descriptionLabel);
-      this.Controls.Add((Control) this.archivingOptionsComboBox);
-      this.Controls.Add((Control) this.profileComboBox);
-      this.Controls.Add((Control) this.panel1);
+      this.Controls.Add(this.descriptionTextBox);
+      this.Controls.Add(this.archivingOptionsLabel);
+      this.Controls.Add(this.profileLabel);
+      this.Controls.Add(this.descriptionLabel);
+      this.Controls.Add(this.archivingOptionsComboBox);
+      this.Controls.Add(this.profileComboBox);
+      this.Controls.Add(this.panel1);
       this.Margin = new Padding(4);
       this.MaximumSize = new Size(447, 255);
       this.MinimumSize = new Size(447, 255);

@@ -25,12 +25,12 @@ namespace PluginArchiverUI
 
     public static stdole.IPictureDisp IconToPictureDisp(System.Drawing.Icon icon)
     {
-      return PictureConverter.ImageToPictureDisp((System.Drawing.Image) icon.ToBitmap());
+      return PictureConverter.ImageToPictureDisp(icon.ToBitmap());
     }
 
     public static System.Drawing.Image PictureDispToImage(stdole.IPictureDisp picture)
     {
-      return System.Windows.Forms.AxHost.GetPictureFromIPicture((object) picture);
+      return System.Windows.Forms.AxHost.GetPictureFromIPicture(picture);
     }
   }
 }

@@ -40,10 +40,10 @@ namespace PluginArchiverUI.UI
       foreach (Control control in this.controls)
       {
         PropertyInfo property = control.GetType().GetProperty(id, BindingFlags.Instance | BindingFlags.Public);
-        if (property != (PropertyInfo) null)
-          return property.GetValue((object) control, index);
+        if (property != null)
+          return property.GetValue(control, index);
       }
-      return (object) null;
+      return null;
     }
 
     /// <summary>
@@ -55,8 +55,8 @@ namespace PluginArchiverUI.UI
       foreach (Control control in this.controls)
       {
         PropertyInfo property = control.GetType().GetProperty(id, BindingFlags.Instance | BindingFlags.Public);
-        if (property != (PropertyInfo) null)
-          property.SetValue((object) control, value, index);
+        if (property != null)
+          property.SetValue(control, value, index);
       }
     }
 
@@ -66,9 +66,9 @@ namespace PluginArchiverUI.UI
       {
         // Matches only a non-indexed property whose type is exactly T; otherwise default(T) is
         // returned, such as false for Enabled.
-        PropertyInfo property = control.GetType().GetProperty(id, BindingFlags.Instance | BindingFlags.Public, (Binder) null, typeof (T), new Type[0], (ParameterModifier[]) null);
-        if (property != (PropertyInfo) null)
-          return (T) property.GetValue((object) control, index);
+        PropertyInfo property = control.GetType().GetProperty(id, BindingFlags.Instance | BindingFlags.Public, null, typeof (T), new Type[0], null);
+        if (property != null)
+          return (T) property.GetValue(control, index);
       }
       return default (T);
     }
@@ -77,9 +77,9 @@ namespace PluginArchiverUI.UI
     {
       foreach (Control control in this.controls)
       {
-        PropertyInfo property = control.GetType().GetProperty(id, BindingFlags.Instance | BindingFlags.Public, (Binder) null, typeof (T), new Type[0], (ParameterModifier[]) null);
-        if (property != (PropertyInfo) null)
-          property.SetValue((object) control, (object) value, index);
+        PropertyInfo property = control.GetType().GetProperty(id, BindingFlags.Instance | BindingFlags.Public, null, typeof (T), new Type[0], null);
+        if (property != null)
+          property.SetValue(control, value, index);
       }
     }
   }

@@ -56,9 +56,9 @@ namespace PluginArchiverUI.UI
       this.reArchiveLabel = new System.Windows.Forms.Label();
       this.panel1.SuspendLayout();
       this.SuspendLayout();
-      this.panel1.Controls.Add((System.Windows.Forms.Control) this.applyToAllCheckBox);
-      this.panel1.Controls.Add((System.Windows.Forms.Control) this.yesButton);
-      this.panel1.Controls.Add((System.Windows.Forms.Control) this.noButton);
+      this.panel1.Controls.Add(this.applyToAllCheckBox);
+      this.panel1.Controls.Add(this.yesButton);
+      this.panel1.Controls.Add(this.noButton);
       this.panel1.Dock = System.Windows.Forms.DockStyle.Bottom;
       this.panel1.Location = new System.Drawing.Point(0, 60);
       this.panel1.Margin = new System.Windows.Forms.Padding(4);

@@ -29,7 +29,7 @@ namespace PluginArchiverUI.UI
     public int Version
     {
       get => (int) this.versionNumericUpDown.Value;
-      set => this.versionNumericUpDown.Value = (decimal) value;
+      set => this.versionNumericUpDown.Value = value;
     }
 
     public bool IsFirstVersion
@@ -115,9 +115,9 @@ namespace PluginArchiverUI.UI
       this.panel1.SuspendLayout();
       ((ISupportInitialize) this.versionNumericUpDown).BeginInit();
       this.SuspendLayout();
-      this.panel1.Controls.Add((Control) this.firstVersionCheckBox);
-      this.panel1.Controls.Add((Control) this.yesButton);
-      this.panel1.Controls.Add((Control) this.noButton);
+      this.panel1.Controls.Add(this.firstVersionCheckBox);
+      this.panel1.Controls.Add(this.yesButton);
+      this.panel1.Controls.Add(this.noButton);
       this.panel1.Dock = DockStyle.Bottom;
       this.panel1.Location = new Point(0, 200);
       this.panel1.Margin = new Padding(4);
@@ -211,21 +211,21 @@ namespace PluginArchiverUI.UI
       this.descriptionTextBox.Name = "descriptionTextBox";
       this.descriptionTextBox.Size = new Size(303, 58);
       this.descriptionTextBox.TabIndex = 4;
-      this.AcceptButton = (IButtonControl) this.yesButton;
+      this.AcceptButton = this.yesButton;
       this.AutoScaleDimensions = new SizeF(8f, 16f);
       this.AutoScaleMode = AutoScaleMode.Font;
-      this.CancelButton = (IButtonControl) this.noButton;
+      this.CancelButton = this.noButton;
       this.ClientSize = new Size(456, 262);
-      this.Controls.Add((Control) this.questionLabel);
-      this.Controls.Add((Control) this.versionLabel);
-      this.Controls.Add((Control) this.versionNumericUpDown);
-      this.Controls.Add((Control) this.titleLabel);
-      this.Controls.Add((Control) this.titleTextBox);
-      this.Controls.Add((Control) this.subjectLabel);
-      this.Controls.Add((Control) this.subjectTextBox);
-      this.Controls.Add((Control) this.descriptionLabel);
-      this.Controls.Add((Control) this.descriptionTextBox);
-      this.Controls.Add((Control) this.panel1);
+      this.Controls.Add(this.questionLabel);
+      this.Controls.Add(this.versionLabel);
+      this.Controls.Add(this.versionNumericUpDown);
+      this.Controls.Add(this.titleLabel);
+      this.Controls.Add(this.titleTextBox);
+      this.Controls.Add(this.subjectLabel);
+      this.Controls.Add(this.subjectTextBox);
+      this.Controls.Add(this.descriptionLabel);
+      this.Controls.Add(this.descriptionTextBox);
+      this.Controls.Add(this.panel1);
       this.Margin = new Padding(4);
       this.MaximumSize = new Size(474, 309);
       this.MinimumSize = new Size(474, 309);

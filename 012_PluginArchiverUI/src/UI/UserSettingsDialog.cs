@@ -42,10 +42,10 @@ namespace PluginArchiverUI.UI
       // Each language shows its English name, and its id is the selected value.
       this.languageComboBox.DisplayMember = "Value";
       this.languageComboBox.ValueMember = "Key";
-      this.languageComboBox.DataSource = (object) new BindingSource((object) UserSettings.languages, (string) null);
+      this.languageComboBox.DataSource = new BindingSource(UserSettings.languages, null);
       // A copy, so the current settings stay as they are until the caller saves.
       this.userSettings = PluginArchiver.Configuration.Configuration.UserSettings.Clone();
-      this.languageComboBox.SelectedValue = (object) this.userSettings.GetSettingValue(UserSettings.language);
+      this.languageComboBox.SelectedValue = this.userSettings.GetSettingValue(UserSettings.language);
       this.archiverOptionsEditorEnabledCheckBox.Checked = this.userSettings.GetSettingValueOrDefault(UserSettings.archiverOptionsEditorEnabled, false);
       this.displayNameTextBox.Text = this.userSettings.GetSettingValue(SysInfoUtil.UserPrincipal_DisplayName);
       this.emailAddressTextBox.Text = this.userSettings.GetSettingValue(SysInfoUtil.UserPrincipal_EmailAddress);
@@ -85,8 +85,8 @@ namespace PluginArchiverUI.UI
       this.machineNameTextBox = new TextBox();
       this.panel1.SuspendLayout();
       this.SuspendLayout();
-      this.panel1.Controls.Add((Control) this.okButton);
-      this.panel1.Controls.Add((Control) this.cancelButton);
+      this.panel1.Controls.Add(this.okButton);
+      this.panel1.Controls.Add(this.cancelButton);
       this.panel1.Dock = DockStyle.Bottom;
       this.panel1.Location = new Point(0, 180);
       this.panel1.Margin = new Padding(4);
@@ -173,21 +173,21 @@ namespace PluginArchiverUI.UI
       this.machineNameTextBox.Name = "machineNameTextBox";
       this.machineNameTextBox.Size = new Size(303, 22);
       this.machineNameTextBox.TabIndex = 5;
-      this.AcceptButton = (IButtonControl) this.okButton;
+      this.AcceptButton = this.okButton;
       this.AutoScaleDimensions = new SizeF(8f, 16f);
       this.AutoScaleMode = AutoScaleMode.Font;
-      this.CancelButton = (IButtonControl) this.cancelButton;
+      this.CancelButton = this.cancelButton;
       this.ClientSize = new Size(456, 242);
-      this.Controls.Add((Control) this.languageLabel);
-      this.Controls.Add((Control) this.languageComboBox);
-      this.Controls.Add((Control) this.archiverOptionsEditorEnabledCheckBox);
-      this.Controls.Add((Control) this.displayNameLabel);
-      this.Controls.Add((Control) this.displayNameTextBox);
-      this.Controls.Add((Control) this.emailAddressLabel);
-      this.Controls.Add((Control) this.emailAddressTextBox);
-      this.Controls.Add((Control) this.machineNameLabel);
-      this.Controls.Add((Control) this.machineNameTextBox);
-      this.Controls.Add((Control) this.panel1);
+      this.Controls.Add(this.languageLabel);
+      this.Controls.Add(this.languageComboBox);
+      this.Controls.Add(this.archiverOptionsEditorEnabledCheckBox);
+      this.Controls.Add(this.displayNameLabel);
+      this.Controls.Add(this.displayNameTextBox);
+      this.Controls.Add(this.emailAddressLabel);
+      this.Controls.Add(this.emailAddressTextBox);
+      this.Controls.Add(this.machineNameLabel);
+      this.Controls.Add(this.machineNameTextBox);
+      this.Controls.Add(this.panel1);
       this.Margin = new Padding(4);
       this.MaximumSize = new Size(474, 289);
       this.MinimumSize = new Size(474, 289);

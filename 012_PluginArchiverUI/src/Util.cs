@@ -38,7 +38,7 @@ namespace PluginArchiverUI
     /// </summary>
     public static void AsyncDisplayError(this System.Exception ex, System.Windows.Forms.MessageBoxButtons buttons = System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon icon = System.Windows.Forms.MessageBoxIcon.Hand)
     {
-      Util.AsyncDisplayErrorDelegate asyncDisplayErrorDelegate = (Util.AsyncDisplayErrorDelegate) (() => Util.DisplayError(ex, buttons, icon));
+      Util.AsyncDisplayErrorDelegate asyncDisplayErrorDelegate = () => Util.DisplayError(ex, buttons, icon);
       System.AsyncCallback callback = new System.AsyncCallback(Util.AsyncDisplayErrorCallback);
       asyncDisplayErrorDelegate.BeginInvoke(callback, null);
     }

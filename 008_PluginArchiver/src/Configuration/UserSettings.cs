@@ -28,14 +28,14 @@ namespace PluginArchiver.Configuration
     /// </summary>
     public bool Validate()
     {
-      var valid = false;
+      var changed = false;
 
       var value = GetSettingValue(language);
 
       if (string.IsNullOrWhiteSpace(value) || !languages.ContainsKey(value))
       {
         SetSettingValue(language, Configuration.AppSettings[Properties.language]);
-        valid = true;
+        changed = true;
       }
 
       value = GetSettingValue(archiverOptionsEditorEnabled);
@@ -44,29 +44,29 @@ namespace PluginArchiver.Configuration
       if (string.IsNullOrWhiteSpace(value) || !bool.TryParse(value, out _))
       {
         SetSettingValue(archiverOptionsEditorEnabled, bool.FalseString);
-        valid = true;
+        changed = true;
       }
 
       if (GetSetting(SysInfoUtil.UserPrincipal_EmailAddress) == null)
       {
         // Only a missing setting is filled here. An existing empty value is kept.
         SetSettingValue(SysInfoUtil.UserPrincipal_EmailAddress, (string)SysInfoUtil.SysInfoArgs[2]);
-        valid = true;
+        changed = true;
       }
 
       if (GetSetting(SysInfoUtil.UserPrincipal_DisplayName) == null)
       {
         SetSettingValue(SysInfoUtil.UserPrincipal_DisplayName, (string)SysInfoUtil.SysInfoArgs[1]);
-        valid = true;
+        changed = true;
       }
 
       if (GetSetting(SysInfoUtil.Environment_MachineName) == null)
       {
         SetSettingValue(SysInfoUtil.Environment_MachineName, (string)SysInfoUtil.SysInfoArgs[5]);
-        valid = true;
+        changed = true;
       }
 
-      return valid;
+      return changed;
     }
 
     /// <summary>

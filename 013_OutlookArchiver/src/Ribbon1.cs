@@ -123,9 +123,9 @@ namespace OutlookArchiver
             // Ids are built as "{controlId}-{option}-{profileId}". The split limit of 5 keeps any
             // extra dashes in the last part. The last part is passed as topId and is empty for the
             // base menu. The next-to-last part must parse as an int, or int.Parse throws.
-            string[] array = control.Id.Split(new char[] { '-' }, 5);
-            string topId = array.Last();
-            ArchivingOptions archivingOptions = (ArchivingOptions)int.Parse(array[array.Length - 2]);
+            string[] idParts = control.Id.Split(new char[] { '-' }, 5);
+            string topId = idParts.Last();
+            ArchivingOptions archivingOptions = (ArchivingOptions)int.Parse(idParts[idParts.Length - 2]);
             if (control.Context is Outlook.Selection selection)
                 this.archiveObjects.Invoke(selection, archivingOptions, topId);
             else if (control.Context is Outlook.MAPIFolder folder)
@@ -141,20 +141,20 @@ namespace OutlookArchiver
         /// </summary>
         private static XmlDocument GetProfileMenu(XmlDocument doc, string controlId, string profileId = null, string caption = null)
         {
-            XmlElement children = doc.DocumentElement;
+            XmlElement menuElement = doc.DocumentElement;
             if (profileId == null)
             {
-                children.SetAttribute("xmlns", "http://schemas.microsoft.com/office/2006/01/customui");
+                menuElement.SetAttribute("xmlns", "http://schemas.microsoft.com/office/2006/01/customui");
             }
             else
             {
-                children.SetAttribute("id", $"{controlId}-{profileId}");
-                children.SetAttribute("label", Resources.Get(
+                menuElement.SetAttribute("id", $"{controlId}-{profileId}");
+                menuElement.SetAttribute("label", Resources.Get(
                     "SEND_USING_PROFILE_FORMAT",
                     string.IsNullOrWhiteSpace(caption) ? profileId : caption));
-                children.SetAttribute("image", "Profile.png");
+                menuElement.SetAttribute("image", "Profile.png");
             }
-            foreach (XmlElement element in children.ChildNodes)
+            foreach (XmlElement element in menuElement.ChildNodes)
             {
                 // Every child must carry archiveOption, or the indexer returns null and this
                 // throws.
@@ -163,12 +163,11 @@ namespace OutlookArchiver
             }
             // The folder menu relabels its first three children, so it needs at least three
             // buttons left after the option-4 removal.
-            if ((controlId == "folder-items-menu"))
+            if (controlId == "folder-items-menu")
             {
-                ((XmlElement)children.ChildNodes[0]).SetAttribute("label", Resources.Get("OBJECT_S_IN_SELECTED_FOLDER"));
-                int i = 1;
-                ((XmlElement)children.ChildNodes[i]).SetAttribute("label", Resources.Get("ATTACHMENTS_OF_OBJECT_S_IN_SELECTED_FOLDER"));
-                ((XmlElement)children.ChildNodes[i + 1]).SetAttribute("label", Resources.Get("OBJECT_S_WITHOUT_ATTACHMENTS_IN_SELECTED_FOLDER"));
+                ((XmlElement)menuElement.ChildNodes[0]).SetAttribute("label", Resources.Get("OBJECT_S_IN_SELECTED_FOLDER"));
+                ((XmlElement)menuElement.ChildNodes[1]).SetAttribute("label", Resources.Get("ATTACHMENTS_OF_OBJECT_S_IN_SELECTED_FOLDER"));
+                ((XmlElement)menuElement.ChildNodes[2]).SetAttribute("label", Resources.Get("OBJECT_S_WITHOUT_ATTACHMENTS_IN_SELECTED_FOLDER"));
             }
             
             return doc;

@@ -135,9 +135,9 @@ namespace OutlookArchiver
         {
             var archiveOnSendIdType = (ArchiveIdType)OutlookConfiguration.GetCurrent(true, true).ArchiveOnSendIdType;
             log.DebugFormat("archiveOnSendIdType: {0}", archiveOnSendIdType);
-            string str = (archiveOnSendIdType == ArchiveIdType.ConversationIndex) ? item.ConversationIndex : item.Subject;
-            log.DebugFormat("str: {0}", str);
-            return Tools.Utilities.Util.IdUtil.GetId(str ?? "");
+            string idSource = (archiveOnSendIdType == ArchiveIdType.ConversationIndex) ? item.ConversationIndex : item.Subject;
+            log.DebugFormat("str: {0}", idSource);
+            return Tools.Utilities.Util.IdUtil.GetId(idSource ?? "");
         }
         private void Application_ItemSend(object item, ref bool cancel)
         {
@@ -732,7 +732,7 @@ namespace OutlookArchiver
                     // unparsable value falls back to Unicode MSG, and the entry keeps the ".msg"
                     // extension either way.
                     if(profile.GetAdvancedOptionDict() is Dictionary<string, string> dictionary && dictionary.TryGetValue("OlSaveAsType", out var value))
-                        type = Enum.TryParse(value, out type) ? (Microsoft.Office.Interop.Outlook.OlSaveAsType)type : Microsoft.Office.Interop.Outlook.OlSaveAsType.olMSGUnicode;
+                        type = Enum.TryParse(value, out type) ? type : Microsoft.Office.Interop.Outlook.OlSaveAsType.olMSGUnicode;
                     zipStoreCreator.AddFile($"original/{Path.ChangeExtension(uri, ".msg")}", p => outlookObject.SaveAs(p, type));
                 }
                 processedCount++;
@@ -863,12 +863,12 @@ namespace OutlookArchiver
             }
             return processedCount;
         }
-        private int ProcessObject(object obj, string path, UI.ProgressDialog progressDialog)
+        private int ProcessObject(object item, string path, UI.ProgressDialog progressDialog)
         {
             var processedCount = 0;
-            if(obj is OutlookObject)
+            if(item is OutlookObject)
             {
-                var outlookObject = (OutlookObject)obj;
+                var outlookObject = (OutlookObject)item;
                 var key = HashUtil.GetHashCode(outlookObject.EntryID);
                 log.DebugFormat("key: {0}, outlookObject.EntryID: {1}", key, outlookObject.EntryID);
                 var errorLog = ErrorLog;
@@ -1009,10 +1009,10 @@ namespace OutlookArchiver
                         if(profile != null)
                         {
                             var n = 0;
-                            foreach(var obj in entryIds.Select(i => GetObject(i)).Where(o => o != null))
+                            foreach(var item in entryIds.Select(i => GetObject(i)).Where(o => o != null))
                                 try
                                 {
-                                    if(OutlookObject.Create(obj) is OutlookObject outlookObject)
+                                    if(OutlookObject.Create(item) is OutlookObject outlookObject)
                                         try
                                         {
                                             var processedCount = ExportOutlookObject(outlookObject, profile, null);
@@ -1129,7 +1129,7 @@ namespace OutlookArchiver
             return folder;
         }
         private bool ArchiveFolder(
-            Microsoft.Office.Interop.Outlook.MAPIFolder folders,
+            Microsoft.Office.Interop.Outlook.MAPIFolder folder,
             ref Microsoft.Office.Interop.Outlook.MAPIFolder destFolder,
             string path,
             bool recursive,
@@ -1139,13 +1139,13 @@ namespace OutlookArchiver
             log.DebugFormat("path: {0}, recursive: {1}", path, recursive);
             // A true result from ProcessObjects means the run was cancelled, and it ends the whole
             // recursion.
-            progressDialog.Initialize(folders.Items.Count, path);
-            if(progressDialog.ProcessObjects(folders, processObject))
+            progressDialog.Initialize(folder.Items.Count, path);
+            if(progressDialog.ProcessObjects(folder, processObject))
                 return true;
             if(recursive)
             {
                 var tempDestFolder = destFolder;
-                foreach(Microsoft.Office.Interop.Outlook.MAPIFolder mapiFolder in folders.Folders.OfType<Microsoft.Office.Interop.Outlook.MAPIFolder>())
+                foreach(Microsoft.Office.Interop.Outlook.MAPIFolder mapiFolder in folder.Folders.OfType<Microsoft.Office.Interop.Outlook.MAPIFolder>())
                 {
                     var destPath = mapiFolder.Name;
                     log.DebugFormat("destPath: {0}", destPath);
@@ -1314,7 +1314,7 @@ namespace OutlookArchiver
                 OutlookUtil.DisplayReportError(ex);
             }
         }
-        private void ArchiveFolder(Microsoft.Office.Interop.Outlook.MAPIFolder folders, OutlookArchiver.Configuration.HotFolder hotFolder, bool visible = true, bool nodialog = false)
+        private void ArchiveFolder(Microsoft.Office.Interop.Outlook.MAPIFolder folder, OutlookArchiver.Configuration.HotFolder hotFolder, bool visible = true, bool nodialog = false)
         {
             log.DebugFormat("hotFolder: {0}, visible: {1}, nodialog: {2}", hotFolder, visible, nodialog);
             var profile = hotFolder.GetProfile();
@@ -1331,7 +1331,7 @@ namespace OutlookArchiver
                         if(visible)
                             progressDialog.Show();
                         var destFolder = string.IsNullOrWhiteSpace(hotFolder.BackupPath) ? null : GetFolder(hotFolder.BackupPath, null, true);
-                        ArchiveFolder(folders, ref destFolder, "", hotFolder.Recursive, progressDialog, (o, p, d) =>
+                        ArchiveFolder(folder, ref destFolder, "", hotFolder.Recursive, progressDialog, (o, p, d) =>
                         {
                             var processedCount = 0;
                             try
@@ -1530,12 +1530,12 @@ namespace OutlookArchiver
                         // from 4. The entry is removed on the tick where the count reaches 0.
                         if(--p.State > 0)
                         {
-                            if(GetObject(entryId) is object obj)
+                            if(GetObject(entryId) is object item)
                                 try
                                 {
-                                    if(obj is Microsoft.Office.Interop.Outlook.MailItem)
+                                    if(item is Microsoft.Office.Interop.Outlook.MailItem)
                                     {
-                                        if(OutlookObject.Create(obj) is OutlookObject outlookObject)
+                                        if(OutlookObject.Create(item) is OutlookObject outlookObject)
                                             try
                                             {
                                                 var key = HashUtil.GetHashCode(outlookObject.EntryID);
@@ -1547,8 +1547,8 @@ namespace OutlookArchiver
                                                 outlookObject.Dispose();
                                             }
                                     }
-                                    else if(System.Runtime.InteropServices.Marshal.IsComObject(obj))
-                                        System.Runtime.InteropServices.Marshal.ReleaseComObject(obj);
+                                    else if(System.Runtime.InteropServices.Marshal.IsComObject(item))
+                                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 }
                                 catch(Exception ex)
                                 {

@@ -198,20 +198,20 @@ namespace OutlookArchiver.Util
         {
             if (recipients != null)
             {
-                StringBuilder sr = new StringBuilder();
+                StringBuilder builder = new StringBuilder();
                 foreach (Outlook.Recipient recipient in recipients)
                     try
                     {
                         if (recipient.Type == (int)type)
-                            sr.Append(' ').Append(GetRecipient(recipient));
+                            builder.Append(' ').Append(GetRecipient(recipient));
                     }
                     finally
                     {
                         if (Marshal.IsComObject(recipient))
                             Marshal.ReleaseComObject(recipient);
                     }
-                if (sr.Length > 0)
-                    return sr.ToString(1, sr.Length - 1);
+                if (builder.Length > 0)
+                    return builder.ToString(1, builder.Length - 1);
             }
             return "";
         }
@@ -233,9 +233,9 @@ namespace OutlookArchiver.Util
             if (match.Success)
             {
                 profileId = match.Groups["profileid"].Value;
-                string s = match.Groups["archivingoptions"].Value;
-                if (!string.IsNullOrWhiteSpace(s))
-                    archivingOptions = int.Parse(s);
+                string archivingOptionsText = match.Groups["archivingoptions"].Value;
+                if (!string.IsNullOrWhiteSpace(archivingOptionsText))
+                    archivingOptions = int.Parse(archivingOptionsText);
                 return match.Groups["topid"].Value;
             }
             return null;
@@ -284,11 +284,11 @@ namespace OutlookArchiver.Util
                         {
                             // GetCallingAssembly is the assembly of the direct caller, so the
                             // config path depends on where ReportIssue is called from.
-                            string assemblyPath = new Uri(Assembly.GetCallingAssembly().CodeBase).LocalPath + ".config";
-                            log.Debug($"configPath: {assemblyPath}");
-                            assemblyPath = FileHandler.TryAdd(assemblyPath, path.GetChildPath($"{assemblyPath.GetFile(".txt")}"), AddType.Copy);
-                            log.Debug($"configPath: {assemblyPath}");
-                            attachments.Add(assemblyPath, Type.Missing, Type.Missing, Type.Missing);
+                            string configPath = new Uri(Assembly.GetCallingAssembly().CodeBase).LocalPath + ".config";
+                            log.Debug($"configPath: {configPath}");
+                            configPath = FileHandler.TryAdd(configPath, path.GetChildPath($"{configPath.GetFile(".txt")}"), AddType.Copy);
+                            log.Debug($"configPath: {configPath}");
+                            attachments.Add(configPath, Type.Missing, Type.Missing, Type.Missing);
                         }
                         catch (Exception ex)
                         {

@@ -50,12 +50,12 @@ namespace OutlookArchiver.Configuration
             return SizeThresholds.Split('|')
                 .SelectMany(s =>
                 {
-                    var t = s.Split(':');
+                    var parts = s.Split(':');
                     // The shared threshold works only because the query is lazy: each segment's
                     // extensions pass through Select before the next segment is parsed.
                     // "100:pdf:doc|50:txt" gives pdf=100, doc=100, txt=50.
-                    sizeThreshold = int.Parse(t[0]);
-                    return t.Skip(1);
+                    sizeThreshold = int.Parse(parts[0]);
+                    return parts.Skip(1);
                 })
                 .Select(s => new KeyValuePair<string, int>(s, sizeThreshold))
                 .ToDictionary(k => k.Key, k => k.Value, StringComparer.OrdinalIgnoreCase);

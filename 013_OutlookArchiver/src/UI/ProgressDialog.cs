@@ -67,7 +67,7 @@ namespace OutlookArchiver.UI
             // source returns the current cancel state without touching the GC.
             if ((item = getObject()) != null)
             {
-                int retryCount = 0;
+                int collectCount = 0;
                 while (item != null)
                 {
                     try
@@ -106,9 +106,9 @@ namespace OutlookArchiver.UI
                         // Every 101 items the collector runs and finalizers are awaited, releasing
                         // accumulated COM wrappers; this runs in finally so it also counts items
                         // that threw.
-                        if (retryCount++ > 99)
+                        if (collectCount++ > 99)
                         {
-                            retryCount = 0;
+                            collectCount = 0;
                             GC.Collect();
                             GC.WaitForPendingFinalizers();
                         }

@@ -103,10 +103,10 @@ namespace OutlookArchiver.Configuration
                     Caption = "Behandeld",
                     DestinationPath = PluginArchiver.Configuration.Configuration.destinationPath,
                     ArchiveOriginal = true,
-                    ArchiveType = 1,
+                    ArchiveType = (int)ArchiveType.Archive,
                     ReArchiveType = ReArchiveType.Create.ToString(),
                     SetArchived = true,
-                    ArchivingOptions = 3,
+                    ArchivingOptions = (int)ArchivingOptions.BODY_AND_ATTACHMENTS,
                     Default = true,
                     Enabled = true,
                     Properties = new List<Property>()
@@ -124,10 +124,10 @@ namespace OutlookArchiver.Configuration
                     Id = "Onbehandeld",
                     DestinationPath = PluginArchiver.Configuration.Configuration.destinationPath,
                     ArchiveOriginal = true,
-                    ArchiveType = 1,
+                    ArchiveType = (int)ArchiveType.Archive,
                     ReArchiveType = ReArchiveType.Create.ToString(),
                     SetArchived = true,
-                    ArchivingOptions = 3,
+                    ArchivingOptions = (int)ArchivingOptions.BODY_AND_ATTACHMENTS,
                     Default = false,
                     Enabled = true,
                     Properties = new List<Property>()
@@ -153,7 +153,7 @@ namespace OutlookArchiver.Configuration
                 new HotFolder() { Type = HotFolderType.Directory.ToString(), Path = @"C:\Outlook", Recursive = true, Enabled = false }
             };
             configuration.ArchiveOnSendType = 12;                              
-            configuration.ArchiveOnSendIdType = 0;
+            configuration.ArchiveOnSendIdType = (int)ArchiveIdType.ConversationIndex;
             // Matches any folder text that does not contain the phrase Cipher Strength.
             configuration.ArchiveOnSendFolderFilter = @"^((?!Cipher Strength).)*$";
             configuration.TrackingType = "";

@@ -11,7 +11,7 @@ namespace Tests
 {
     public class ArchiveDataTests
     {
-        // Job 22: DxObject metadata saved beside a store and read back.
+        // DxObject metadata saved beside a store and read back.
         [Fact]
         public void DxObjectSavedAndReadBack()
         {

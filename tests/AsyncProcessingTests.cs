@@ -10,7 +10,7 @@ namespace Tests
 {
     public class AsyncProcessingTests
     {
-        // Job 25: inputs processed in the background; Stop waits for them, errors reach Error.
+        // Inputs processed in the background; Stop waits for them, errors reach Error.
         [Fact]
         public void ProcessesEachInputAndReportsErrors()
         {

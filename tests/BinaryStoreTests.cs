@@ -8,7 +8,7 @@ namespace Tests
 {
     public class BinaryStoreTests
     {
-        // Job 24: part of a section replaced by fewer or more bytes, in memory and read back.
+        // Part of a section replaced by fewer or more bytes, in memory and read back.
         [Theory]
         [InlineData("abcdef", "X", 1, 3, "aXef")]
         [InlineData("abc", "XYZ", 1, 1, "aXYZc")]
@@ -70,7 +70,7 @@ namespace Tests
             }
         }
 
-        // Job 22: a text store without pages reads as no pages.
+        // A text store without pages reads as no pages.
         [Fact]
         public void EmptyTextStoreHasNoText()
         {
@@ -98,7 +98,7 @@ namespace Tests
             }
         }
 
-        // Job 24: a batch added after an interior delete is mapped to the slots it is written to.
+        // A batch added after an interior delete is mapped to the slots it is written to.
         [Fact]
         public void HashLogBatchAddedAfterADelete()
         {

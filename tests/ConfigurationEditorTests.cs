@@ -16,7 +16,7 @@ using Property = global::Configuration.Property;
 namespace Tests
 {
     /// <summary>
-    /// Job 19, the configuration editor (001), through its view-models: WPF does not run under
+    /// The configuration editor (001), through its view-models: WPF does not run under
     /// Mono, so the windows are read, not run. The list commands Add, Copy and Remove open a WPF
     /// dialog or message box; the tests do what those commands do around it (<see cref="Add"/>,
     /// <see cref="Remove"/>).

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Job 23, the configuration model (004).</summary>
+    /// <summary>The configuration model (004).</summary>
     public class ConfigurationTests
     {
         [Fact]

@@ -24,7 +24,7 @@ namespace Tests
             return extracted;
         }
 
-        // Job 21: a zip and a 7-Zip archive extracted through ExtractorStore.
+        // A zip and a 7-Zip archive extracted through ExtractorStore.
         [Fact]
         public void ZipAndSevenZipAreExtracted()
         {

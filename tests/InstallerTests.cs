@@ -53,7 +53,7 @@ namespace Tests
 
         static string Setting(XElement appSettings, string key) => (string)appSettings.Elements("add").SingleOrDefault(e => (string)e.Attribute("key") == key)?.Attribute("value");
 
-        // Job 20: installing an add-in applies installation.config to its .dll.config.
+        // Installing an add-in applies installation.config to its .dll.config.
         [Theory]
         [InlineData("013_OutlookArchiver", "OutlookArchiver.dll")]
         [InlineData("005_ExcelArchiver", "ExcelArchiver.dll")]

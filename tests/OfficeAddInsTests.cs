@@ -52,7 +52,7 @@ namespace Tests
                 return reader.ReadToEnd();
         }
 
-        // Job 12: the ribbon's labels come from the app settings and strings; the send group shows
+        // The ribbon's labels come from the app settings and strings; the send group shows
         // with the default profile of the configuration made at the start, and hides when the
         // watcher sees that profile lose its Default mark.
         [Theory, MemberData(nameof(Hosts))]
@@ -74,7 +74,7 @@ namespace Tests
             Assert.Contains("ribbon control rgFennoZo invalidated", output);
         }
 
-        // Job 12's rules: a configuration that cannot be had (its path is a folder) disables the
+        // A configuration that cannot be had (its path is a folder) disables the
         // add-in, hides its buttons and leaves an opened document alone; one without an enabled
         // default profile hides the send group.
         [Theory]
@@ -94,7 +94,7 @@ namespace Tests
             Assert.Contains(options, output);
         }
 
-        // Job 13: "Send to" archives the active document with the default profile (the original
+        // "Send to" archives the active document with the default profile (the original
         // and its .dx_ metadata), stamps it archived and names it in the confirmation.
         [Theory, MemberData(nameof(Hosts))]
         public void SendsTheActiveDocumentToTheArchive(string host)
@@ -112,7 +112,7 @@ namespace Tests
             Assert.Contains("Custom: -at-archived|msoPropertyTypeDate|", File.ReadAllText(Properties(document)));
         }
 
-        // Job 13's re-archive rule for a document archived before: Ignore skips it, Ask asks
+        // The re-archive rule for a document archived before: Ignore skips it, Ask asks
         // (ReArchiveDialog), Archive archives again.
         [Theory]
         [InlineData("Ignore", "", false)]
@@ -131,7 +131,7 @@ namespace Tests
             Assert.Equal(archived ? 2 : 0, Archived(run).Length);
         }
 
-        // Job 13's export per profile: PDF with the original zipped together, XPS alone; a new
+        // Export per profile: PDF with the original zipped together, XPS alone; a new
         // document (no file yet) is saved first.
         [Theory]
         [InlineData("Word", 2, true, false, "convertable/doc.pdf,original/doc.docx", "%PDF stand-in for doc.docx")]
@@ -163,7 +163,7 @@ namespace Tests
             }
         }
 
-        // Job 14: saving a document inside a sync folder shows SyncDialog, writes id, version,
+        // Saving a document inside a sync folder shows SyncDialog, writes id, version,
         // first version and title into the document and archives it under the folder's profile,
         // in the document's subfolder; the send button is disabled there.
         [Theory, MemberData(nameof(Hosts))]
@@ -188,7 +188,7 @@ namespace Tests
             Assert.Contains($"<_at_id type=\"Value\">{id}</_at_id>", File.ReadAllText(run.Path("Ann-Archive/sub/" + name + ".dx_")));
         }
 
-        // Job 14's rules: outside any sync folder the save goes on without archiving; AutoSync
+        // Outside any sync folder the save goes on without archiving; AutoSync
         // archives without asking; No in SyncDialog neither archives nor writes anything.
         [Theory]
         [InlineData("Word", false, false, "", false)]
@@ -208,7 +208,7 @@ namespace Tests
             Assert.Equal(archived ? 2 : 0, Archived(run).Length);
         }
 
-        // Job 15: Options starts the configured editor with the configuration file; User Settings
+        // Options starts the configured editor with the configuration file; User Settings
         // saves the dialog's settings to the user settings file.
         [Theory, MemberData(nameof(Hosts))]
         public void OpensOptionsAndSavesUserSettings(string host)
@@ -229,7 +229,7 @@ namespace Tests
             Assert.Contains("<Setting id=\"language\">eng</Setting>", File.ReadAllText(run.Path($".config/FennoZo/{host}Archiver/UserSettings.config")));
         }
 
-        // Job 15: with no editor set, a configuration file that no program opens is reported, and
+        // With no editor set, a configuration file that no program opens is reported, and
         // the add-in carries on.
         [Fact]
         public void OptionsReportAConfigurationFileThatCannotBeOpened()

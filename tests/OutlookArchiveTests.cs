@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Jobs 2 and 3: the selected items and the selected folder archived through the add-in as the
+    // The selected items and the selected folder archived through the add-in as the
     // Office host stand-in starts it, with the stores and .dx_ metadata it leaves in the profile's
     // DestinationPath and the stamps it leaves on the items.
     public class OutlookArchiveTests
@@ -71,7 +71,7 @@ namespace Tests
 
         static string Read(string mailbox, string item) => File.ReadAllText(Path.Combine(mailbox, "user@mailbox.example", item));
 
-        // Job 2 with the configuration made at the first start: a store per item (body as a
+        // The selected items archived with the configuration made at the first start: a store per item (body as a
         // document, the original .msg) and per attached .msg, a child store per attachment and per
         // archived file of the zip, each .dx_ with the item's and the profile's properties; the
         // items stamped and their subjects changed.
@@ -123,7 +123,7 @@ namespace Tests
             Assert.Equal(subjectChanged, mail.Contains("Subject: Second mail (Archived On "));
         }
 
-        // Job 3 from the command bar: every item of the folder and its subfolder, in a folder
+        // The folder archived from the command bar: every item of the folder and its subfolder, in a folder
         // of the destination per subfolder.
         [Fact]
         public void ArchivesTheSelectedFolderAndItsSubfolders()

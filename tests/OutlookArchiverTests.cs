@@ -15,7 +15,7 @@ namespace Tests
             return path;
         }
 
-        // Jobs 1 and 11: the add-in starts in the host, builds its configuration, ribbon, menus,
+        // The add-in starts in the host, builds its configuration, ribbon, menus,
         // command bar and timer, and on quit stops the timer and keeps the pending sent profiles for
         // the next start.
         [Fact]

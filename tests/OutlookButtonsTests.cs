@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs 7 to 10: the Outlook add-in's command bar buttons for the error log, the issue report,
+    /// The Outlook add-in's command bar buttons for the error log, the issue report,
     /// the options, the log and root folders and the user settings, clicked in the host stand-in.
     /// </summary>
     public class OutlookButtonsTests
@@ -34,7 +34,7 @@ namespace Tests
             return Root(run, "UserSettings.config");
         }
 
-        // Job 7: an item listed in the error log is not archived; clearing the log deletes the file
+        // An item listed in the error log is not archived; clearing the log deletes the file
         // and tells how many entries it held, and the item is archived on the next click.
         [Fact]
         public void ClearErrorLogUnblocksItems()
@@ -60,7 +60,7 @@ namespace Tests
             Assert.Contains("Subject: Blocked (Gearchiveerd op ", File.ReadAllText(item));
         }
 
-        // Job 8: a new mail to the configured recipient with copies of the add-in's .dll.config,
+        // A new mail to the configured recipient with copies of the add-in's .dll.config,
         // the configuration, the system information and, when there is a file, the user settings.
         [Theory]
         [InlineData(false)]
@@ -82,7 +82,7 @@ namespace Tests
             Assert.Equal(userSettings, displayed.Contains(userSettings ? Copy("UserSettings.txt", userSettingsPath) : "UserSettings.txt"));
         }
 
-        // Job 9: show log file and show root folder start the shell on those paths; options starts
+        // Show log file and show root folder start the shell on those paths; options starts
         // another program named as editor with the configuration path, or by default the
         // configuration editor beside the add-in with the path and "outlook". (An empty ConfigEditor
         // opens the file by its association, which Mono refuses: read, not run.)
@@ -108,7 +108,7 @@ namespace Tests
             Assert.Contains("] " + string.Format(expected, Root(run)), output.Replace('\\', '/'));
         }
 
-        // Job 9: an editor that cannot be started is reported, and the add-in carries on.
+        // An editor that cannot be started is reported, and the add-in carries on.
         [Fact]
         public void OptionsReportAnEditorThatCannotBeStarted()
         {
@@ -121,7 +121,7 @@ namespace Tests
             Assert.Contains("0 error(s) in the add-in's callbacks", output);
         }
 
-        // Job 10: the dialog shows the current settings; OK saves them, completed, to the user
+        // The dialog shows the current settings; OK saves them, completed, to the user
         // settings file; Cancel leaves the file as it was.
         [Theory]
         [InlineData("OK")]

@@ -7,8 +7,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The Outlook add-in's events in the host stand-in: a mail sent (job 4), a new mail in the
-    /// Inbox (job 5) and the timer's hot folder collection (job 6).
+    /// The Outlook add-in's events in the host stand-in: a mail sent, a new mail in the
+    /// Inbox and the timer's hot folder collection.
     /// </summary>
     public class OutlookEventsTests
     {
@@ -63,7 +63,7 @@ namespace Tests
 
         static string[] Subjects(ILookup<string, XElement> stores, string path = "") => stores[path].Select(s => (string)s.Element("_at_subject")).OrderBy(s => s).ToArray();
 
-        // Job 4: a mail sent with the profile dialog gets its tracking text, its Sent Items copy is
+        // A mail sent with the profile dialog gets its tracking text, its Sent Items copy is
         // archived with id, description and top id and stamped; the timer's ticks after the next
         // start re-stamp the copy, then drop it from the pending sent profiles.
         [Fact]
@@ -125,7 +125,7 @@ namespace Tests
             }
         }
 
-        // Job 5: a new mail delivered into the Inbox is archived with the Inbox hot folder's
+        // A new mail delivered into the Inbox is archived with the Inbox hot folder's
         // profile and stays in the Inbox.
         [Fact]
         public void NewMailIsArchivedThroughTheInboxHotFolder()
@@ -139,7 +139,7 @@ namespace Tests
             Assert.Single(Directory.GetFiles(Mailbox(run, "Inbox")));
         }
 
-        // Job 6: the first tick collects an Outlook folder and a disk folder recursively, moving
+        // The first tick collects an Outlook folder and a disk folder recursively, moving
         // what it archived to the backup folder (created, with its subfolders) or backup path. A
         // hot folder on a missing store or folder is passed over, and a failing one (its backup
         // path a file) is logged while the others still run.

@@ -26,7 +26,7 @@ namespace Tests
 
         static bool PlacementSaved(OfficeHostRun run) => Directory.GetFiles(run.Home, "user.config", SearchOption.AllDirectories).Any();
 
-        // Job 16: the ribbon's group and buttons get their labels and image at load, and are
+        // The ribbon's group and buttons get their labels and image at load, and are
         // shown; a configuration that cannot be had (its path is a folder) hides the buttons.
         [Theory]
         [InlineData(true)]
@@ -47,7 +47,7 @@ namespace Tests
             Assert.Contains($"callback GetVisible(rbOptions) = {available}", output);
         }
 
-        // Job 17: the dialog offers the enabled profiles only, each with the distributions in its
+        // The dialog offers the enabled profiles only, each with the distributions in its
         // ResourcePath ("distribute_<id>.config"); OK writes "<id>.pdf" and its metadata (the id,
         // the profile's properties, the distribution's settings) to the profile's destination.
         [Fact]
@@ -77,7 +77,7 @@ namespace Tests
             Assert.True(PlacementSaved(run));
         }
 
-        // Job 17's rules: a second send of the same document in the session asks first (OK sends
+        // A second send of the same document in the session asks first (OK sends
         // again, Cancel nothing); Cancel in the dialog writes nothing, not even its placement.
         [Theory]
         [InlineData(2, "OK,OK,OK,OK,OK", 2, true)]
@@ -95,7 +95,7 @@ namespace Tests
             Assert.Equal(sent > 0, PlacementSaved(run));
         }
 
-        // Job 18: Options starts the configured editor with the configuration file.
+        // Options starts the configured editor with the configuration file.
         [Fact]
         public void OpensOptions()
         {
@@ -112,7 +112,7 @@ namespace Tests
             Assert.Equal(ConfigPath(run), File.ReadAllText(run.Path("editor-arguments")).Replace('\\', '/'));
         }
 
-        // Job 18: an editor that cannot be started is reported, and the add-in carries on.
+        // An editor that cannot be started is reported, and the add-in carries on.
         [Fact]
         public void OptionsReportAnEditorThatCannotBeStarted()
         {

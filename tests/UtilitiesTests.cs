@@ -16,7 +16,7 @@ namespace Tests
 {
     public class UtilitiesTests
     {
-        // Job 24: files added over an existing destination under each AddType.
+        // Files added over an existing destination under each AddType.
         [Theory]
         [InlineData(AddType.Replace, "new", "b.txt", false)]
         [InlineData(AddType.Suffix, "old", "b_1.txt", false)]

@@ -56,7 +56,7 @@ namespace Tests
         // Installing an add-in applies installation.config to its .dll.config.
         [Theory]
         [InlineData("013_OutlookArchiver", "OutlookArchiver.dll")]
-        [InlineData("005_ExcelArchiver", "ExcelArchiver.dll")]
+        [InlineData("ExcelArchiver", "ExcelArchiver.dll")]
         public void InstallAppliesTheInstallationToTheAddInsConfig(string addInFolder, string assembly)
         {
             var appSettings = Install(addInFolder, assembly, null, "/Install=True", "/Setup=<dir>/setup.exe", "/destination=<dir>/archive");

@@ -11,7 +11,7 @@ namespace Tests
     /// </summary>
     public class PdfDistributorTests
     {
-        const string addIn = "011_PdfDistributor/bin/Debug/PdfDistributor.dll";
+        const string addIn = "PdfDistributor/bin/Debug/PdfDistributor.dll";
 
         static string ConfigPath(OfficeHostRun run) => run.Path(".config/FennoZo/PdfDistributor/PdfDistributor.config");
 

@@ -55,7 +55,7 @@ namespace Tests
 
         // Installing an add-in applies installation.config to its .dll.config.
         [Theory]
-        [InlineData("013_OutlookArchiver", "OutlookArchiver.dll")]
+        [InlineData("OutlookArchiver", "OutlookArchiver.dll")]
         [InlineData("ExcelArchiver", "ExcelArchiver.dll")]
         public void InstallAppliesTheInstallationToTheAddInsConfig(string addInFolder, string assembly)
         {
@@ -69,8 +69,8 @@ namespace Tests
         [Fact]
         public void AMachineNamedFileWinsAndNothingChangesWithoutInstall()
         {
-            Assert.Equal("Machine", Setting(Install("013_OutlookArchiver", "OutlookArchiver.dll", "Machine", "/Install=True", "/Setup=<dir>/setup.exe"), "applicationSupplier"));
-            Assert.Null(Setting(Install("013_OutlookArchiver", "OutlookArchiver.dll", "Machine", "/Install=False", "/Setup=<dir>/setup.exe"), "installedFrom"));
+            Assert.Equal("Machine", Setting(Install("OutlookArchiver", "OutlookArchiver.dll", "Machine", "/Install=True", "/Setup=<dir>/setup.exe"), "applicationSupplier"));
+            Assert.Null(Setting(Install("OutlookArchiver", "OutlookArchiver.dll", "Machine", "/Install=False", "/Setup=<dir>/setup.exe"), "installedFrom"));
         }
 
         /// <summary>Applies an InstallConfiguration, read as from an installation file, to a config file.</summary>

@@ -14,7 +14,7 @@ namespace Tests
     // DestinationPath and the stamps it leaves on the items.
     public class OutlookArchiveTests
     {
-        const string addIn = "013_OutlookArchiver/bin/Debug/OutlookArchiver.dll";
+        const string addIn = "OutlookArchiver/bin/Debug/OutlookArchiver.dll";
 
         static byte[] Bytes(string text) => Encoding.UTF8.GetBytes(text);
 

@@ -6,7 +6,7 @@ namespace Tests
 {
     public class OutlookArchiverTests
     {
-        const string addIn = "013_OutlookArchiver/bin/Debug/OutlookArchiver.dll";
+        const string addIn = "OutlookArchiver/bin/Debug/OutlookArchiver.dll";
 
         public static string Mail(string dir, string subject, string extraHeaders = "")
         {

@@ -12,7 +12,7 @@ namespace Tests
     /// </summary>
     public class OutlookButtonsTests
     {
-        const string addIn = "013_OutlookArchiver/bin/Debug/OutlookArchiver.dll";
+        const string addIn = "OutlookArchiver/bin/Debug/OutlookArchiver.dll";
         static readonly string explorer = Path.Combine(OfficeHostRun.Root, "stubs/explorer");
 
         // The shell stand-in, which the buttons start as explorer.exe, is found on PATH.

@@ -12,7 +12,7 @@ namespace Tests
     /// </summary>
     public class OutlookEventsTests
     {
-        const string addIn = "013_OutlookArchiver/bin/Debug/OutlookArchiver.dll";
+        const string addIn = "OutlookArchiver/bin/Debug/OutlookArchiver.dll";
         const string tracking = "[ArchiveId:{0}:{1}:{2}]";
 
         /// <summary>The configuration the add-in writes on its first start.</summary>

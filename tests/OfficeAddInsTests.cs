@@ -15,7 +15,7 @@ namespace Tests
     {
         public static TheoryData<string> Hosts => new TheoryData<string> { "Word", "Excel" };
 
-        static string AddIn(string host) => $"{(host == "Word" ? "003" : "005")}_{host}Archiver/bin/Debug/{host}Archiver.dll";
+        static string AddIn(string host) => $"{host}Archiver/bin/Debug/{host}Archiver.dll";
 
         static string ConfigPath(OfficeHostRun run, string host) => run.Path($".config/FennoZo/{host}Archiver/{host}Archiver.config");
 

@@ -114,8 +114,8 @@ namespace Tools.Utilities.BinaryStore
 
         public T Get<T>(int index)
         {
-            using (var bytes = new MemoryStream(this[index]))
-                return SerializerUtil.Deserialize<T>(bytes);
+            using (var stream = new MemoryStream(this[index]))
+                return SerializerUtil.Deserialize<T>(stream);
         }
 
         public byte[] this[int index]

@@ -258,7 +258,7 @@ namespace Tools.Utilities.BinaryStore
 
         public BinarySection CreateSibling<T>(T obj)
         {
-            return CreateSibling(GetBytes<T>(obj));
+            return CreateSibling(GetBytes(obj));
         }
 
         public BinarySection GetChild(int diff = 0)
@@ -305,7 +305,7 @@ namespace Tools.Utilities.BinaryStore
 
         public BinarySection CreateChild<T>(T obj)
         {
-            return CreateChild(GetBytes<T>(obj));
+            return CreateChild(GetBytes(obj));
         }
 
         public byte[] GetBytes(int offset = 0, int count = -1)
@@ -325,8 +325,8 @@ namespace Tools.Utilities.BinaryStore
         {
             if (Length > 0)
             {
-                using (var bytes = new MemoryStream(GetBytes()))
-                    return SerializerUtil.Deserialize<T>(bytes);
+                using (var stream = new MemoryStream(GetBytes()))
+                    return SerializerUtil.Deserialize<T>(stream);
             }
             return default(T);
         }

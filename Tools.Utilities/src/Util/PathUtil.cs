@@ -485,14 +485,14 @@ namespace Tools.Utilities.Util
 
                 StringBuilder sb = new StringBuilder();
                 Int32 start = p.IndexOf('<');
-                Int32 _start = -1;
+                Int32 end = -1;
                 while (start > -1)
                 {
-                    sb.Append(p.Substring(_start + 1, start - _start - 1));
+                    sb.Append(p.Substring(end + 1, start - end - 1));
                     // The search for '>' starts at start + 2, so a key is at least one character
                     // long.
-                    _start = p.IndexOf('>', start + 2);
-                    String val = GetStringValue(p.Substring(start + 1, _start - start - 1).Split('|'), propertyValues);
+                    end = p.IndexOf('>', start + 2);
+                    String val = GetStringValue(p.Substring(start + 1, end - start - 1).Split('|'), propertyValues);
                     if (val != null)
                     {
                         valid = true;
@@ -500,9 +500,9 @@ namespace Tools.Utilities.Util
                     }
                     else
                         stop = true;
-                    start = p.IndexOf('<', _start + 1);
+                    start = p.IndexOf('<', end + 1);
                 }
-                sb.Append(p.Substring(_start + 1));
+                sb.Append(p.Substring(end + 1));
 
                 // Values may contain path separators or other characters that are invalid in file
                 // names; they become '-' so one key always yields one segment.

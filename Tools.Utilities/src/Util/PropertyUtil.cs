@@ -13,7 +13,7 @@ namespace Tools.Utilities.Util
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(PropertyUtil));
 
-        private static bool AssertValidChar(string str)
+        private static bool HasValidXmlChars(string str)
         {
             try
             {
@@ -32,7 +32,7 @@ namespace Tools.Utilities.Util
 
         private static string GetValidString(string str)
         {
-            if (str != null && !PropertyUtil.AssertValidChar(str))
+            if (str != null && !PropertyUtil.HasValidXmlChars(str))
             {
                 StringBuilder stringBuilder = new StringBuilder(str.Length);
                 for (int i = 0; i < str.Length; i++)

@@ -101,9 +101,9 @@ namespace Tools.Utilities.Util
                     FileHandler handler;
                     if (args.Skip(1).Any())
                     {
-                        var path2 = PathUtil.GetChildPath(getScriptCachePath?.Invoke() ?? PathUtil.GetParentPath(path, 1), PathUtil.GetFile(path) + script.GetHashCode() + f.Extension);
-                        FileUtil.TryWriteAllText(path2, script);
-                        handler = new FileHandler(path2);
+                        var cachedScriptPath = PathUtil.GetChildPath(getScriptCachePath?.Invoke() ?? PathUtil.GetParentPath(path, 1), PathUtil.GetFile(path) + script.GetHashCode() + f.Extension);
+                        FileUtil.TryWriteAllText(cachedScriptPath, script);
+                        handler = new FileHandler(cachedScriptPath);
                     }
                     else
                     {
@@ -130,7 +130,7 @@ namespace Tools.Utilities.Util
                 try
                 {
                     string directory = null;
-                    Func<string> getDirectoryObject = () =>
+                    Func<string> getDirectory = () =>
                     {
                         if (directory != null) return directory;
                         directory = PathUtil.GetChildPath(Path.GetTempPath(), IdUtil.GetId());
@@ -146,13 +146,13 @@ namespace Tools.Utilities.Util
                                 if (a is IDictionary)
                                 {
                                     var dict = (IDictionary)a;
-                                    var path = PathUtil.GetChildPath(getDirectoryObject(), IdUtil.GetId() + ".txt");
+                                    var path = PathUtil.GetChildPath(getDirectory(), IdUtil.GetId() + ".txt");
                                     FileUtil.TryWriteAllText(path, string.Join("\r\n", dict.Keys.Cast<object>().Select(k => string.Join("\t", k, dict[k]))));
                                     return path;
                                 }
                                 else if (a is ICollection)
                                 {
-                                    var path = PathUtil.GetChildPath(getDirectoryObject(), IdUtil.GetId() + ".txt");
+                                    var path = PathUtil.GetChildPath(getDirectory(), IdUtil.GetId() + ".txt");
                                     FileUtil.TryWriteAllText(path, string.Join("\r\n", ((ICollection)a).Cast<object>()));
                                     return path;
                                 }

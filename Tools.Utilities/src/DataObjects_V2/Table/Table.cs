@@ -122,8 +122,8 @@ namespace Tools.Utilities.DataObjects_V2.Table
                         case IEnumerable<IEnumerable<KeyValuePair<string, object>>> iiKeyVals:
                             records = iiKeyVals.Select(kv => new Record(this, kv)).ToList();
                             break;
-                        case IEnumerable irecs:
-                            records = irecs.Cast<object>().Select(o => new Record(this, o)).ToList();
+                        case IEnumerable items:
+                            records = items.Cast<object>().Select(o => new Record(this, o)).ToList();
                             break;
                     }
                     break;
@@ -220,8 +220,8 @@ namespace Tools.Utilities.DataObjects_V2.Table
                             // The date type is found from the first line that matches the regex.
                             // Group "1" means the first field is 13–31, so the order is day first
                             // (1). Otherwise the second field is, so the order is month first (2).
-                            var ddict = range_lines.Select(l => dateTypeRegex.GetDictionary(l, true)).FirstOrDefault(d => d != null);
-                            if (ddict != null) Options.DateType = ddict.ContainsKey("1") ? 1 : 2;
+                            var dateMatch = range_lines.Select(l => dateTypeRegex.GetDictionary(l, true)).FirstOrDefault(d => d != null);
+                            if (dateMatch != null) Options.DateType = dateMatch.ContainsKey("1") ? 1 : 2;
                         }
                     }
                 }
@@ -274,7 +274,7 @@ namespace Tools.Utilities.DataObjects_V2.Table
 
             var indexes = Options.GetHeaderIndexes(arg1);
 
-            var h = Options.GetHeaders(2, arg1);
+            var headers = Options.GetHeaders(2, arg1);
 
             return new Table(lRecords.Select(r =>
             {
@@ -282,7 +282,7 @@ namespace Tools.Utilities.DataObjects_V2.Table
                 // An index past a short record gives null, so every selected row has one cell per
                 // requested column.
                 return indexes.Select(i => i >= values.Count ? null : values[i]).ToList();
-            }), h);
+            }), headers);
         }
 
         public string GetText(IEnumerable<string> lines = null, int headerType = 1, object arg = null)
@@ -292,7 +292,7 @@ namespace Tools.Utilities.DataObjects_V2.Table
 
             var indexes = arg != null ? Options.GetHeaderIndexes(arg) : null;
 
-            var t = string.Join("\r\n", lines.SafeConcat(
+            var text = string.Join("\r\n", lines.SafeConcat(
                     indexes != null ?
                     lRecords.Select(r =>
                     {
@@ -307,17 +307,17 @@ namespace Tools.Utilities.DataObjects_V2.Table
 
             // A trailing line break is added only when there is a body, so an empty table with
             // headers gives just the header line and its break.
-            if (t != "") t += "\r\n";
+            if (text != "") text += "\r\n";
 
             if (headerType > -1 && Options.IsInitialized)
             {
                 var headers = Options.GetHeaders(headerType, arg);
                 // The header line is built through a Record, so it is escaped with the same
                 // separator and quoting as the data lines.
-                if (headers.Count > 0) t = new Record(this, headers).Line + "\r\n" + t;
+                if (headers.Count > 0) text = new Record(this, headers).Line + "\r\n" + text;
             }
 
-            return t;
+            return text;
         }
 
         public void Save(object arg1 = null, IEnumerable<string> lines = null, int headerType = 1, object arg2 = null, Encoding encoding = null)

@@ -44,7 +44,7 @@ namespace Tools.Utilities.ObjectDictionary
 
 		public T[] Get(int index, int count)
 		{
-			long offset = (long)index * (long)this.size;
+			long offset = (long)index * this.size;
 
 			// if we're at the end of the file, just return nothing
 			if (offset > fs.Length - 1)
@@ -52,7 +52,7 @@ namespace Tools.Utilities.ObjectDictionary
 			
 			// A count below 1, or one that reaches past the end, is cut down to the whole records
 			// that remain.
-			if (count < 1 || offset + (long)count * (long)size > fs.Length - 1) count = (int)((fs.Length - offset) / size);
+			if (count < 1 || offset + (long)count * size > fs.Length - 1) count = (int)((fs.Length - offset) / size);
 			fs.Seek(offset, SeekOrigin.Begin);
 
 			var bytes = new byte[count * this.size];
@@ -62,7 +62,7 @@ namespace Tools.Utilities.ObjectDictionary
 
 		public T Get(int index)
 		{
-			long offset = (long)index * (long)this.size;
+			long offset = (long)index * this.size;
 			
 			// if we're at the end of the file, just return nothing
 			if (offset > fs.Length - 1)

@@ -27,12 +27,12 @@ namespace Tools.Utilities.FileHandling {
         public static Func<string, string, bool> GetCallback(string rootPath, string oldRootPath = null) {
             // Returns null when there is no instance or both roots are blank; each path is
             // recorded only if its own root and path are non-blank.
-            return instance != null && (!string.IsNullOrWhiteSpace(rootPath) || !string.IsNullOrWhiteSpace(oldRootPath)) ? (Func<string, string, bool>)((p, q) => {
-                if (!string.IsNullOrWhiteSpace(p) && !string.IsNullOrWhiteSpace(rootPath)) {
-                    instance.Add(new KeyValuePair<string, string>(rootPath, p));
+            return instance != null && (!string.IsNullOrWhiteSpace(rootPath) || !string.IsNullOrWhiteSpace(oldRootPath)) ? (Func<string, string, bool>)((path, oldPath) => {
+                if (!string.IsNullOrWhiteSpace(path) && !string.IsNullOrWhiteSpace(rootPath)) {
+                    instance.Add(new KeyValuePair<string, string>(rootPath, path));
                 }
-                if (!string.IsNullOrWhiteSpace(q) && !string.IsNullOrWhiteSpace(oldRootPath)) {
-                    instance.Add(new KeyValuePair<string, string>(oldRootPath, q));
+                if (!string.IsNullOrWhiteSpace(oldPath) && !string.IsNullOrWhiteSpace(oldRootPath)) {
+                    instance.Add(new KeyValuePair<string, string>(oldRootPath, oldPath));
                 }
                 return true;
             }) : null;

@@ -9,7 +9,7 @@ namespace Tools.Utilities.ObjectDictionary
 	/// </summary>
 	public class HashList : ObjectList<long>
 	{
-		const int size = 99999;
+		const int chunkSize = 99999;
 
 		protected Dictionary<long, int> indexes;
 
@@ -21,12 +21,12 @@ namespace Tools.Utilities.ObjectDictionary
 			// A value stored twice in the file makes the constructor throw on load.
 			this.indexes = new Dictionary<long, int>();
 			int index = 0;
-			long[] arr = Get(index, size);
+			long[] arr = Get(index, chunkSize);
 			while (arr != null)
 			{
 				foreach (long l in arr)
 					this.indexes.Add(l, index++);
-				arr = Get(index, size);
+				arr = Get(index, chunkSize);
 			}
 		}
 

@@ -9,7 +9,7 @@ namespace Tools.Utilities.ObjectDictionary
 	/// </summary>
 	public class HashLog : ObjectList<KeyValuePair<long, long>>, IHashLog
 	{
-		const int size = 99999;
+		const int chunkSize = 99999;
 
 		Dictionary<long, KeyValuePair<int, long>> entries;
 
@@ -27,13 +27,13 @@ namespace Tools.Utilities.ObjectDictionary
 		{
 			this.entries = new Dictionary<long, KeyValuePair<int, long>>();
 			int index = 0;
-			KeyValuePair<long, long>[] arr = Get(index, size);
+			KeyValuePair<long, long>[] arr = Get(index, chunkSize);
 			// Get returns null once the offset reaches the end of the file, which ends the loop.
 			while (arr != null)
 			{
 				foreach (KeyValuePair<long, long> o in arr)
 					this.entries.Add(o.Key, new KeyValuePair<int, long>(index++, o.Value));
-				arr = Get(index, size);
+				arr = Get(index, chunkSize);
 			}
 		}
 

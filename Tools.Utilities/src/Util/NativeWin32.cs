@@ -58,7 +58,7 @@ namespace Tools.Utilities.Util
         /// nMaxCount should not exceed the StringBuilder's capacity.
         /// </summary>
         [DllImport("User32.Dll")]
-        public static extern void GetWindowText(int h, StringBuilder s, int nMaxCount);
+        public static extern void GetWindowText(int hWnd, StringBuilder lpString, int nMaxCount);
 
         /// <summary>
         /// This is bound to the 32-bit GetWindowLongA entry point despite its name.

@@ -262,32 +262,32 @@ namespace Tools.Utilities.DataObjects_V2.Table
             for (int i = 0; i < headers.Count; i++)
             {
                 log.Debug(new { i, header = headers[i] });
-                string[] hs = headers[i].Split(':');
-                if (hs.Length > 1)
+                string[] parts = headers[i].Split(':');
+                if (parts.Length > 1)
                 {
-                    headers[i] = hs[0];
+                    headers[i] = parts[0];
                     // Parsing ignores case and accepts a name or a number; any other text throws
                     // and aborts the loop.
-                    VarType varType = (VarType)Enum.Parse(typeof(VarType), hs[1], true);
+                    VarType varType = (VarType)Enum.Parse(typeof(VarType), parts[1], true);
                     log.Debug(new { i, header = headers[i], varType });
                     // Runs while headers are still being rewritten; the type is stored by
                     // position, and GetHeader is called only when a name dictionary already
                     // exists.
                     SetType(i, GetType(varType));
-                    if (hs.Length > 2)
+                    if (parts.Length > 2)
                     {
                         if (varType == VarType.vbDouble) { }
                         else if (varType == VarType.vbDate)
                         {
                             // Date settings live on the table, not the column, so the last date
                             // header read wins.
-                            DateType = int.Parse(hs[2]);
+                            DateType = int.Parse(parts[2]);
                             log.Debug(new { DateType });
-                            if (hs.Length > 3)
+                            if (parts.Length > 3)
                             {
                                 // Only the first character of the fourth part is used; an empty
                                 // fourth part throws.
-                                DateSeparatorChar = hs[3][0];
+                                DateSeparatorChar = parts[3][0];
                                 log.Debug(new { DateSeparatorChar });
                             }
                         }

@@ -215,7 +215,7 @@ namespace Archive.Data
         /// These are exact formats tried in order against the invariant culture; "5-3-2021" matches
         /// the first format only.
         /// </summary>
-        private static readonly string[] KC_dateTypes = new[] { "d-M-yyyy", "yyyy-MM-dd", "M/d/yyyy" };
+        private static readonly string[] KC_dateFormats = new[] { "d-M-yyyy", "yyyy-MM-dd", "M/d/yyyy" };
 
         /// <summary>
         /// This is lazy; the documents are read only when the result is enumerated. A name seen in
@@ -276,7 +276,7 @@ namespace Archive.Data
                         case PropertyType.DATE:
                             // A value that fails to parse is kept as the raw string rather than
                             // dropped. A value that parses is adjusted to UTC.
-                            yield return new Configuration.Property(id, DateTime.TryParseExact(value, KC_dateTypes, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out DateTime date) ? date : value);
+                            yield return new Configuration.Property(id, DateTime.TryParseExact(value, KC_dateFormats, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out DateTime date) ? date : value);
                             break;
                         default:
                             yield return new Configuration.Property(id, value, type);

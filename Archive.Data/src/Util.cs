@@ -233,11 +233,11 @@ namespace Archive.Data
             switch (type)
             {
                 case ContentType.Original:
-                    var pStr = Path.ChangeExtension(path, null);
+                    var withoutExtension = Path.ChangeExtension(path, null);
                     // For Original content, the extension is dropped only when the remaining name
                     // already ends in a type that converts to PDF or XPS, which keeps the inner
                     // file name.
-                    if (PathUtil.ContainsType(pStr, PathUtil.IsPdf(path) ? Configuration.Filter.pdfConversionTypes : Configuration.Filter.xpsConversionTypes, null)) path = pStr;
+                    if (PathUtil.ContainsType(withoutExtension, PathUtil.IsPdf(path) ? Configuration.Filter.pdfConversionTypes : Configuration.Filter.xpsConversionTypes, null)) path = withoutExtension;
                     break;
                 case ContentType.TextPdf:
                 case ContentType.Pdf:
@@ -404,44 +404,44 @@ namespace Archive.Data
                 // Doubled backslashes are masked first so that an escaped backslash before '=' or
                 // ':' does not count as escaping that character; the copy keeps the same length,
                 // so indexes found in it apply to the original expression.
-                var tmpExpression = expression.Replace(@"\\", "//");
+                var maskedExpression = expression.Replace(@"\\", "//");
 
-                var returnExpression = "";
+                var filterExpression = "";
                 var index = -1;
                 // Finds the first occurrence of c that is not preceded by a backslash, and also
                 // stores it in index for the caller. For example, in "?a\=b=c" the '=' at position
                 // 3 is skipped and 5 is returned.
                 Func<char, int> getIndex = c =>
                 {
-                    index = tmpExpression.IndexOf(c);
+                    index = maskedExpression.IndexOf(c);
                     while (index > 0)
                     {
-                        if (tmpExpression[index - 1] != '\\')
+                        if (maskedExpression[index - 1] != '\\')
                         {
                             break;
                         }
-                        index = tmpExpression.IndexOf(c, index + 1);
+                        index = maskedExpression.IndexOf(c, index + 1);
                     }
                     return index;
                 };
 
                 if (getIndex('=') > -1)
                 {
-                    returnExpression = expression.Substring(0, index);
+                    filterExpression = expression.Substring(0, index);
                     var result = expression.Substring(index + 1);
                     // The search for ':' is limited to the filter part so that a colon inside the
                     // result, such as ":current-date", is not taken as the type separator.
-                    tmpExpression = tmpExpression.Substring(0, index);
+                    maskedExpression = maskedExpression.Substring(0, index);
                     var filter = new Filter();
 
                     if (getIndex(':') > -1)
                     {
-                        filter.Type = returnExpression.Substring(1, index - 1);
-                        filter.Value = returnExpression.Substring(index + 1).Replace(@"\=", @"=").Replace(@"\\", @"\");
+                        filter.Type = filterExpression.Substring(1, index - 1);
+                        filter.Value = filterExpression.Substring(index + 1).Replace(@"\=", @"=").Replace(@"\\", @"\");
                     }
                     else
                     {
-                        filter.Value = returnExpression.Substring(1).Replace(@"\=", @"=").Replace(@"\:", @":").Replace(@"\\", @"\");
+                        filter.Value = filterExpression.Substring(1).Replace(@"\=", @"=").Replace(@"\:", @":").Replace(@"\\", @"\");
                     }
                     filter.Inverted = false;
 

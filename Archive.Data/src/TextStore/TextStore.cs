@@ -16,8 +16,8 @@ namespace Archive.Data.TextStore
         }
         public TextStore(Stream str) : base(str)
         {
-            var bFile = new BinaryStore(str);
-            this.catalog = new BinaryCatalog(bFile.CreateRoot(), 0);
+            var binaryStore = new BinaryStore(str);
+            this.catalog = new BinaryCatalog(binaryStore.CreateRoot(), 0);
         }
         public int Pages
         {

@@ -125,8 +125,8 @@ namespace ConfigurationEditor.Localization
 				resourceDict.Where(k => k.Value.StartsWith("TODO:")).Select(k => k.Key).ToList().ForEach(k => resourceDict[k] = defaultResourceDict[k]);
 				// Ids missing from the translation are filled from English, which makes English
 				// the fallback for each text.
-				foreach (var kv in defaultResourceDict.Keys.Where(k => !resourceDict.ContainsKey(k)))
-					resourceDict.Add(kv, defaultResourceDict[kv]);
+				foreach (var key in defaultResourceDict.Keys.Where(k => !resourceDict.ContainsKey(k)))
+					resourceDict.Add(key, defaultResourceDict[key]);
 			}
 
 			return resourceDict;

@@ -130,22 +130,22 @@ namespace OfficeArchiver
                         // When the stored path differs, the document was moved, renamed or copied.
                         // It stays the same version only if the parent folder is unchanged, and
                         // the offered version number goes up by one.
-                        if (!pathKey.Equals(pluginObject.GetPropertyValue("_at_path")))
+                        if (!pathKey.Equals(pluginObject.GetPropertyValue(Properties.path)))
                         {
-                            isNewVersion = pathKey.GetParentPath(1) != ((string)pluginObject.GetPropertyValue("_at_path")).GetParentPath(1);
+                            isNewVersion = pathKey.GetParentPath(1) != ((string)pluginObject.GetPropertyValue(Properties.path)).GetParentPath(1);
                             ++version;
                         }
                         // True only for a document that already has an id whose first-version
                         // marker differs from it, or whose stored path no longer matches.
                         var isFirstVersion = !string.IsNullOrWhiteSpace(firstVersionId) &&
                                                 (!firstVersionId.Equals(pluginObject.GetPropertyValue(Properties.firstVersion)) ||
-                                                !pathKey.Equals(pluginObject.GetPropertyValue("_at_path")));
-                        var title = (string)pluginObject.GetPropertyValue("-at-title");
+                                                !pathKey.Equals(pluginObject.GetPropertyValue(Properties.path)));
+                        var title = (string)pluginObject.GetPropertyValue(Properties.title);
                         using (var dlg = new PluginArchiverUI.UI.SyncDialog(version, archivingOptions.HasFlag(ArchivingOptions.RE_ARCHIVE), isNewVersion, isFirstVersion,
                                             !string.IsNullOrWhiteSpace(profile.DescriptionPropertyId),
                             string.IsNullOrWhiteSpace(title) ? GetTitle(doc) : title,
                             (string)pluginObject.GetPropertyValue("-at-subject"),
-                            (string)pluginObject.GetPropertyValue("-at-description")))
+                            (string)pluginObject.GetPropertyValue(Properties.description)))
                         {
                             // AutoSync archives without asking. Otherwise only a Yes from the
                             // dialog archives, and nothing is written to the document.
@@ -157,19 +157,19 @@ namespace OfficeArchiver
                                     // and it counts as its own first version.
                                     firstVersionId = pathKey.GetId();
                                     pluginObject.SetPropertyValue(Properties.id, firstVersionId);
-                                    pluginObject.SetPropertyValue("_at_path", pathKey);
+                                    pluginObject.SetPropertyValue(Properties.path, pathKey);
                                     pluginObject.SetPropertyValue(Properties.firstVersion, firstVersionId);
                                 }
                                 else
                                 {
-                                    if (!pathKey.Equals(pluginObject.GetPropertyValue("_at_path")))
+                                    if (!pathKey.Equals(pluginObject.GetPropertyValue(Properties.path)))
                                     {
                                         // A document at a new path gets a fresh id, while its
                                         // first-version marker is kept unless the user confirms a
                                         // new first version.
                                         firstVersionId = pathKey.GetId();
                                         pluginObject.SetPropertyValue(Properties.id, firstVersionId);
-                                        pluginObject.SetPropertyValue("_at_path", pathKey);
+                                        pluginObject.SetPropertyValue(Properties.path, pathKey);
                                     }
                                     if (dlg.IsFirstVersion)
                                     {
@@ -178,9 +178,9 @@ namespace OfficeArchiver
                                 }
 
                                 pluginObject.SetPropertyValue(Properties.version, dlg.Version);
-                                pluginObject.SetPropertyValue("-at-title", dlg.Title);
+                                pluginObject.SetPropertyValue(Properties.title, dlg.Title);
                                 pluginObject.SetPropertyValue("-at-subject", dlg.Subject);
-                                pluginObject.SetPropertyValue("-at-description", dlg.Description);
+                                pluginObject.SetPropertyValue(Properties.description, dlg.Description);
                                 archiver.ProcessObject(pluginObject, profile, docPath.GetParentPath(1), firstVersionId, archivingOptions);
                             }
                         }
@@ -287,7 +287,7 @@ namespace OfficeArchiver
                             var reArchive = profile.GetReArchiveType() == ReArchiveType.EachTime;
                             if (!reArchive)
                             {
-                                var archiveDate = (DateTime?)pluginObject.GetPropertyValue("-at-archived");
+                                var archiveDate = (DateTime?)pluginObject.GetPropertyValue(Properties.archived);
                                 log.DebugFormat("archiveDate: {0}", archiveDate);
                                 if (archiveDate != null)
                                 {

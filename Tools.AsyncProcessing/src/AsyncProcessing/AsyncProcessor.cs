@@ -13,9 +13,9 @@ namespace Tools.AsyncProcessing.AsyncProcessing
     public class AsyncProcessor<T> : IAsyncProcessor<T>
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(AsyncProcessor<T>));
-        private readonly BlockingCollection<T> processor = new BlockingCollection<T>();
+        private readonly BlockingCollection<T> inputQueue = new BlockingCollection<T>();
         private readonly CancellationTokenSource cts = new CancellationTokenSource();
-        private BlockingCollection<int> controller;
+        private BlockingCollection<int> slots;
         private CancellationTokenRegistration ctr;
         private Task task;
         private bool stopped;
@@ -26,7 +26,7 @@ namespace Tools.AsyncProcessing.AsyncProcessing
             // Acts as a counting semaphore. Add takes a slot, and the slot is freed when an item's
             // task finishes. For example, with capacity 4 a fifth Add blocks until one item
             // completes.
-            controller = new BlockingCollection<int>(capacity);
+            slots = new BlockingCollection<int>(capacity);
             // External cancellation is forwarded to the internal source, so Stop(cancel: true) and
             // the caller's token both end processing.
             ctr = cancellationToken.Register(cts.Cancel);
@@ -55,7 +55,7 @@ namespace Tools.AsyncProcessing.AsyncProcessing
                 {
                     // Frees the slot even if the action or a handler fails, so Add is never
                     // blocked permanently.
-                    controller.Take();
+                    slots.Take();
                 }
             }, TaskCreationOptions.AttachedToParent);
         }
@@ -66,7 +66,7 @@ namespace Tools.AsyncProcessing.AsyncProcessing
             {
                 // Cancellation ends enumeration with OperationCanceledException. Items still
                 // queued are then never started.
-                foreach (T input in processor.GetConsumingEnumerable(cts.Token))
+                foreach (T input in inputQueue.GetConsumingEnumerable(cts.Token))
                 {
                     Start(action, input);
                 }
@@ -83,8 +83,8 @@ namespace Tools.AsyncProcessing.AsyncProcessing
             {
                 // Reserves a slot before enqueueing. This returns false on cancellation and throws
                 // after Stop has completed adding.
-                controller.Add(1, cts.Token);
-                processor.Add(input, cts.Token);
+                slots.Add(1, cts.Token);
+                inputQueue.Add(input, cts.Token);
                 return true;
             }
             catch (OperationCanceledException ex)
@@ -107,8 +107,8 @@ namespace Tools.AsyncProcessing.AsyncProcessing
                 // only once.
                 if (stopped) return true;
 
-                controller.CompleteAdding();
-                processor.CompleteAdding();
+                slots.CompleteAdding();
+                inputQueue.CompleteAdding();
                 // The wait also covers attached child tasks, so in-flight actions finish before
                 // Stop returns.
                 Task.WaitAll(task);
@@ -142,8 +142,8 @@ namespace Tools.AsyncProcessing.AsyncProcessing
                     finally
                     {
                         task.Dispose();
-                        processor.Dispose();
-                        controller.Dispose();
+                        inputQueue.Dispose();
+                        slots.Dispose();
 
                         try
                         {

@@ -25,8 +25,8 @@ namespace Tools.AsyncProcessing.Service
         public event RunStateChangedHandler RunStateChanged;
 
         private readonly ManualResetEvent PauseTrigger = new ManualResetEvent(false);
-        private Queue q;
-        private Queue synchQ;
+        private Queue queue;
+        private Queue synchronizedQueue;
         private int runstate = (int)RunState.Stopped;
         protected PulseHandler Heartbeat;
 
@@ -34,14 +34,14 @@ namespace Tools.AsyncProcessing.Service
 
         public InprocessAsynchronousService()
         {
-            q = new Queue();
-            synchQ = Queue.Synchronized(q);
+            queue = new Queue();
+            synchronizedQueue = Queue.Synchronized(queue);
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void SendMessage(ServiceMessage Message)
         {
-            synchQ.Enqueue(Message);
+            synchronizedQueue.Enqueue(Message);
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -89,7 +89,7 @@ namespace Tools.AsyncProcessing.Service
                 {
                     // The stop message goes to the back of the queue, so every message sent before
                     // it is still processed first.
-                    synchQ.Enqueue(new ServiceMessage(RunState.Stopped));
+                    synchronizedQueue.Enqueue(new ServiceMessage(RunState.Stopped));
                     runstate = (int) RunState.Stopped;
                     PauseTrigger.Set(); // Wake a paused thread so it reads the stop message.
                     if (RunStateChanged != null)
@@ -128,9 +128,9 @@ namespace Tools.AsyncProcessing.Service
                 // An empty queue produces a heartbeat with null args, so Heartbeat must accept
                 // null.
                 ServiceMessage message = null;
-                lock (q.SyncRoot)
-                    if (q.Count > 0)
-                        message = (ServiceMessage) q.Dequeue();
+                lock (queue.SyncRoot)
+                    if (queue.Count > 0)
+                        message = (ServiceMessage) queue.Dequeue();
                 if (message == null)
                     Heartbeat.DynamicInvoke(new object[] { null });
                 else

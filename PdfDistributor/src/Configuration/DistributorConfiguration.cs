@@ -20,13 +20,13 @@ namespace PdfDistributor.Configuration {
 
   public class DistributorProfile : Profile {
 
-    private ConcurrentDictionary<string, FileChecker<DistributionProfile>> _distributionProfiles = new ConcurrentDictionary<string, FileChecker<DistributionProfile>>();
+    private ConcurrentDictionary<string, FileChecker<DistributionProfile>> distributionProfileCheckers = new ConcurrentDictionary<string, FileChecker<DistributionProfile>>();
 
-    private DistributionProfile _GetDistributionProfile(string path) {
+    private DistributionProfile GetDistributionProfileFromFile(string path) {
 
       // One checker per path is cached, so repeated lookups of the same file reuse the checker
       // rather than reading it anew each time.
-      return _distributionProfiles.GetOrAdd(path, p => new FileChecker<DistributionProfile>(p))
+      return distributionProfileCheckers.GetOrAdd(path, p => new FileChecker<DistributionProfile>(p))
         .Get(f => {
           // The id is whatever follows the first underscore in the file name, so
           // "distribute_a_b.config" gives "a_b"; a name with no underscore throws here.
@@ -57,7 +57,7 @@ namespace PdfDistributor.Configuration {
 
         // Built once and then kept; profile files added or removed later are not seen until a new
         // instance. Two files yielding the same id make ToDictionary throw.
-        return distributionProfiles = !Directory.Exists(ResourcePath) ? new Dictionary<string, DistributionProfile>() : Directory.GetFiles(ResourcePath, "distribute_*.config").Select(p => _GetDistributionProfile(p))
+        return distributionProfiles = !Directory.Exists(ResourcePath) ? new Dictionary<string, DistributionProfile>() : Directory.GetFiles(ResourcePath, "distribute_*.config").Select(p => GetDistributionProfileFromFile(p))
           .ToDictionary(p => p.GetSettingValue(DistributionType.id), p => p);
       }
     }

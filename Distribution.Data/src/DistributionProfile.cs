@@ -19,16 +19,16 @@ namespace Distribution.Data
         {
             // Returns null when the list is null or no type has the given number; the first match
             // wins on duplicates.
-            var dt = DistributionTypes != null ? DistributionTypes.FirstOrDefault(t => t.Type == type) : null;
-            if (dt != null)
+            var distributionType = DistributionTypes != null ? DistributionTypes.FirstOrDefault(t => t.Type == type) : null;
+            if (distributionType != null)
             {
                 // Settings the type already has keep their own values; only missing ids are copied
                 // from the profile.
-                var ids = new HashSet<string>(dt.Settings.Select(s => s.Id));
+                var ids = new HashSet<string>(distributionType.Settings.Select(s => s.Id));
                 // This changes the stored type itself, so later lookups see the merged settings.
-                dt.Settings.AddRange(base.Settings.Where(s => !ids.Contains(s.Id)));
+                distributionType.Settings.AddRange(base.Settings.Where(s => !ids.Contains(s.Id)));
             }
-            return dt;
+            return distributionType;
         }
     }
 }

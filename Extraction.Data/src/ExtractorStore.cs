@@ -34,30 +34,30 @@ namespace Extraction.Data
 		#endregion Constructors
 
 		/// <summary>
-		/// Returns the extractor for a given source type.
+		/// Returns the extractor of a given extractor type.
 		/// </summary>
-		/// <param name="sourceType">The type of the file to process.</param>
+		/// <param name="extractorType">The extractor class registered for the file's extension.</param>
 		/// <returns>An appropriate extractor or null if not registered.</returns>
-		private IExtractor GetExtractor(Type sourceType)
+		private IExtractor GetExtractor(Type extractorType)
 		{
-			if (extractors.TryGetValue(sourceType, out var extractor))
+			if (extractors.TryGetValue(extractorType, out var extractor))
 				return extractor;
 
 			// Extractor types need a public constructor taking the store, as Extractor does.
-			extractor = (IExtractor) Activator.CreateInstance(sourceType, this);
+			extractor = (IExtractor) Activator.CreateInstance(extractorType, this);
 			// Events are forwarded so store listeners receive events from every extractor under
 			// the extractor as sender.
 			extractor.Found     += RaiseFound;
 			extractor.Extracted += RaiseExtracted;
-			extractors.Add(sourceType, extractor);
+			extractors.Add(extractorType, extractor);
 			return extractor;
 		}
 
 		private IExtractor GetExtractor(String extractionType)
 		{
 			// Keys are upper-case; callers must upper-case first.
-			if (!extractionTypes.TryGetValue(extractionType, out var sourceType)) return null;
-			return GetExtractor(sourceType);
+			if (!extractionTypes.TryGetValue(extractionType, out var extractorType)) return null;
+			return GetExtractor(extractorType);
 		}
 
 		#region Events

@@ -25,21 +25,21 @@ namespace Configuration.Data
         }
 
         private Boolean ReadLine(TextReader reader) {
-            var pc = reader.Peek();
+            var peeked = reader.Peek();
 
-            if (pc > -1) {
-                switch ((Char)pc) {
+            if (peeked > -1) {
+                switch ((Char)peeked) {
                     case '-': {
                         Factors = reader.ReadLine().Split('\t').Select(t => String.IsNullOrWhiteSpace(t) ? 1 : Int32.Parse(t)).ToList();
                         return true;
                     }
                     case '\\': {
-                        var s = reader.ReadLine().Split('\t');
+                        var patterns = reader.ReadLine().Split('\t');
 
-                        ScanRegex = new Regex(s[0], RegexOptions.IgnoreCase);
+                        ScanRegex = new Regex(patterns[0], RegexOptions.IgnoreCase);
 
-                        if (s.Length > 1 && !String.IsNullOrWhiteSpace(s[1])) {
-                            RepeatRegex = new Regex(s[1], RegexOptions.IgnoreCase);
+                        if (patterns.Length > 1 && !String.IsNullOrWhiteSpace(patterns[1])) {
+                            RepeatRegex = new Regex(patterns[1], RegexOptions.IgnoreCase);
                         }
 
                         return true;

@@ -147,12 +147,12 @@ namespace Configuration.Data
             var index = 0;
 
             Action<Int32, String> add = (i, v) => {
-                var lv = v.ReplaceIllegalCharacters();
+                var legalValue = v.ReplaceIllegalCharacters();
 
-                if (keyValueIndexes[i].TryGetValue(lv, out var indices)) {
+                if (keyValueIndexes[i].TryGetValue(legalValue, out var indices)) {
                     indices.Add(index);
                 } else {
-                    keyValueIndexes[i].Add(lv, new HashSet<Int32> { index });
+                    keyValueIndexes[i].Add(legalValue, new HashSet<Int32> { index });
                 }
             };
 
@@ -186,8 +186,8 @@ namespace Configuration.Data
                 }
 
                 for (var i = 0; i < v.Length; i++) {
-                    var vs = v[i];
-                    result[i][vs.GetValueKey()] = vs;
+                    var value = v[i];
+                    result[i][value.GetValueKey()] = value;
                 }
             }
 

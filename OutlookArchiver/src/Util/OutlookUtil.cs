@@ -34,15 +34,14 @@ namespace OutlookArchiver.Util
         /// </summary>
         static Dictionary<string, string> addresses = new Dictionary<string, string>();
         /// <summary>
-        /// Produces "display (address)", "(address)" when display is blank, or "" when both are
-        /// blank. The callers pass the address first, so the address is shown in front and the name
-        /// in brackets.
+        /// Produces "address (name)", "(name)" when the address is blank, or "" when both are
+        /// blank.
         /// </summary>
-        public static string GetDisplayAddress(string display, string address)
+        public static string GetDisplayAddress(string address, string name)
         {
-            return string.IsNullOrWhiteSpace(display)
-                ? string.IsNullOrWhiteSpace(address) ? "" : $"({address})"
-                : display + (string.IsNullOrWhiteSpace(address) ? "" : $" ({address})"); 
+            return string.IsNullOrWhiteSpace(address)
+                ? string.IsNullOrWhiteSpace(name) ? "" : $"({name})"
+                : address + (string.IsNullOrWhiteSpace(name) ? "" : $" ({name})"); 
         }
         /// <summary>
         /// Returns null for a null entry or when AddressTypes is not configured. Only types listed

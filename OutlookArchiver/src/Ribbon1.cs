@@ -25,8 +25,8 @@ namespace OutlookArchiver
 
         private IRibbonUI ribbon;
         /// <summary>
-        /// Both handlers receive the selection or folder, the chosen archiving option and the last
-        /// segment of the clicked control id (see ContextMenuClicked).
+        /// Both handlers receive the selection or folder, the chosen archiving option and the
+        /// profile id, the last segment of the clicked control id (see ContextMenuClicked).
         /// </summary>
         private Action<Outlook.Selection, ArchivingOptions, string> archiveObjects;
         private Action<Outlook.MAPIFolder, ArchivingOptions, string> archiveFolder;
@@ -121,15 +121,15 @@ namespace OutlookArchiver
         public void ContextMenuClicked(IRibbonControl control)
         {
             // Ids are built as "{controlId}-{option}-{profileId}". The split limit of 5 keeps any
-            // extra dashes in the last part. The last part is passed as topId and is empty for the
+            // extra dashes in the last part. The last part is the profile id and is empty for the
             // base menu. The next-to-last part must parse as an int, or int.Parse throws.
             string[] idParts = control.Id.Split(new char[] { '-' }, 5);
-            string topId = idParts.Last();
+            string profileId = idParts.Last();
             ArchivingOptions archivingOptions = (ArchivingOptions)int.Parse(idParts[idParts.Length - 2]);
             if (control.Context is Outlook.Selection selection)
-                this.archiveObjects.Invoke(selection, archivingOptions, topId);
+                this.archiveObjects.Invoke(selection, archivingOptions, profileId);
             else if (control.Context is Outlook.MAPIFolder folder)
-                this.archiveFolder.Invoke(folder, archivingOptions, topId);
+                this.archiveFolder.Invoke(folder, archivingOptions, profileId);
         }
 
         #endregion

@@ -28,16 +28,16 @@ namespace OutlookArchiver
         {
             this.attachment = attachment;
             Parent = parent;
-            var FileName = (attachment.FileName ?? "").ReplaceIllegalCharacters();
+            var fileName = (attachment.FileName ?? "").ReplaceIllegalCharacters();
             // The extension is read before GetFile changes the name, so it can be put back
             // afterwards.
-            var extension = Path.GetExtension(FileName);
-            FileName = FileName.GetFile(null);
-            log.DebugFormat("uri: {0}, extension: {1}", FileName, extension);
+            var extension = Path.GetExtension(fileName);
+            fileName = fileName.GetFile(null);
+            log.DebugFormat("uri: {0}, extension: {1}", fileName, extension);
             // A name of only dashes or blanks becomes "Untitled" plus a UTC stamp to the second,
             // so two such attachments saved in the same second share a name. Longer names are cut
             // to 79 characters before the extension is added back, so the extension survives.
-            Uri = (string.IsNullOrWhiteSpace(FileName.Replace('-', ' ')) ? $"Untitled {DateTime.UtcNow.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture)}" : FileName.Length > 79 ? FileName.Substring(0, 79) : FileName) + extension;
+            Uri = (string.IsNullOrWhiteSpace(fileName.Replace('-', ' ')) ? $"Untitled {DateTime.UtcNow.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture)}" : fileName.Length > 79 ? fileName.Substring(0, 79) : fileName) + extension;
         }
 
         public OutlookChildObject(string path, OutlookObject parent)

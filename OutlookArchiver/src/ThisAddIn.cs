@@ -41,11 +41,11 @@ namespace OutlookArchiver
     {
         static readonly ILog log = LogManager.GetLogger(typeof(ThisAddIn));
         private static Assembly assembly = null;
-        private static string profile = null;
+        private static string mapiProfile = null;
         private static bool initialized = false;
         private static DateTime offset = new DateTime(1999, 9, 9, 9, 9, 9, DateTimeKind.Utc);
 
-        private static void InitConfiguration(string profile = null)
+        private static void InitConfiguration(string mapiProfile = null)
         {
             // The flag is set before the try, so a failed initialization is not retried on later
             // calls.
@@ -60,7 +60,7 @@ namespace OutlookArchiver
                 SysInfoUtil.SysInfoObjects = new object[] { assemblyName, assemblyName.Version };
                 // Also stores the MAPI profile name in the static field, which
                 // UserSettingsButton_Click reuses when it re-initializes.
-                OfficeConfiguration<OutlookConfiguration>.Initialize($"{new Uri(assembly.CodeBase).LocalPath}.config", SysInfoUtil.EnvInfoArgs.Concat(new string[] { ThisAddIn.profile = profile }).ToArray());
+                OfficeConfiguration<OutlookConfiguration>.Initialize($"{new Uri(assembly.CodeBase).LocalPath}.config", SysInfoUtil.EnvInfoArgs.Concat(new string[] { ThisAddIn.mapiProfile = mapiProfile }).ToArray());
                 ZipStoreCreator.copyDeleteReplace = true;
                 var lang = PluginArchiver.Configuration.Configuration.Language;
                 var cultureInfo = CultureInfo.GetCultures(CultureTypes.NeutralCultures)
@@ -558,7 +558,7 @@ namespace OutlookArchiver
             }
             catch(Exception ex)
             {
-                log.Error(String.Format("Error processing object"), ex);
+                log.Error("Error processing object", ex);
                 // Errors are collected on the top-level object instead of thrown, so one bad
                 // attachment does not stop its siblings.
                 childObject.Parent.Exceptions.Add(ex);
@@ -636,7 +636,7 @@ namespace OutlookArchiver
             }
             catch(Exception ex)
             {
-                log.Error(String.Format("Error processing object"), ex);
+                log.Error("Error processing object", ex);
                 childObject.Parent.Exceptions.Add(ex);
             }
             finally
@@ -701,7 +701,7 @@ namespace OutlookArchiver
             // Property order is created properties, then profile properties, then the item's own.
             // Later entries with the same id overwrite earlier ones in zipStoreCreator.
             var objectProperties = GetCreatedProperties();
-            var properties = objectProperties.Concat(profile.Properties == null ? (IEnumerable<global::Configuration.Property>)outlookObject.GetProperties() : profile.Properties.Concat(outlookObject.GetProperties())).Where((global::Configuration.Property p) =>
+            var properties = objectProperties.Concat(profile.Properties == null ? outlookObject.GetProperties() : profile.Properties.Concat(outlookObject.GetProperties())).Where(p =>
             {
                 var id = p.Id;
                 // The description placeholder is renamed to the profile's DescriptionPropertyId,
@@ -762,7 +762,7 @@ namespace OutlookArchiver
                     // returned, so the caller treats the item as not processed.
                     if(exportController.Enqueue(zipStoreCreator))
                         return processedCount;
-                    OutlookUtil.DisplayReportError(new InvalidOperationException($"Export controller error. Restart the application"));
+                    OutlookUtil.DisplayReportError(new InvalidOperationException("Export controller error. Restart the application"));
                 }
                 else
                 {
@@ -793,7 +793,7 @@ namespace OutlookArchiver
             {
                 if(profile.ArchiveDate.HasValue)
                 {
-                    outlookObject.SetExtendedProperty($"-at-archived", Microsoft.Office.Interop.Outlook.OlUserPropertyType.olDateTime, profile.ArchiveDate, 3);
+                    outlookObject.SetExtendedProperty("-at-archived", Microsoft.Office.Interop.Outlook.OlUserPropertyType.olDateTime, profile.ArchiveDate, 3);
                     errorLog[key] = 3;
                 }
                 if(!String.IsNullOrWhiteSpace(profile.Subject))
@@ -1008,7 +1008,7 @@ namespace OutlookArchiver
                         log.DebugFormat("profile: {0}", profile);
                         if(profile != null)
                         {
-                            var n = 0;
+                            var collectCount = 0;
                             foreach(var item in entryIds.Select(i => GetObject(i)).Where(o => o != null))
                                 try
                                 {
@@ -1028,9 +1028,9 @@ namespace OutlookArchiver
                                     // A collection is forced once the counter passes 99, which
                                     // first happens on the 101st item. The final collection
                                     // afterwards releases the remaining COM wrappers.
-                                    if(n++ > 99)
+                                    if(collectCount++ > 99)
                                     {
-                                        n = 0;
+                                        collectCount = 0;
                                         GC.Collect();
                                         GC.WaitForPendingFinalizers();
                                     }
@@ -1144,14 +1144,14 @@ namespace OutlookArchiver
                 return true;
             if(recursive)
             {
-                var tempDestFolder = destFolder;
+                var parentDestFolder = destFolder;
                 foreach(Microsoft.Office.Interop.Outlook.MAPIFolder mapiFolder in folder.Folders.OfType<Microsoft.Office.Interop.Outlook.MAPIFolder>())
                 {
                     var destPath = mapiFolder.Name;
                     log.DebugFormat("destPath: {0}", destPath);
                     // Each subfolder is mirrored under the backup folder, created as needed, when
                     // a backup folder is given.
-                    destFolder = tempDestFolder == null ? null : GetFolder(destPath, tempDestFolder, true);
+                    destFolder = parentDestFolder == null ? null : GetFolder(destPath, parentDestFolder, true);
                     if(ArchiveFolder(mapiFolder, ref destFolder, path == null ? null : PathUtil.GetChildPath(path, new string[] { destPath.ReplaceIllegalCharacters() }), recursive, progressDialog, processObject))
                         return true;
                 }
@@ -1299,7 +1299,7 @@ namespace OutlookArchiver
                         PluginArchiver.Configuration.Configuration.UserSettings = userSettingsDialog.GetUserSettings();
                         // Configuration and resources are reloaded for the same MAPI profile so
                         // new user settings take effect without a restart.
-                        OfficeConfiguration<OutlookConfiguration>.Initialize($"{new Uri(assembly.CodeBase).LocalPath}.config", SysInfoUtil.EnvInfoArgs.Concat(new string[] { profile }).ToArray());
+                        OfficeConfiguration<OutlookConfiguration>.Initialize($"{new Uri(assembly.CodeBase).LocalPath}.config", SysInfoUtil.EnvInfoArgs.Concat(new string[] { mapiProfile }).ToArray());
                         var lang = PluginArchiver.Configuration.Configuration.Language;
                         var cultureInfo = CultureInfo.GetCultures(CultureTypes.NeutralCultures)
                                             .Where(ci => string.Equals(ci.ThreeLetterISOLanguageName, lang, StringComparison.OrdinalIgnoreCase))

@@ -170,7 +170,7 @@ namespace OutlookArchiver.Configuration
         public static OutlookConfiguration GetCurrent(bool refresh = true, bool initialize = true)
         {
             // Create supplies the defaults when loading cannot produce a configuration.
-            return GetCurrent(refresh, initialize, () => Create());
+            return GetCurrent(refresh, initialize, Create);
         }
         
     }

@@ -33,9 +33,9 @@ namespace PluginArchiverUI.UI
     {
       // Yields null for the empty-string first entry, since only an int value counts as a chosen
       // option.
-      get => this.archivingOptionsComboBox.SelectedValue is int selectedValue ? new int?(selectedValue) : new int?();
+      get => this.archivingOptionsComboBox.SelectedValue is int selectedValue ? selectedValue : null;
       // Null selects the first entry by its empty-string value.
-      set => this.archivingOptionsComboBox.SelectedValue = value.HasValue ? (object) value : "";
+      set => this.archivingOptionsComboBox.SelectedValue = value.HasValue ? value : "";
     }
 
     public string Description
@@ -53,7 +53,7 @@ namespace PluginArchiverUI.UI
       IEnumerable<Profile> profiles,
       Type archivingOptionsType,
       Profile selectedProfile = null,
-      int? archivingsOptions = null,
+      int? archivingOptions = null,
       string description = null,
       bool isApplyToAllCheckBoxVisible = false)
     {
@@ -72,7 +72,7 @@ namespace PluginArchiverUI.UI
       this.profileComboBox.DataSource = new BindingSource(profiles.Select(p => new KeyValuePair<string, object>(string.IsNullOrWhiteSpace(p.Caption) ? p.Id : p.Caption, p)).ToList(), null);
       // The first entry carries an empty string value, which the ArchivingOptions getter reads as
       // null, meaning the profile's own setting.
-      KeyValuePair<string, object>[] profileOption = new KeyValuePair<string, object>[1]
+      KeyValuePair<string, object>[] profileOption = new KeyValuePair<string, object>[]
       {
         new KeyValuePair<string, object>("<Profile>", "")
       };
@@ -88,7 +88,7 @@ namespace PluginArchiverUI.UI
       // SelectedValue before binding has nothing to select.
       if (selectedProfile != null)
         this.SelectedProfile = selectedProfile;
-      this.ArchivingOptions = archivingsOptions;
+      this.ArchivingOptions = archivingOptions;
       if (description != null)
         this.Description = description;
       this.applyToAllCheckBox.Visible = isApplyToAllCheckBoxVisible;

@@ -36,12 +36,12 @@ namespace PluginArchiver.Configuration
         /// </summary>
         new public T Clone<T>() where T : SyncProfile, new()
         {
-            var o = base.Clone<T>();
+            var profile = base.Clone<T>();
 
-            o.TitlePropertyId   = this.TitlePropertyId;
-            o.SubjectPropertyId = this.SubjectPropertyId;
+            profile.TitlePropertyId   = this.TitlePropertyId;
+            profile.SubjectPropertyId = this.SubjectPropertyId;
 
-            return o;
+            return profile;
         }
 
         new public SyncProfile Clone()

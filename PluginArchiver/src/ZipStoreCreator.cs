@@ -99,8 +99,8 @@ namespace PluginArchiver
         if (files.Count > 1) {
           var directory = PathUtil.GetChildPath(originDirectory, IdUtil.GetId());
           log.DebugFormat("createZipDirectory: {0}", directory);
-          var pFi = new System.IO.FileInfo(PathUtil.GetChildPath(directory, Archive.Data.Util.propertiesUri));
-          pFi.Directory.Create();
+          var propertiesFile = new System.IO.FileInfo(PathUtil.GetChildPath(directory, Archive.Data.Util.propertiesUri));
+          propertiesFile.Directory.Create();
           var dxObject = this.DxObject != null ?  this.DxObject.Clone() : new DxObject();
           if (dxObject != null) {
             // Keys starting with '-' are kept out of the metadata object; a value it rejects is
@@ -113,10 +113,10 @@ namespace PluginArchiver
                 log.Debug($"{kv.Key}: {kv.Value}", ex);
               }
             }
-            SerializerUtil.Serialize(pFi, new PropertySection() { Properties = new List<Property>() });
+            SerializerUtil.Serialize(propertiesFile, new PropertySection() { Properties = new List<Property>() });
           }
           else {
-            SerializerUtil.Serialize(pFi, new PropertySection() { Properties = this.Where(c => c.Value != null).Select(c => new Property(c)).ToList() });
+            SerializerUtil.Serialize(propertiesFile, new PropertySection() { Properties = this.Where(c => c.Value != null).Select(c => new Property(c)).ToList() });
           }
 
           // Each file's path relative to the working directory is kept inside the zip folder, for

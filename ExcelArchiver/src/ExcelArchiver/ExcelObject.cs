@@ -8,7 +8,9 @@ namespace ExcelArchiver
 {
 	internal class ExcelObject : OpenXObject<Workbook>
 	{
-		private static readonly ILog log = LogManager.GetLogger(typeof(ExcelObject));
+		private static readonly ILog log;
+
+		static ExcelObject() { log = LogManager.GetLogger(typeof(ExcelObject)); }
 
 		/// <summary>
 		/// The property collections are fetched from the workbook once and cached.
